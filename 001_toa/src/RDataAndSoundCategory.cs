@@ -1,0 +1,9 @@
+using FrimaEngine;
+
+/// <summary>
+/// A concrete non-generic subclass, so Unity can serialize this SoundCategory pairing.
+/// </summary>
+[System.Serializable]
+public class RDataAndSoundCategory : RDataAndEnum<SoundCategory>
+{
+}

@@ -1,0 +1,12 @@
+namespace com.garrarel.snowstorm.toa.module.pvp.component.collection {
+	using com.garrarel.entitysystem.attribute;
+	using com.garrarel.entitysystem.entity.collection;
+
+	/// <summary>
+	/// Empty class; the attribute and generic base alone define the stored collection of AI decks.
+	/// </summary>
+	[DatabaseCollection]
+	public sealed class IADeckCollection : AbstractCollection<IADeckCollection> {
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace toa
+{
+    public abstract class BaseToaAction
+    {
+        public abstract void ProcessAction();
+    }
+}
