@@ -257,8 +257,8 @@ namespace com.garrarel.snowstorm.communication.driver
         /// <inheritdoc cref="AbstractChannel.RetrieveQueuedResponsesAndNotifications" />
         public void RetrieveQueuedResponsesAndNotifications(AbstractChannel channel)
         {
-            var request = new DriverMessage(DriverMessageTypes.DrainMessages);
-            SendMessageAndForget(request, channel, EMessageTypes.ApplicationMessage);
+            var request = new DriverMessage(DriverMessageTypes.GetQueuedMessages);
+            SendMessageAndForget(request, channel, EMessageTypes.DriverMessage);
         }
 
         private void OnDriverMessageReceived(ProcessedInboundMessage message)

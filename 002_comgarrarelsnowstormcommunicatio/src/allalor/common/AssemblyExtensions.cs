@@ -1,0 +1,22 @@
+using System.Reflection;
+
+namespace allalor.common
+{
+    public static class AssemblyExtensions
+    {
+        /// <summary>
+        /// The assembly's name, or null where the host refuses to give it.
+        /// </summary>
+        public static AssemblyName GetNameSafe(this Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetName();
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace allalor.common.log
+{
+    public enum LogLevel
+    {
+        TRACE,
+        DEBUG,
+        INFO,
+        WARN,
+        ERROR,
+        FATAL
+    }
+}

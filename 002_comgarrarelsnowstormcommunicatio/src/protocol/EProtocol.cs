@@ -1,0 +1,10 @@
+namespace com.garrarel.snowstorm.communication.protocol
+{
+    /// <summary>
+    /// The existing protocols.
+    /// </summary>
+    public static class EProtocol
+    {
+        public static readonly Protocol Tcp = new Protocol("tcp");
+    }
+}
