@@ -245,9 +245,7 @@ namespace com.garrarel.snowstorm.core.module
 			BaseModule existingModule;
 			if (modules.TryGetValue(moduleType, out existingModule))
 			{
-                // This calls Register rather than an unregister method before disposing the
-                // module.
-                RPCManager.Instance.Register(existingModule);
+                RPCManager.Instance.Unregister(existingModule);
                 existingModule.Dispose();
 				// Removal triggers a resync, so the module is left out of updates from the next
 				// Update call on.

@@ -1,0 +1,4 @@
+// Imported by the game; nothing in it is used.
+namespace com.garrarel.entitysystem.entity.reference
+{
+}

@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using allalor.common.typeregistry;
+using com.garrarel.snowstorm.communication.messaging.exceptions;
+using com.garrarel.snowstorm.communication;
+using com.garrarel.snowstorm.core;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.rpc.attributes;
+using com.garrarel.snowstorm.rpc.messaging;
+using com.garrarel.snowstorm.rpc.request;
+using Xunit;
+
+namespace Toa.Tests.Core
+{
+    public enum Rarity { Common, Rare }
+
+    public class Reward
+    {
+        public int gold;
+        public Rarity rarity;
+        public List<int> cards;
+    }
+
+    public class NameTakenException : UserException
+    {
+    }
+
+    public class ShopModule : BaseModule
+    {
+        public Reward LastReward;
+        public string Opponent;
+        public int OpponentLevel;
+        public AppException Specific;
+        public AppException General;
+
+        public void Buy(int amount)
+        {
+            RPC(RequestInfo.OnlineOnly("Buy", amount));
+        }
+
+        public void Rename(string name)
+        {
+            RPC(RequestInfo.OnlineOnly("Rename", name));
+        }
+
+        [Response("Buy")]
+        private void OnBuy(Reward reward)
+        {
+            LastReward = reward;
+        }
+
+        [Notification("OpponentFound")]
+        private void OnOpponentFound(string name, int level)
+        {
+            Opponent = name;
+            OpponentLevel = level;
+        }
+
+        [ExceptionHandler("Rename")]
+        private void OnNameTaken(NameTakenException exception)
+        {
+            Specific = exception;
+        }
+
+        [ExceptionHandler("Rename")]
+        protected void OnRenameFailed(AppException exception)
+        {
+            General = exception;
+        }
+    }
+
+    [Collection("MainDriver")]
+    public class RpcTests
+    {
+        private readonly LoopbackDriver driver = new LoopbackDriver();
+        private readonly ShopModule module;
+
+        public RpcTests()
+        {
+            CommunicationAssembly.Initialize();
+            CoreAssembly.Initialize();
+            TypeRegistry.RegisterAssembly(typeof(RpcTests).Assembly);
+            module = ModuleManager.Instance.GetModule<ShopModule>();
+        }
+
+        [Fact]
+        public void PrivateHandlersGetRepliesAndNotificationsConvertedToTheirParameterTypes()
+        {
+            module.Buy(3);
+
+            var request = Assert.IsType<RemoteProcedureRequest>(driver.Sent[0].Request);
+            Assert.Equal("Buy", request.procedureName);
+            Assert.Equal(new List<object> { 3 }, request.parameters);
+
+            driver.Reply(new RemoteProcedureResponse { result = new Reward { gold = 40, rarity = Rarity.Rare, cards = new List<int> { 7, 9 } } });
+            Assert.Equal(40, module.LastReward.gold);
+            Assert.Equal(Rarity.Rare, module.LastReward.rarity);
+            Assert.Equal(new List<int> { 7, 9 }, module.LastReward.cards);
+
+            driver.Reply(new RemoteProcedureNotification { procedureName = "OpponentFound", parameters = new List<object> { "Ada", 4 } });
+            Assert.Equal("Ada", module.Opponent);
+            Assert.Equal(4, module.OpponentLevel);
+        }
+
+        [Fact]
+        public void ExceptionHandlerIsChosenByTheExceptionsType()
+        {
+            module.Rename("Ada");
+            driver.Reply(new NameTakenException { name = "NameTaken", message = "taken" });
+            Assert.Equal("taken", Assert.IsType<NameTakenException>(module.Specific).message);
+            Assert.Null(module.General);
+
+            module.Rename("Bob");
+            driver.Reply(new ServerException { message = "down" });
+            Assert.Equal("down", module.General.message);
+        }
+    }
+}
