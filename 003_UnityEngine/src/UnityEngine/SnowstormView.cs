@@ -267,13 +267,12 @@ private void GetRPCMethods( Component component )
 	// Cache hit?
 	Type classType					= component.GetType();
 	CachedRPCMethodSensusInfo cachedSensus;
-	// Cache is static and keyed by type, but each RemoteProcedureInfo holds the component instance
-	// it was built from. A hit therefore reuses the first instance's MethodScope for later objects
-	// of the same type.
+	// Cache is static and keyed by type, so a hit rebinds the cached methods to this component.
 	if( CachedRequestInfosByType.TryGetValue( classType, out cachedSensus ) == true )
 	{
 		// Add the ResponseInfos
-		_responseMethods.Add( cachedSensus.ResponseInfos );
+		_responseMethods.Add( cachedSensus.ResponseInfos.ToDictionary( entry => entry.Key,
+			entry => new RemoteProcedureInfo( component, entry.Value.MethodInfo ) ) );
 	}
 	else
 	{

@@ -6,6 +6,7 @@ using com.garrarel.snowstorm.core;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.rpc.attributes;
 using com.garrarel.snowstorm.rpc.messaging;
+using com.garrarel.snowstorm.rpc.messaging.rpc;
 using com.garrarel.snowstorm.rpc.request;
 using Xunit;
 

@@ -1,6 +1,5 @@
-using System.Reflection;
-
-namespace allalor.common
+// In System.Reflection, which every caller imports (one of them does not import allalor.common).
+namespace System.Reflection
 {
     public static class AssemblyExtensions
     {

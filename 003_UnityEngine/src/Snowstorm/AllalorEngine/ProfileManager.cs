@@ -111,6 +111,7 @@ namespace Snowstorm.AllalorEngine
             m_Persistent = UnityEngine.Application.persistentDataPath;
             // For example, a persistentDataPath of "/data/app" gives "/data/app/User/".
             m_PersistentUser = m_Persistent + "/User/";
+            LoadProfileList();
 
             if (UnityEngine.Application.isWebPlayer)
             {
@@ -243,13 +244,12 @@ namespace Snowstorm.AllalorEngine
         /// </summary>
         private void LoadProfileList()
         {
-            // No separator is added: "/data/app" + "@CurUser" gives "/data/app@CurUser". Each
-            // subdirectory name becomes a profile. Existing entries are not cleared, so repeated
-            // calls add the same names again.
-            if (Directory.Exists(UnityEngine.Application.persistentDataPath + m_RepertoryUser))
+            // Each subdirectory of the user folder the files are written to becomes a profile.
+            // Existing entries are not cleared, so repeated calls add the same names again.
+            if (Directory.Exists(m_PersistentUser))
             {
                 // On liste les fichiers du répertoire de sauvegardes
-                string[] l_Files = Directory.GetDirectories(UnityEngine.Application.persistentDataPath + m_RepertoryUser);
+                string[] l_Files = Directory.GetDirectories(m_PersistentUser);
                 foreach (string l_File in l_Files)
                 {
                     string l_DirectoryName = Path.GetFileName(l_File);

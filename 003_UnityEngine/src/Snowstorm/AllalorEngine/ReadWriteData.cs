@@ -423,15 +423,12 @@ namespace Snowstorm.AllalorEngine
                 + ProfileManager.m_ExtensionCopySave
                 + ProfileManager.Instance.m_ExtensionFile;
 
-            // The backup is refreshed only if one already exists, taking the current file's
-            // contents before the overwrite below. If no backup exists, none is created here. For
+            // The current file's contents become the backup before the overwrite below. For
             // example, "/d/User/Profile.svg" backs up to "/d/User/ProfileCopySave.svg", with the
             // extension always taken from m_ExtensionFile.
-            if (File.Exists(l_PathBackUp))
+            if (File.Exists(a_Path))
             {
-                File.Delete(l_PathBackUp);
-                // Throws if a_Path does not exist, after the old backup has already been deleted.
-                File.Copy(a_Path, l_PathBackUp);
+                File.Copy(a_Path, l_PathBackUp, true);
             }
 
             // On sauvegarde le fichier           

@@ -105,9 +105,9 @@ namespace Snowstorm.AllalorEngine
         /// <param name="a_InfoRegistration">All infos are contained into a class RegisteredDataFile - <see cref="SaveMethodGlobal.RegisteredDataFile"/></param>
         public void Unregister(SaveMethodGlobal.RegisteredDataFile a_InfoRegistration)
         {
-            // The suffix is added here and added again inside Unregister, so the key built is name
-            // + "_Ad_Ad".
-            Unregister(a_InfoRegistration.m_Path, a_InfoRegistration.m_File + m_SuffixeAdvanced, a_InfoRegistration.m_ManagerId, a_InfoRegistration.m_UserFolder);
+            // Register already gave m_File its suffix, so the key is used as it is.
+            UnregisterDic(a_InfoRegistration.m_UserFolder ? m_DicDatasUser : m_DicDatasGlobal,
+                a_InfoRegistration.m_Path + a_InfoRegistration.m_File, a_InfoRegistration.m_ManagerId);
         }
 
         /// <summary>

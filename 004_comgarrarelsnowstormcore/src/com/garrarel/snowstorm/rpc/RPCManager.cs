@@ -9,6 +9,7 @@ using com.garrarel.snowstorm.communication.messaging.exceptions;
 using com.garrarel.snowstorm.communication.task;
 using com.garrarel.snowstorm.rpc.attributes;
 using com.garrarel.snowstorm.rpc.messaging;
+using com.garrarel.snowstorm.rpc.messaging.rpc;
 using com.garrarel.snowstorm.rpc.utils;
 using com.garrarel.snowstorm.rpcs;
 using allalor.common.log;

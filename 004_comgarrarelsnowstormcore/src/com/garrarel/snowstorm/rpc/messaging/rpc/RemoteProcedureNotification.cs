@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using com.garrarel.snowstorm.communication.messaging.amf;
 
-namespace com.garrarel.snowstorm.rpc.messaging
+namespace com.garrarel.snowstorm.rpc.messaging.rpc
 {
 	/// <summary>
 	/// A notification the server pushes under a procedure name, with positional arguments.
