@@ -335,4 +335,22 @@ namespace UnityEngine.Purchasing.Security
             throw new InvalidSignatureException();
         }
     }
+
+    /// <summary>The store key a build would carry in hidden form; the stand-in holds none.</summary>
+    public static class GooglePlayTangle
+    {
+        public static byte[] Data()
+        {
+            return new byte[0];
+        }
+    }
+
+    /// <summary>The store certificate a build would carry in hidden form; the stand-in holds none.</summary>
+    public static class AppleTangle
+    {
+        public static byte[] Data()
+        {
+            return new byte[0];
+        }
+    }
 }
