@@ -4,7 +4,7 @@ using com.garrarel.snowstorm.communication;
 using com.garrarel.snowstorm.communication.channel.tcp;
 using com.garrarel.snowstorm.communication.channel.tcp.config;
 using com.garrarel.snowstorm.toa.module.authentication;
-using AllalorEngine;
+using FrimaEngine;
 using allalor.common.log;
 using allalor.common.patterns;
 using com.garrarel.snowstorm.communication.channel;

@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

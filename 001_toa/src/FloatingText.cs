@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using allalor.common.patterns;
-using AllalorEngine;
+using FrimaEngine;
 
 public class FloatingText : UnityBehaviour
 {

@@ -1,6 +1,6 @@
-using frima.common.utility;
+using allalor.common.utils;
 using FrimaEngine;
-using frima.common.patterns;
+using allalor.common.patterns;
 using UnityEngine;
 
 /// <summary>

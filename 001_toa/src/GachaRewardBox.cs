@@ -1,7 +1,7 @@
 using System;
-using frima.common.utility;
+using allalor.common.utils;
 using FrimaEngine;
-using frima.common.patterns;
+using allalor.common.patterns;
 using toa;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.core.module.versioning;
-using AllalorEngine;
+using FrimaEngine;
 using allalor.common.log;
 using allalor.common.patterns;
 using UnityEngine;

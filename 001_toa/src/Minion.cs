@@ -5,6 +5,7 @@ using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 
 using toa;
+using frima = allalor;
 
 /// <summary>
 /// Mobile troop; in PvP its setup comes from Photon instantiation data, and its state is synced in

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using FrimaEngine;
-using frima.common.patterns;
+using allalor.common.patterns;
 using com.garrarel.snowstorm.core;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.template;

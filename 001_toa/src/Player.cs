@@ -6,6 +6,7 @@ using FrimaEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using frima = allalor;
 
 /// <summary>
 /// Per-side player controller: owns the deck, the graveyard and references to the Hand and

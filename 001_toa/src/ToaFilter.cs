@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 using com.garrarel.snowstorm.template;
-using AllalorEngine;
+using FrimaEngine;
 using toa;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using System;
 using System.Collections.Generic;
 using System.Text;

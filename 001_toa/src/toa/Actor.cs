@@ -6,7 +6,7 @@ using com.garrarel.snowstorm.toa.module.card.component.data;
 
 using allalor.common.patterns;
 
-using AllalorEngine;
+using FrimaEngine;
 
 namespace toa
 {

@@ -1,6 +1,6 @@
 using toa;
 using UnityEngine;
-using AllalorEngine;
+using FrimaEngine;
 
 namespace toa
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using com.garrarel.snowstorm.toa.module.card.component;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using AllalorEngine;
+using FrimaEngine;
 using System.Linq;
 using System;
 

@@ -4,7 +4,7 @@ using System;
 using com.garrarel.snowstorm.toa.module.card.component;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 
-using AllalorEngine;
+using FrimaEngine;
 using allalor.common.patterns;
 using com.garrarel.snowstorm.template;
 using TMPro;

@@ -1,6 +1,6 @@
 using System;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using AllalorEngine;
+using FrimaEngine;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

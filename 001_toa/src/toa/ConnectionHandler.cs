@@ -3,9 +3,9 @@ using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
 
-using frima.common.patterns;
-using frima.common.log;
-using frima.common.typeregistry;
+using allalor.common.patterns;
+using allalor.common.log;
+using allalor.common.typeregistry;
 using FrimaEngine;
 using toa.entity.factory;
 using com.garrarel.snowstorm.core.module;

@@ -3,7 +3,7 @@ using com.garrarel.entitysystem.entity.caching;
 using com.garrarel.entitysystem.prefab;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.template;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using I2.Loc;
 using System;

@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Logger = DeltaDNA.Logger;
 using Product = DeltaDNA.Product;
+using AllalorEngine = FrimaEngine;
 
 namespace toa
 {

@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using TMPro;
 using UnityEngine;
 

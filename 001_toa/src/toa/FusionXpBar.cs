@@ -1,6 +1,6 @@
 using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using frima.common.patterns;
+using allalor.common.patterns;
 using UnityEngine;
 
 namespace toa

@@ -1,5 +1,5 @@
 using com.garrarel.snowstorm.toa.module.pvp.messaging;
-using frima.common.patterns;
+using allalor.common.patterns;
 using com.garrarel.snowstorm.toa.module.gacha;
 using FrimaEngine;
 using System;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using System;
 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using AllalorEngine = FrimaEngine;
 
 namespace toa
 {

@@ -1,4 +1,5 @@
-using AllalorEngine;
+using FrimaEngine;
+using AllalorEngine = FrimaEngine;
 using System;
 using System.Collections.Generic;
 using TMPro;

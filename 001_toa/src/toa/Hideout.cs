@@ -5,6 +5,7 @@ using FrimaEngine;
 
 using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.toa.module.trainer.component.data;
+using frima = allalor;
 
 namespace toa
 {

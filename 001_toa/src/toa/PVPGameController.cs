@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using allalor.common.patterns;
 using allalor.common.time;
 using System.Collections;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using com.garrarel.snowstorm.toa.module.card.component;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 using allalor.common.patterns;
-using AllalorEngine;
+using FrimaEngine;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System;
-using AllalorEngine;
+using FrimaEngine;
 using UnityEngine;
 
 namespace toa

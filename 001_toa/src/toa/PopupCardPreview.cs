@@ -3,7 +3,7 @@ using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.toa.module.card.component;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 using allalor.common.patterns;
-using AllalorEngine;
+using FrimaEngine;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

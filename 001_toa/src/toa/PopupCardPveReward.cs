@@ -1,6 +1,6 @@
 using System.Collections;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using AllalorEngine;
+using FrimaEngine;
 using UnityEngine;
 
 namespace toa

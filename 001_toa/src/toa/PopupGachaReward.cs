@@ -5,7 +5,8 @@ using com.garrarel.snowstorm.toa.module.card.component.data;
 using com.garrarel.snowstorm.toa.module.gacha;
 using com.garrarel.snowstorm.toa.module.gacha.component.data;
 using com.garrarel.snowstorm.toa.module.pvp.messaging;
-using frima.common.patterns;
+using allalor.common.patterns;
+using frima = allalor;
 using FrimaEngine;
 using UnityEngine;
 

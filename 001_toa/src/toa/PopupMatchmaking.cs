@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
-using frima.common.patterns;
-using frima.common.time;
+using allalor.common.patterns;
+using allalor.common.time;
 using FrimaEngine;
 using I2.Loc;
 using com.garrarel.snowstorm.core.module;

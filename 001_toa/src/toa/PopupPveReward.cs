@@ -1,7 +1,8 @@
 namespace toa
 {
     using UnityEngine;
-    using AllalorEngine;
+    using FrimaEngine;
+    using AllalorEngine = FrimaEngine;
     using System.Collections;
     using System.Collections.Generic;
     using com.garrarel.snowstorm.toa.module.card.component.data;

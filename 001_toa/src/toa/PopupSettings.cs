@@ -5,7 +5,7 @@ using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.toa.module.authentication;
 using com.garrarel.snowstorm.toa.module.authentication.component;
 using com.garrarel.snowstorm.toa.module.player;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using FrimaTools;
 using I2.Loc;

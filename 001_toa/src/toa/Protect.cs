@@ -1,5 +1,5 @@
 using com.garrarel.snowstorm.toa.statbuff.component.buff;
-using AllalorEngine;
+using FrimaEngine;
 using UnityEngine;
 
 namespace toa

@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using I2.Loc;
 using System;
 

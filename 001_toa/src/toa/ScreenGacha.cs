@@ -5,7 +5,7 @@ using FrimaEngine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using frima.common.patterns;
+using allalor.common.patterns;
 using com.garrarel.snowstorm.template;
 
 using com.garrarel.snowstorm.toa.module.gacha.component.data;

@@ -5,7 +5,7 @@ using com.garrarel.snowstorm.toa.module.ai.component.data;
 using com.garrarel.snowstorm.toa.module.card.component.data;
 using com.garrarel.snowstorm.toa.module.deck.component.data;
 using com.garrarel.snowstorm.toa.module.trainer.component.data;
-using frima.common.patterns;
+using allalor.common.patterns;
 using UnityEngine;
 
 namespace toa

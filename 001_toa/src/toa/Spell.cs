@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using AllalorEngine;
+using FrimaEngine;
 using I2.Loc;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
-using AllalorEngine;
+using FrimaEngine;
+using AllalorEngine = FrimaEngine;
 using I2.Loc;
 using System.Collections.Generic;
 using TMPro;

@@ -1,4 +1,4 @@
-using AllalorEngine;
+using FrimaEngine;
 using InAppPurchase;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;

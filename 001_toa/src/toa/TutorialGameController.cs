@@ -1,5 +1,5 @@
 using allalor.common.patterns;
-using AllalorEngine;
+using FrimaEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;

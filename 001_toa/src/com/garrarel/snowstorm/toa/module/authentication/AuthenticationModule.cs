@@ -11,7 +11,7 @@ using com.garrarel.snowstorm.toa.module.authentication.component;
 using com.garrarel.snowstorm.toa.module.authentication.exception;
 using com.garrarel.snowstorm.toa.module.authentication.messaging;
 using com.garrarel.snowstorm.toa.module.player;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using UnityEngine;
 using GooglePlayGames;

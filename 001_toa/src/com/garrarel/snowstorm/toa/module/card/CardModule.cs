@@ -6,7 +6,7 @@ using com.garrarel.entitysystem.entity.messaging;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.prefab;
 using System;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using toa;
 

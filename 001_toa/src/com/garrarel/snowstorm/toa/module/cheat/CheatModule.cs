@@ -3,7 +3,7 @@ using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.rpc.attributes;
 using com.garrarel.snowstorm.rpc.request;
 using FrimaEngine;
-using frima.common.patterns;
+using allalor.common.patterns;
 using com.garrarel.entitysystem.prefab;
 using System.Collections.Generic;
 

@@ -7,7 +7,7 @@ using com.garrarel.snowstorm.rpc.request;
 using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.toa.module.energy.component.collection;
 using com.garrarel.snowstorm.toa.module.player.component;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using System;
 using toa;

@@ -8,7 +8,7 @@ using com.garrarel.snowstorm.toa.module.inventory;
 using com.garrarel.snowstorm.toa.module.player;
 using com.garrarel.snowstorm.toa.module.pvp.messaging;
 using com.garrarel.snowstorm.toa.module.trainer;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using System;
 using toa;

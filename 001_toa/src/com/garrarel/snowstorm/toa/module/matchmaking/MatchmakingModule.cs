@@ -7,7 +7,7 @@ using com.garrarel.snowstorm.toa.module.deck.component.data;
 using com.garrarel.snowstorm.toa.module.matchmaking.messaging;
 using com.garrarel.snowstorm.toa.module.pvp.component.data;
 using com.garrarel.snowstorm.toa.module.trainer.component.data;
-using frima.common.patterns;
+using allalor.common.patterns;
 using FrimaEngine;
 using System;
 using System.Runtime.CompilerServices;

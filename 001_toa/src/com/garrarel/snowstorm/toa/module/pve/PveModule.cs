@@ -2,7 +2,7 @@ namespace com.garrarel.snowstorm.toa.module.pve {
 	using System;
 	using FrimaEngine;
 	using com.garrarel.snowstorm.rpc;
-	using frima.common.patterns;
+	using allalor.common.patterns;
 	using com.garrarel.snowstorm.core.module;
 	using com.garrarel.snowstorm.rpc.request;
 	using com.garrarel.snowstorm.rpc.attributes;

@@ -2,7 +2,7 @@ using System;
 
 namespace com.garrarel.snowstorm.toa.module.pvp {
 	using FrimaEngine;
-	using frima.common.patterns;
+	using allalor.common.patterns;
 	using com.garrarel.snowstorm.core.module;
 	using com.garrarel.snowstorm.rpc.attributes;
 	using com.garrarel.snowstorm.rpc.request;

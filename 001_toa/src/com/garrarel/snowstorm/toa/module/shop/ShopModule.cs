@@ -8,7 +8,7 @@ namespace com.garrarel.snowstorm.toa.module.shop {
 	using com.garrarel.snowstorm.rpc.attributes;
 	using com.garrarel.snowstorm.rpc.request;
 	using com.garrarel.snowstorm.toa.module.pvp.messaging;
-	using frima.common.patterns;
+	using allalor.common.patterns;
 
 	/// <summary>
 	/// Shop module.

@@ -1,6 +1,6 @@
 using allalor.common.log;
 using allalor.common.patterns;
-using AllalorEngine;
+using FrimaEngine;
 
 namespace com.garrarel.snowstorm.toa.module.authentication.exception
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using com.garrarel.entitysystem.attribute;
 using com.garrarel.snowstorm.toa.module.card.component.data;
-using frima.common.patterns;
+using allalor.common.patterns;
 using com.garrarel.snowstorm.template;
 using com.garrarel.entitysystem.entity;
 

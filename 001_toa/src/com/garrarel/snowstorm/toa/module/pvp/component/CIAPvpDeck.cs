@@ -1,7 +1,7 @@
 namespace com.garrarel.snowstorm.toa.module.pvp.component {
 	using System.Collections.Generic;
 	using UnityEngine;
-	using frima.common.patterns;
+	using allalor.common.patterns;
 	using com.garrarel.entitysystem.attribute;
 	using com.garrarel.snowstorm.template;
 	using com.garrarel.snowstorm.toa.module.pvp.component.data;
