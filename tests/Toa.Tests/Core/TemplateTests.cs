@@ -41,6 +41,7 @@ namespace Toa.Tests.Core
         }
     }
 
+    [Collection("MainDriver")]
     public class TemplateTests
     {
         [Fact]

@@ -1,0 +1,77 @@
+// Stand-in for the game's server: its settings (ports, data folder, routing answers).
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
+
+namespace ToaServer
+{
+    /// <summary>
+    /// Settings of the server stand-in. Ports of 0 pick a free port. Read from environment variables
+    /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE)
+    /// and command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated, --maintenance).
+    /// </summary>
+    public class ServerSettings
+    {
+        public int HttpPort = 8080;
+        public int TcpPort = 9000;
+        /// <summary>Folder holding settings.json and cdn/.</summary>
+        public string DataPath = Path.Combine(AppContext.BaseDirectory, "Data");
+        /// <summary>Host name the routing answer sends the client to.</summary>
+        public string GameServerHost = "localhost";
+        public bool IsOutdated;
+        public bool IsOnMaintenance;
+        /// <summary>When set, the HTTP port speaks https with this certificate (it must hold its private key).</summary>
+        public X509Certificate2 Certificate;
+        /// <summary>Writes one line per connection and request to the console.</summary>
+        public bool Verbose;
+
+        /// <summary>Reads the environment, then lets the arguments override it.</summary>
+        public static ServerSettings FromEnvironment(string[] args)
+        {
+            var settings = new ServerSettings();
+            settings.HttpPort = IntSetting("TOA_SERVER_HTTP_PORT", settings.HttpPort);
+            settings.TcpPort = IntSetting("TOA_SERVER_TCP_PORT", settings.TcpPort);
+            settings.DataPath = Environment.GetEnvironmentVariable("TOA_SERVER_DATA") ?? settings.DataPath;
+            settings.IsOutdated = Environment.GetEnvironmentVariable("TOA_SERVER_OUTDATED") == "true";
+            settings.IsOnMaintenance = Environment.GetEnvironmentVariable("TOA_SERVER_MAINTENANCE") == "true";
+            for (int i = 0; args != null && i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--http-port": settings.HttpPort = int.Parse(args[++i]); break;
+                    case "--tcp-port": settings.TcpPort = int.Parse(args[++i]); break;
+                    case "--data": settings.DataPath = args[++i]; break;
+                    case "--outdated": settings.IsOutdated = true; break;
+                    case "--maintenance": settings.IsOnMaintenance = true; break;
+                    default: throw new ArgumentException("Unknown argument '" + args[i] + "'.");
+                }
+            }
+            return settings;
+        }
+
+        private static int IntSetting(string name, int fallback)
+        {
+            var value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? fallback : int.Parse(value);
+        }
+    }
+
+    /// <summary>The data folder's settings.json: which census version the server announces.</summary>
+    public class DataSettings
+    {
+        public int Version { get; set; } = 1;
+        public string CensusName { get; set; } = "census.json";
+
+        public static DataSettings Load(string dataPath)
+        {
+            var file = Path.Combine(dataPath, "settings.json");
+            if (!File.Exists(file))
+            {
+                return new DataSettings();
+            }
+            var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+            return JsonSerializer.Deserialize<DataSettings>(File.ReadAllText(file), options);
+        }
+    }
+}
