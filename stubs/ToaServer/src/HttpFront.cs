@@ -11,7 +11,7 @@ namespace ToaServer
 {
     /// <summary>
     /// A small HTTP/1.1 server, one request per connection (Connection: close). Each connection is a plain
-    /// stream, wrapped in an SslStream when the settings carry a certificate, so the same code serves http or https.
+    /// stream, wrapped in an SslStream when the server has a certificate, so the same code serves http or https.
     /// </summary>
     internal class HttpFront : Listener
     {
@@ -26,10 +26,10 @@ namespace ToaServer
                 try
                 {
                     Stream stream = client.GetStream();
-                    if (Server.Settings.Certificate != null)
+                    if (Server.Certificate != null)
                     {
                         var ssl = new SslStream(stream);
-                        ssl.AuthenticateAsServer(Server.Settings.Certificate);
+                        ssl.AuthenticateAsServer(Server.Certificate);
                         stream = ssl;
                     }
                     using (stream)

@@ -22,7 +22,11 @@ namespace ToaServer
             using (var server = new Server(settings))
             {
                 server.Start();
-                Console.WriteLine("ToaServer: http port {0}, tcp port {1}. Ctrl+C stops.", server.HttpPort, server.TcpPort);
+                Console.WriteLine("ToaServer: {0} port {1}, tcp port {2}. Ctrl+C stops.", server.HttpScheme, server.HttpPort, server.TcpPort);
+                if (server.CertificatePath != null)
+                {
+                    Console.WriteLine("ToaServer: certificate '{0}'.", server.CertificatePath);
+                }
                 stopped.Wait();
             }
             return 0;

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using com.garrarel.snowstorm.communication;
 using com.garrarel.snowstorm.communication.messaging.exceptions;
 using com.garrarel.snowstorm.core;
@@ -49,6 +51,18 @@ namespace ToaServer
         /// <summary>The data folder's settings.json, read by Start.</summary>
         public DataSettings Data { get; private set; }
 
+        /// <summary>The certificate https is served with (set by Start); null for plain http.</summary>
+        public X509Certificate2 Certificate { get; private set; }
+
+        /// <summary>The PEM of the served certificate, for clients to trust (set by Start); null when none was written.</summary>
+        public string CertificatePath { get; private set; }
+
+        /// <summary>"https" or "http", as the HTTP port speaks it.</summary>
+        public string HttpScheme
+        {
+            get { return Certificate != null ? "https" : "http"; }
+        }
+
         public int HttpPort
         {
             get { return http.Port; }
@@ -62,7 +76,7 @@ namespace ToaServer
         /// <summary>Base address of the CDN files, as GetVersion announces it.</summary>
         public string CdnPath
         {
-            get { return string.Format("http{0}://{1}:{2}/cdn", Settings.Certificate != null ? "s" : "", Settings.GameServerHost, HttpPort); }
+            get { return string.Format("{0}://{1}:{2}/cdn", HttpScheme, Settings.GameServerHost, HttpPort); }
         }
 
         public ICollection<Session> Sessions
@@ -75,9 +89,37 @@ namespace ToaServer
             CommunicationAssembly.Initialize();
             CoreAssembly.Initialize();
             Data = DataSettings.Load(Settings.DataPath);
+            SetUpCertificate();
             tcp.Start(Settings.TcpPort);
             http.Start(Settings.HttpPort);
-            Log("Listening: http{0}://127.0.0.1:{1}, tcp 127.0.0.1:{2}, data '{3}'", Settings.Certificate != null ? "s" : "", HttpPort, TcpPort, Settings.DataPath);
+            Log("Listening: {0}://127.0.0.1:{1}, tcp 127.0.0.1:{2}, data '{3}'", HttpScheme, HttpPort, TcpPort, Settings.DataPath);
+            if (CertificatePath != null)
+            {
+                Log("Certificate: '{0}' (trust it with TOA_TRUSTED_CERT or SSL_CERT_FILE)", CertificatePath);
+            }
+        }
+
+        /// <summary>No certificate for plain http; else the given one, or the reused or made one for localhost.</summary>
+        private void SetUpCertificate()
+        {
+            if (Settings.PlainHttp)
+            {
+                return;
+            }
+            if (Settings.Certificate != null)
+            {
+                Certificate = Settings.Certificate;
+                if (Settings.CertificatePath != null)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(Settings.CertificatePath)));
+                    File.WriteAllText(Settings.CertificatePath, Certificate.ExportCertificatePem() + "\n");
+                    CertificatePath = Settings.CertificatePath;
+                }
+                return;
+            }
+            var path = Settings.CertificatePath ?? Path.Combine(Settings.DataPath, "localhost.pem");
+            Certificate = LocalCertificate.LoadOrCreate(ref path);
+            CertificatePath = path;
         }
 
         public void Stop()

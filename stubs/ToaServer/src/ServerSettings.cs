@@ -8,8 +8,9 @@ namespace ToaServer
 {
     /// <summary>
     /// Settings of the server stand-in. Ports of 0 pick a free port. Read from environment variables
-    /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE)
-    /// and command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated, --maintenance).
+    /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE,
+    /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH) and command-line arguments (--http-port N, --tcp-port N,
+    /// --data PATH, --outdated, --maintenance, --http, --cert-path PATH).
     /// </summary>
     public class ServerSettings
     {
@@ -21,8 +22,19 @@ namespace ToaServer
         public string GameServerHost = "localhost";
         public bool IsOutdated;
         public bool IsOnMaintenance;
-        /// <summary>When set, the HTTP port speaks https with this certificate (it must hold its private key).</summary>
+        /// <summary>
+        /// The certificate the HTTP port serves https with (it must hold its private key). When null and not
+        /// <see cref="PlainHttp" />, Start reuses or makes a self-signed one for localhost (see LocalCertificate).
+        /// </summary>
         public X509Certificate2 Certificate;
+        /// <summary>Serve plain http instead of https (no certificate).</summary>
+        public bool PlainHttp;
+        /// <summary>
+        /// Where the served certificate's public PEM is written (its made key beside it, `.key`); null means
+        /// `&lt;DataPath&gt;/localhost.pem` (a temp folder when that is read-only). A given Certificate is only
+        /// written when this is set.
+        /// </summary>
+        public string CertificatePath;
         /// <summary>Writes one line per connection and request to the console.</summary>
         public bool Verbose;
 
@@ -35,6 +47,8 @@ namespace ToaServer
             settings.DataPath = Environment.GetEnvironmentVariable("TOA_SERVER_DATA") ?? settings.DataPath;
             settings.IsOutdated = Environment.GetEnvironmentVariable("TOA_SERVER_OUTDATED") == "true";
             settings.IsOnMaintenance = Environment.GetEnvironmentVariable("TOA_SERVER_MAINTENANCE") == "true";
+            settings.PlainHttp = Environment.GetEnvironmentVariable("TOA_SERVER_PLAIN_HTTP") == "true";
+            settings.CertificatePath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_CERT_PATH"));
             for (int i = 0; args != null && i < args.Length; i++)
             {
                 switch (args[i])
@@ -44,10 +58,17 @@ namespace ToaServer
                     case "--data": settings.DataPath = args[++i]; break;
                     case "--outdated": settings.IsOutdated = true; break;
                     case "--maintenance": settings.IsOnMaintenance = true; break;
+                    case "--http": settings.PlainHttp = true; break;
+                    case "--cert-path": settings.CertificatePath = args[++i]; break;
                     default: throw new ArgumentException("Unknown argument '" + args[i] + "'.");
                 }
             }
             return settings;
+        }
+
+        private static string NullIfEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : value;
         }
 
         private static int IntSetting(string name, int fallback)

@@ -1,9 +1,13 @@
 // Stand-in for Unity's UnityEngine API (not Unity's code): WWW over HttpClient (certificate validation stays on).
+// TOA_TRUSTED_CERT / WWW.TrustedCertificatePath add a trusted root for https (e.g. the server stand-in's certificate).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -80,7 +84,9 @@ namespace UnityEngine
     /// </summary>
     public class WWW : IDisposable
     {
-        private static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(100) };
+        private static readonly object s_ClientLock = new object();
+        private static string s_TrustedCertificatePath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_TRUSTED_CERT"));
+        private static HttpClient s_Client;
 
         private readonly Task m_Task;
         private volatile bool m_Done;
@@ -144,6 +150,99 @@ namespace UnityEngine
 
         public Dictionary<string, string> responseHeaders => m_Done ? m_Headers : new Dictionary<string, string>();
 
+        /// <summary>
+        /// PEM file of certificate(s) trusted as extra roots for https (e.g. the server stand-in's own), default env
+        /// TOA_TRUSTED_CERT; null leaves the default validation alone. Validation stays on either way: the chain
+        /// must end at a system root or at one of these, and the host name must match. Applies to requests made
+        /// after it is set.
+        /// </summary>
+        public static string TrustedCertificatePath
+        {
+            get
+            {
+                lock (s_ClientLock)
+                {
+                    return s_TrustedCertificatePath;
+                }
+            }
+            set
+            {
+                lock (s_ClientLock)
+                {
+                    value = NullIfEmpty(value);
+                    if (value != s_TrustedCertificatePath)
+                    {
+                        s_TrustedCertificatePath = value;
+                        s_Client = null;
+                    }
+                }
+            }
+        }
+
+        /// <summary>The shared client for the current trust setting (made on first use; a bad PEM throws).</summary>
+        private static HttpClient Client
+        {
+            get
+            {
+                lock (s_ClientLock)
+                {
+                    if (s_Client == null)
+                    {
+                        var handler = new HttpClientHandler();
+                        if (s_TrustedCertificatePath != null)
+                        {
+                            var roots = new X509Certificate2Collection();
+                            roots.ImportFromPemFile(s_TrustedCertificatePath);
+                            if (roots.Count == 0)
+                            {
+                                throw new CryptographicException("No certificate in '" + s_TrustedCertificatePath + "'.");
+                            }
+                            handler.ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => IsTrusted(certificate, chain, errors, roots);
+                        }
+                        s_Client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(100) };
+                    }
+                    return s_Client;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when the default validation passed, or when its only failure is the chain and the chain builds to one
+        /// of <paramref name="roots" /> (server auth usage, no revocation check as HttpClient's default). A name
+        /// mismatch or a missing certificate always fails.
+        /// </summary>
+        private static bool IsTrusted(X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors, X509Certificate2Collection roots)
+        {
+            if (errors == SslPolicyErrors.None)
+            {
+                return true;
+            }
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || certificate == null)
+            {
+                return false;
+            }
+            using (var custom = new X509Chain())
+            {
+                custom.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                custom.ChainPolicy.CustomTrustStore.AddRange(roots);
+                custom.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                custom.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.1"));
+                if (chain != null)
+                {
+                    foreach (var element in chain.ChainElements)
+                    {
+                        custom.ChainPolicy.ExtraStore.Add(element.Certificate);
+                    }
+                }
+                return custom.Build(certificate);
+            }
+        }
+
+        private static string NullIfEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : value;
+        }
+
         /// <summary>Blocks until the request has ended (host/test convenience).</summary>
         public bool WaitUntilDone(TimeSpan timeout)
         {
@@ -154,7 +253,7 @@ namespace UnityEngine
         {
             try
             {
-                using (HttpResponseMessage response = await s_Client.SendAsync(request).ConfigureAwait(false))
+                using (HttpResponseMessage response = await Client.SendAsync(request).ConfigureAwait(false))
                 {
                     var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var h in response.Headers.Concat(response.Content.Headers))

@@ -61,7 +61,7 @@ namespace Toa.Tests.Server
         [Fact]
         public void ClientHandshakesConnectsKeepsHeartbeatAndLoadsCensusThroughGetVersion()
         {
-            using var server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0 });
+            using var server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, PlainHttp = true });
             server.Start();
             var driver = new UpdateLoopCommunicationDriver(new UpdateLoopDriverConfiguration.Builder { MaximumUpdateLoopTime = TimeSpan.FromMilliseconds(50) }.Build());
             var channel = new TcpChannel(driver, new Application("toa", "0.1"), new AMFCodec(),
