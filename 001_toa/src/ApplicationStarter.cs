@@ -30,7 +30,7 @@ public class ApplicationStarter : UnityBehaviour {
 		MonoSingleton<TutorialManager>.Instance.SceneSelection();
 
 		// The finishLoading step is sent only while the tutorial has not started.
-		if (MonoSingleton<TutorialManager>.Instance.Step == ETutorialStep.NotStarted) 
+		if (MonoSingleton<TutorialManager>.Instance.Step == TutorialManager.ETutorialStep.STEP_FACTION_SELECTION) 
 		{
 			MonoSingleton<DeltaDNAManager>.Instance.SendFTUECompletedStep(EAnalyticTutorialStep.finishLoading, "None");
 		}

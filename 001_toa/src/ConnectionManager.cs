@@ -276,13 +276,13 @@ public class ConnectionManager : MonoSingleton<ConnectionManager>
 
         switch(dropCause)
         {
-            case EConnectionDropCause.IdleTimeout:
+            case EConnectionDropCause.Idle:
                 SetState(ConnectionStates.NoOp);
                 break;
-            case EConnectionDropCause.ConnectionLost:
+            case EConnectionDropCause.DuplicateAuthentication:
                 SetState(ConnectionStates.NoOp);
                 break;
-            case EConnectionDropCause.Closed:
+            case EConnectionDropCause.Close:
                 SetState(ConnectionStates.NoOp);
                 break;
             case EConnectionDropCause.SessionExpired:

@@ -1,5 +1,6 @@
 using FrimaEngine;
 using UnityEngine;
+using toa;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -128,7 +128,7 @@ public class EssenceTank : MonoBehaviour
 
         // mCurrentLevel < Count means a template exists at index mCurrentLevel, which is the next
         // level.
-        return MonoSingleton<toa.TutorialManager>.Instance.Step >= toa.TutorialManager.ETutorialStep.STEP_STAGE_2_01
+        return MonoSingleton<toa.TutorialManager>.Instance.Step >= toa.TutorialManager.ETutorialStep.STEP_STAGE_02_REPLACE
                && mCurrentLevel < mEssenceData.Count && mEssence >= mUpgradeCost;
   	}
 	

@@ -239,7 +239,7 @@ public class GachaRewardBox : UnityBehaviour
 	public void SetFeature(string aFeatureName)
 	{
 		mCurrentFeature = aFeatureName;
-		mAnimation.SetFeatures(aFeatureName);
+		mAnimation.SetFeatures(new string[] { aFeatureName });
 	}
 
 	public void SetColor(Color aColor)

@@ -11,16 +11,16 @@ public class Hand : MonoBehaviour
     public event HandEventDelegate OnStartingHandDone;
 
     [SerializeField]
-    [Header("Interpolation information when drawing cards")]
+    [UnityEngine.Header("Interpolation information when drawing cards")]
     private DrawInfo m_DrawInfo;
 
-    [Header("Hand Settings")]
+    [UnityEngine.Header("Hand Settings")]
     [SerializeField]
     private HandInfo m_HandInfo;
 
     private int m_StartingHandExitDone;
 
-    [Header("Interpolation information for the starting hand")]
+    [UnityEngine.Header("Interpolation information for the starting hand")]
     [SerializeField]
     private StartingHandInfo m_StartingHandInfo;
 
@@ -730,31 +730,31 @@ public class Hand : MonoBehaviour
     [System.Serializable]
     public struct HandInfo
     {
-        [Header("Card angle's anchor point")]
+        [UnityEngine.Header("Card angle's anchor point")]
         public float m_AngleOffset;
 
-        [Header("Enable the debug drawing")]
+        [UnityEngine.Header("Enable the debug drawing")]
         public bool m_Debug;
 
-        [Header("Duration to replace the hand")]
+        [UnityEngine.Header("Duration to replace the hand")]
         [Range(0f, 10f)]
         public float m_HandDuration;
 
-        [Header("Position to create the curve's control point")]
+        [UnityEngine.Header("Position to create the curve's control point")]
         public float m_HandHeight;
 
-        [Header("Hand's width to create the curve")]
+        [UnityEngine.Header("Hand's width to create the curve")]
         public float m_HandWidth;
 
-        [Header("Placement interval on the curve when hand is full")]
+        [UnityEngine.Header("Placement interval on the curve when hand is full")]
         [Range(0f, 1f)]
         public float m_Interval;
 
-        [Header("Starting hand spacing")]
+        [UnityEngine.Header("Starting hand spacing")]
         [Range(0f, 100f)]
         public float m_MulliganOffset;
 
-        [Header("Duration to remove a card from hand")]
+        [UnityEngine.Header("Duration to remove a card from hand")]
         [Range(0f, 10f)]
         public float m_RemoveDuration;
 
@@ -767,7 +767,7 @@ public class Hand : MonoBehaviour
     {
         public Vector3 m_EndingScale;
 
-        [Header("Interpolation from Starting hand to player's hand")]
+        [UnityEngine.Header("Interpolation from Starting hand to player's hand")]
         [Range(0f, 10f)]
         public float m_ExitDuration;
 
@@ -775,14 +775,14 @@ public class Hand : MonoBehaviour
 
         public EInterpolation m_FirstHandYEasing;
 
-        [Header("Pause time before we move the cards to the player's hand")]
+        [UnityEngine.Header("Pause time before we move the cards to the player's hand")]
         [Range(0f, 10f)]
         public float m_ReplacementPause;
 
-        [Header("Interpolation when the starting hand enters")]
+        [UnityEngine.Header("Interpolation when the starting hand enters")]
         public InterpolationInfo m_StartingHandEnter;
 
-        [Header("Interval between the card entrance")]
+        [UnityEngine.Header("Interval between the card entrance")]
         [Range(0f, 10f)]
         public float m_StartingHandInterval;
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using FrimaEngine;
+using toa;
 
 /// <summary>
 /// Plays a screen's show animation on start and its hide animation on request, then hides the

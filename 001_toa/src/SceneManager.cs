@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using FrimaEngine;
+using toa;
 using toa.module.screen;
 using UnityEngine;
 using UnityEngine.UI;

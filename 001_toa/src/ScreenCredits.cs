@@ -2,6 +2,7 @@ using System.Collections;
 using System.IO;
 using FrimaEngine;
 using SimpleJSON;
+using toa;
 using UnityEngine;
 using UnityEngine.UI;
 

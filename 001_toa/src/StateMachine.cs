@@ -16,10 +16,9 @@ public class StateMachine
     }
 
     /// <summary>
-    /// A stack, so queued commands run last-in first-out: a Push then a Pop called in one frame
-    /// runs the Pop first.
+    /// A queue, so commands run in the order they were requested.
     /// </summary>
-    Stack<CommandStruct> m_CommandQueue;        // Stack of command to execute
+    Queue<CommandStruct> m_CommandQueue;        // Queue of command to execute
     List<int> mCurrentStates;                   // Stack of current canvas states
     /// <summary>
     /// Set only by ChangeState and Override; push and pop leave it unchanged.
@@ -29,7 +28,7 @@ public class StateMachine
 
     public StateMachine()
     {
-        m_CommandQueue = new Stack<CommandStruct>();
+        m_CommandQueue = new Queue<CommandStruct>();
         m_StateMap = new Dictionary<int, StateObject>();
         mCurrentStates = new List<int>();
     }
@@ -112,7 +111,7 @@ public class StateMachine
             CommandStruct cmd = new CommandStruct();
             cmd.StateCommand = EStateCommand.ChangeState;
             cmd.StateId = Convert.ToInt32(aState);
-            m_CommandQueue.Push(cmd);
+            m_CommandQueue.Enqueue(cmd);
         }
     }
 
@@ -128,7 +127,7 @@ public class StateMachine
             CommandStruct cmd = new CommandStruct();
             cmd.StateCommand = EStateCommand.Override;
             cmd.StateId = Convert.ToInt32(aState);
-            m_CommandQueue.Push(cmd);
+            m_CommandQueue.Enqueue(cmd);
         }
     }
 
@@ -143,7 +142,7 @@ public class StateMachine
             CommandStruct cmd = new CommandStruct();
             cmd.StateCommand = EStateCommand.PushState;
             cmd.StateId = Convert.ToInt32(aState);
-            m_CommandQueue.Push(cmd);
+            m_CommandQueue.Enqueue(cmd);
         }
     }
 
@@ -156,7 +155,7 @@ public class StateMachine
         CommandStruct cmd = new CommandStruct();
         cmd.StateCommand = EStateCommand.PopState;
         cmd.StateId = 0;
-        m_CommandQueue.Push(cmd);
+        m_CommandQueue.Enqueue(cmd);
     }
 
     /// <summary>
@@ -171,7 +170,7 @@ public class StateMachine
         // The same command is pushed aCount times; zero or a negative count queues nothing.
         for(int i = 0; i < aCount; ++i)
         {
-            m_CommandQueue.Push(cmd);
+            m_CommandQueue.Enqueue(cmd);
         }
     }
 
@@ -184,7 +183,7 @@ public class StateMachine
         CommandStruct cmd = new CommandStruct();
         cmd.StateCommand = EStateCommand.PopAllState;
         cmd.StateId = 0;
-        m_CommandQueue.Push(cmd);
+        m_CommandQueue.Enqueue(cmd);
     }
 
     /// <summary>
@@ -214,7 +213,7 @@ public class StateMachine
         // Callbacks may queue more commands while this loop runs; those run in the same pass.
         while (m_CommandQueue.Count > 0)
         {
-            CommandStruct cmd = m_CommandQueue.Pop();
+            CommandStruct cmd = m_CommandQueue.Dequeue();
             switch (cmd.StateCommand)
             {
                 case EStateCommand.PushState:

@@ -276,9 +276,8 @@ public class VersionInfo1 : IVersionInfo
         int lHour = aReader.ReadInt32();
         int lMinute = aReader.ReadInt32();
         int lSecond = aReader.ReadInt32();
-        // Read pulls one character, not an Int32, while Save writes four bytes for this int; keep
-        // the field order identical to Save.
-        m_LastCombatPoolPlayed = aReader.Read();
+        // Keep the field order identical to Save.
+        m_LastCombatPoolPlayed = aReader.ReadInt32();
         m_PlayerName = aReader.ReadString();
         m_SocialId = aReader.ReadString();
         // The date is rebuilt from its parts, dropping milliseconds; 1/1/1 is the default meaning

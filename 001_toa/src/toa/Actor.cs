@@ -221,7 +221,7 @@ namespace toa
 			{
 				Tag.AddTag(Tags.Sky);
 			}
-			else if (Info.role == EActorRole.TOWER_DEFENSE)
+			else if (Info.role == (int)EActorRole.HIDEOUT)
 			{
 				//Nothing...For target priority they don't need a tag..
 			}
@@ -294,9 +294,9 @@ namespace toa
 			float tSelfPosX = transform.position.x;
 			float tActorPosX = aActor.GetPosition(ECoordSpace.Global).x;
 
-			// Flipped units and TOWER_DEFENSE units face toward negative x, so "in front" means a
-			// lower x. Equal x is never in front.
-			if (UMCAnimation.Flip || Info.role == EActorRole.TOWER_DEFENSE)
+			// Flipped units and hideouts face toward negative x, so "in front" means a lower x.
+			// Equal x is never in front.
+			if (UMCAnimation.Flip || Info.role == (int)EActorRole.HIDEOUT)
 			{
 				if (tSelfPosX > tActorPosX)
 				{
@@ -586,10 +586,8 @@ namespace toa
 
 		private void OnAfterDeath()
 		{
-			// Losing any tower kind counts as the player's death.
-			if (Info.role == EActorRole.DEFENSE_TOWER ||
-				Info.role == EActorRole.OFFENSE_TOWER ||
-				Info.role == EActorRole.TOWER_DEFENSE)
+			// Losing the hideout (the tower) counts as the player's death.
+			if (Info.role == (int)EActorRole.HIDEOUT)
 			{
 				MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnPlayerDeath);
 			}

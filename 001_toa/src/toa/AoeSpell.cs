@@ -76,7 +76,7 @@ namespace toa {
         Actor tActor = aOther.gameObject.GetComponent<Actor>();
         if (tActor != null && tActor.PlayerSide == mTargetSide) {
           //Avoid applying spells aoe effects to Hideout
-          int tActorHideoutRole = (int)EActorRole.Hideout;
+          int tActorHideoutRole = (int)EActorRole.HIDEOUT;
           // Hideouts are skipped unless mCanTargetHideout is set.
           if(tActor.Info.role != tActorHideoutRole || (tActor.Info.role == tActorHideoutRole && mCanTargetHideout)){
             mActorInArea.Add(tActor);

@@ -77,7 +77,7 @@ namespace toa
 				}
 				break;
 
-				case EStatType.PERCENTAGE:
+				case EStatType.Percent:
 				{
 					if(aIsApply)
 					{

@@ -191,7 +191,7 @@ namespace toa
 			{
 				m_UpgradeCardTutorialParenting.EnableTutorial();
 				MonoSingleton<SceneManager>.Instance.ShowScreenWithInfo(EScreen.POPUP_TutorialBattle, ETutorialBubble.UPGRADE_SELECT_CARD);
-				MonoSingleton<TutorialManager>.Instance.PlayTapFinger(m_UpgradeCardTutorialParenting.GetDisplayedElement(0), Vector3.one, Vector3.zero);
+				MonoSingleton<TutorialManager>.Instance.PlayTapFinger(m_UpgradeCardTutorialParenting.GetDisplayedElement(0), Vector3.one, Vector3.zero, 0f);
 			}
 		}
 
@@ -293,7 +293,7 @@ namespace toa
 						// The listener receives a fresh copy rather than the dragged item, which
 						// is then destroyed; the copy is what the table tracks.
 						CardItem lNewCard = CardItem.Create();
-						lNewCard.SetCard(aCard.Card, locked: false, isNew: true);
+						lNewCard.SetCard(aCard.Card, true);
 						mLookoutTable.Add(lNewCard, m_Listeners[lIndex]);
 						m_Listeners[lIndex].TakeCard(lNewCard);
 						EnableCardDragging(lNewCard);
@@ -393,7 +393,7 @@ namespace toa
 					// The stack drives this item through OnDragStack, so the item's own drag
 					// handling stays off.
 					mDraggedItem.Draggable = false;
-					mDraggedItem.SetCard(lCard, locked: false, isNew: true);
+					mDraggedItem.SetCard(lCard, true);
 					mDraggedItem.SetMode(ECardMode.Card);
 					mDraggedItem.transform.SetParent(m_CanvasTransform);
 					mDraggedItem.transform.localScale = Vector3.one;

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using ValsaLin.Games.Toa;
+using FrimaEngine;
 
 namespace toa
 {
@@ -358,7 +359,7 @@ namespace toa
             for (int i = 0; i < tCardList.Count; i++)
             {
                 CardItem tCardItem = CardItem.Create();
-                tCardItem.SetCard(tCardList[i]);
+                tCardItem.SetCard(tCardList[i], false);
                 tCardItem.SetMode(ECardMode.Thumb);
                 tCardItem.Draggable = true;
                 if (mDeckPrefabSize == Vector2.zero)

@@ -562,10 +562,10 @@ namespace toa
         {
             MonoSingleton<AudioManager>.Instance.PlaySound( ESfx.SFX_ButtonPressed.ToString() );
 
-            // Any result other than OKAY leaves the deck in place.
+            // Red_Confirm answers Yes on confirm; any other result leaves the deck in place.
             switch( aResult )
             {
-                case EDialogResult.OKAY:
+                case EDialogResult.Yes:
                     DeleteDeck();
                 break;
             }

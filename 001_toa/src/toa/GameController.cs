@@ -534,7 +534,7 @@ namespace toa
 
         private System.Collections.IEnumerator WaitForBattleHud()
         {
-            while (MonoSingleton<SceneManager>.Instance.IsScreenLoaded(EScreen.SCREEN_BattleHud))
+            while (!MonoSingleton<SceneManager>.Instance.IsScreenLoaded(EScreen.SCREEN_BattleHud))
             {
                 yield return null;
             }

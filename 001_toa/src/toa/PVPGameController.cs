@@ -51,12 +51,12 @@ namespace toa
 
         private bool mOppponentDeckLoaded						= false;
         private GameObject mPlayerObjectVersusAI				= null;
-        private MatchmakingModule.MatchInfo mMatchInfo			= null;
+        private MatchmakingModule.MatchInfo mMatchInfo;
         private System.Action mRewardCallback					= null;
         /// <summary>
         /// State entered when the matchmaking popup calls back, stored by InternalDeckSelected.
         /// </summary>
-        private EGameState mNextState                           = EGameState.PreLoading;
+        private EGameState mNextState                           = EGameState.Loading;
 		
 		// == MonoBehaviour METHODS ==
 		public override void Awake()
@@ -381,7 +381,7 @@ namespace toa
 
 				// The battleground is oriented from the side just chosen, so this step must follow
 				// the side choice.
-				MonoSingleton<Battleground>.Instance.LoadBattlegroundSetup(mPlayerSide, MonoSingleton<ParameterManager>.Instance.GetPvpTrainerSpawnDistance());
+				MonoSingleton<Battleground>.Instance.LoadBattlegroundSetup(mPlayerSide, MonoSingleton<ParameterManager>.Instance.GetPvpTrainerSpawnDistance(), EFaction.Neutral, true);
                 MonoSingleton<Battleground>.Instance.ActivateTouch(false);
 				
 				SendBattleStartAnalytics(EGameMode.PVP, mMatchInfo.mUniqueMatchId);

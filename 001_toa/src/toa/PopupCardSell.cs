@@ -132,7 +132,7 @@ namespace toa
 
         private void OnSellAccepted(EDialogResult aDialogResult)
         {
-            if (aDialogResult == EDialogResult.BUTTON_YES)
+            if (aDialogResult == EDialogResult.Yes)
                 SellCard(CardInfo.mCCard);
         }
 

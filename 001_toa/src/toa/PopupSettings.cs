@@ -360,7 +360,7 @@ namespace toa
         {
             // YES adopts the server account: the local ids and name are overwritten and saved
             // before the reconnect, so the switch reads the new UserId.
-            if (aPopupAnswer == EDialogResult.YES)
+            if (aPopupAnswer == EDialogResult.Yes)
             {
                 // Switch Account!
                 UserSavedInfo.mCurrent.UserId = mTemporaryPlayerLoginFound;

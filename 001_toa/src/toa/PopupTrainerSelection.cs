@@ -245,7 +245,7 @@ namespace toa
             m_ImageTrainer.sprite = Resources.Load<Sprite>(lTrainerImg);
 
             // Every faction other than NATURE is shown with the Undead art and name.
-            if (mTrainerSelected.TrainerTemplate.faction == (int)EFaction.NATURE)
+            if (mTrainerSelected.TrainerTemplate.faction == (int)EFaction.Nature)
             {
                 m_ImageBannerFaction.ChangeSprite("UI_IMG_FactionNature");
                 m_ImageFaction.ChangeSprite("UI_ICO_FactionNature");

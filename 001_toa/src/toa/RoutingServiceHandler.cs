@@ -78,13 +78,11 @@ namespace toa {
     }
 
     void ShowConnectionErrorPopup() {
-      string tTitle = ScriptLocalization.Get("UI/POPUP/CONNECTION_FAIL_MSG");
-      string tMessage = ScriptLocalization.Get("UI/POPUP/CONNECTION_EVENT_MSG");
+      string tTitle = ScriptLocalization.Get("UI/POPUP/CONNECTION_EVENT_MSG");
+      string tMessage = ScriptLocalization.Get("UI/POPUP/CONNECTION_FAIL_MSG");
       string tOkButton = ScriptLocalization.Get("UI/BUTTON/BTN_TryAgain");
 
-      // Title and message are passed here in the order message, title. The maintenance popup
-      // passes them as title, description.
-      MonoSingleton<SceneManager>.Instance.ShowPopupText(EPopupStyle.Ok, tMessage, tTitle, OnConnectionDroppedPopupOk, tOkButton, string.Empty, false);
+      MonoSingleton<SceneManager>.Instance.ShowPopupText(EPopupStyle.Ok, tTitle, tMessage, OnConnectionDroppedPopupOk, tOkButton, string.Empty, false);
     }
 
     void ShowMaintenancePopup() {

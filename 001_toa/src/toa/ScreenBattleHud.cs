@@ -214,14 +214,14 @@ namespace toa
                 // Battle music is started here only early in the tutorial. In every other case
                 // mBattleGroundMusicObject stays null, and OnPlayerDeath lowers the current
                 // AudioController music instead.
-                if(FrimaEngine.AudioManager.IsInstantiated && TutorialManager.Instance.Step < TutorialManager.ETutorialStep.STEP_STAGE_03_UPGRADE)
+                if(FrimaEngine.AudioManager.IsInstantiated && TutorialManager.Instance.Step < TutorialManager.ETutorialStep.STEP_INVENTORY)
                 {
                     ScreenMainMenu.mIsPlaying = false;
                     this.mBattleGroundMusicObject = FrimaEngine.MonoSingleton<FrimaEngine.AudioManager>.Instance.PlayMusic(ESounds.MUSIC_Battle.ToString(), 1f, 0f, 0f);
                 }
 
 
-                if(TutorialManager.Instance.Step > TutorialManager.ETutorialStep.STEP_STAGE_04_UPGRADE)
+                if(TutorialManager.Instance.Step > TutorialManager.ETutorialStep.STEP_STAGE_02_ESSENCE)
                 {
                     m_EssenceAnimator.SetBool("EnableUpgrade", true);
                 }
@@ -470,7 +470,7 @@ namespace toa
         {
             // Before the upgrade stage of the tutorial, the upgrade prompt is cancelled every
             // frame.
-            if (TutorialManager.Instance.IsInTutorial && TutorialManager.Instance.Step < TutorialManager.ETutorialStep.STEP_STAGE_04_UPGRADE)
+            if (TutorialManager.Instance.IsInTutorial && TutorialManager.Instance.Step < TutorialManager.ETutorialStep.STEP_STAGE_02_ESSENCE)
             {
                 CancelUpgrades();
             }

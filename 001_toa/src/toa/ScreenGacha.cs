@@ -179,7 +179,7 @@ namespace toa
 				m_RewardBoxList[2].m_RewardBox.SetColor(PACK_COLOR_DISABLED);
 				ActivateTrainerPackBuyButton(false);
 				m_GachaTutorialBlocker.EnableTutorial();
-				MonoSingleton<TutorialManager>.Instance.PlayTapFinger(m_TutorialAnchorHand, Vector3.one, Vector3.zero);
+				MonoSingleton<TutorialManager>.Instance.PlayTapFinger(m_TutorialAnchorHand, Vector3.one, Vector3.zero, 0f);
 				MonoSingleton<SceneManager>.Instance.ShowPopup(EScreen.POPUP_TutorialBattle, ETutorialBubble.GACHA);
 			}
 			else {

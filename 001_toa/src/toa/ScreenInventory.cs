@@ -122,11 +122,11 @@ namespace toa
 		{
 			MonoSingleton<FrimaEngine.AudioManager>.Instance.PlaySound( ESfx.SFX_ButtonPressed.ToString() );
 
-			// Only Ok saves; any other result, including Stay, leaves the screen open in editing
-			// mode.
+			// Only Yes (Quit) saves; any other result, including Stay, leaves the screen open in
+			// editing mode.
 			switch (aResult)
 			{
-				case EDialogResult.Ok:
+				case EDialogResult.Yes:
 					mDeckBuilder.SaveDeck();
 					break;
 			}

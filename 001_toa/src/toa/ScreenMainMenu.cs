@@ -398,8 +398,8 @@ namespace toa
 		{
 			switch (aResult)
 			{
-				// Only Ok quits the application; any other result closes the popup and stays.
-				case EDialogResult.Ok:
+				// Only Yes quits the application; any other result closes the popup and stays.
+				case EDialogResult.Yes:
 					Application.Quit();
 					break;
 			}

@@ -140,10 +140,6 @@ namespace toa
 
 		public void SetInFog(bool aInFog)
 		{
-			// Because the state is cleared first, entering fog always calls EnterFog and leaving
-			// it never calls ExitFog.
-			mIsInsideFog = false;
-
 			if (aInFog == true)
 			{
 				if (mIsInsideFog == false)

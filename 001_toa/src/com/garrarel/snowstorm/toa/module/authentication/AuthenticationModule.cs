@@ -16,6 +16,7 @@ using FrimaEngine;
 using UnityEngine;
 using GooglePlayGames;
 using I2.Loc;
+using toa;
 
 namespace com.garrarel.snowstorm.toa.module.authentication
 {

@@ -13,7 +13,7 @@ namespace com.garrarel.snowstorm.toa.module.cheat
 	/// Registers debug-menu entries that ask the server to grant resources; every request is
 	/// online-only and is never queued for reconnection.
 	/// </summary>
-	public class CheatModule : BaseModule, toa.IModuleLoad
+	public class CheatModule : BaseModule, global::toa.IModuleLoad
 	{
 		private bool mIsLoaded;
 
@@ -32,17 +32,17 @@ namespace com.garrarel.snowstorm.toa.module.cheat
 			mIsLoaded = false;
 			// Each label is shown in the debug menu and bound to a handler below; order of calls
 			// is the menu order given to the manager.
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add 1000 hard currency", Add1000HardCurrency);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add 1000 soft currency", Add1000SoftCurrency);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add 10 to ELO rating", Add10EloRating);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add 100 to ELO rating", Add100EloRating);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add 1000 to ELO rating", Add1000EloRating);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Refill Energy", RefillEnergyToMax);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add all cards", AddAllCards);
-            MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add one level", Add1Level);
-            MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Up all cards", UpAllCards);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Reset Gacha Timer", ResetGachaTimer);
-			MonoSingleton<toa.TOACheatManager>.Instance.AddCheat("Add Max Xp", MaxXp);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add 1000 hard currency", Add1000HardCurrency);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add 1000 soft currency", Add1000SoftCurrency);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add 10 to ELO rating", Add10EloRating);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add 100 to ELO rating", Add100EloRating);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add 1000 to ELO rating", Add1000EloRating);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Refill Energy", RefillEnergyToMax);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add all cards", AddAllCards);
+            MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add one level", Add1Level);
+            MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Up all cards", UpAllCards);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Reset Gacha Timer", ResetGachaTimer);
+			MonoSingleton<global::toa.TOACheatManager>.Instance.AddCheat("Add Max Xp", MaxXp);
 
 			// Unlike modules that wait for a server reply, this one counts as loaded as soon as
 			// registration finishes.

@@ -13,7 +13,7 @@ namespace com.garrarel.snowstorm.toa.module.currency
 	/// Loads the player's currencies and sends purchases; requests made offline are queued and
 	/// replayed on reconnection.
 	/// </summary>
-	public class CurrencyModule : BaseModule, toa.IModuleLoad
+	public class CurrencyModule : BaseModule, global::toa.IModuleLoad
 	{
 		private bool mIsLoaded;
 
@@ -43,7 +43,7 @@ namespace com.garrarel.snowstorm.toa.module.currency
 			{
 				// The same method is queued, so on replay it checks the connection again and can
 				// queue itself again.
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.NoParamAction(LoadCurrencyList));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.NoParamAction(LoadCurrencyList));
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace com.garrarel.snowstorm.toa.module.currency
 			{
 				// The four arguments are captured so the purchase is replayed unchanged after
 				// reconnection.
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.BuyCurrencyAction(BuyCurrency, aCurrencyUsed, aCurrencyAdded, aQuantityUsed, aQuantityAdded));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.BuyCurrencyAction(BuyCurrency, aCurrencyUsed, aCurrencyAdded, aQuantityUsed, aQuantityAdded));
 			}
 		}
 

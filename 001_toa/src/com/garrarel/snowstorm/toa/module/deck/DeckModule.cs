@@ -9,6 +9,8 @@ using com.garrarel.entitysystem.entity;
 using System;
 using com.garrarel.snowstorm.toa.module;
 using com.garrarel.snowstorm.toa.module.deck.messaging;
+using com.garrarel.entitysystem.entity.messaging;
+using UnityEngine;
 
 namespace com.garrarel.snowstorm.toa.module.deck
 {
@@ -16,7 +18,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 	/// Sends deck and faction requests; each one made offline is queued and replayed on
 	/// reconnection.
 	/// </summary>
-	public class DeckModule : BaseModule, toa.IModuleLoad
+	public class DeckModule : BaseModule, global::toa.IModuleLoad
 	{
 		private bool mIsLoaded;
 		private Action<OpponentData> mPvpCallback;
@@ -36,7 +38,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			}
 			else
 			{
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.UpdateDeckAction(CreateDeck, aDeck));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.UpdateDeckAction(CreateDeck, aDeck));
 			}
 		}
 
@@ -48,7 +50,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			}
 			else
 			{
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.EntityIdParamAction(DeleteDeck, aDeckId));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.EntityIdParamAction(DeleteDeck, aDeckId));
 			}
 		}
 
@@ -65,7 +67,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			{
 				// The callback is stored with the queued action so it is set once the replay
 				// actually sends.
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.GetOpponentDeckAction(GetOpponentDeck, databaseId, aCallback));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.GetOpponentDeckAction(GetOpponentDeck, databaseId, aCallback));
 			}
 		}
 
@@ -88,7 +90,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			}
 			else
 			{
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.NoParamAction(LoadDeckList));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.NoParamAction(LoadDeckList));
 			}
 		}
 
@@ -103,7 +105,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			}
 			else
 			{
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.SelectFactionAction(SelectFaction, aFaction, aCallback));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.SelectFactionAction(SelectFaction, aFaction, aCallback));
 			}
 		}
 
@@ -115,7 +117,7 @@ namespace com.garrarel.snowstorm.toa.module.deck
 			}
 			else
 			{
-				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new toa.UpdateDeckAction(UpdateDeck, aDeck));
+				MonoSingleton<ConnectionManager>.Instance.AddActionToReconnectionQueue(new global::toa.UpdateDeckAction(UpdateDeck, aDeck));
 			}
 		}
 

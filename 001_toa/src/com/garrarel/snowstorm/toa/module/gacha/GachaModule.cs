@@ -57,7 +57,7 @@ namespace com.garrarel.snowstorm.toa.module.gacha
 				// the response.
 				if (MonoSingleton<TutorialManager>.Instance.IsInTutorial)
 				{
-					MonoSingleton<DataManager>.Instance.SaveStep(EStepTutorial.SPIN_2_DONE);
+					MonoSingleton<DataManager>.Instance.SaveStep((int)TutorialManager.ETutorialStep.STEP_GACHA_DRAW);
 				}
 			}
 			else

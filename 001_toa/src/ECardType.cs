@@ -1,0 +1,8 @@
+/// <summary>
+/// TCard.cardType.
+/// </summary>
+public enum ECardType
+{
+    Creature,
+    Spell
+}

@@ -1,0 +1,87 @@
+using UnityEngine;
+using FrimaEngine;
+
+/// <summary>
+/// Hint bubbles of the tutorial popup, one BubbleButton per ETutorialBubble (m_Bubbles is
+/// indexed by the bubble's value). Init shows the first bubble; a press on the shown bubble, or
+/// OnNextTutoBubble, closes it and shows the bubble it names as next, unless it is set to
+/// close on click, in which case it only closes.
+/// </summary>
+public class TutorialBubbleManager : MonoBehaviour
+{
+	[SerializeField]
+	private BubbleButton[] m_Bubbles;
+
+	private BubbleButton mCurrentBubble;
+
+	public bool IsInitialized { get; private set; }
+
+	public void Init(ETutorialBubble aBubble)
+	{
+		if (!IsInitialized)
+		{
+			IsInitialized = true;
+			MonoSingleton<EventManager>.Instance.AddListener(EGlobalEvent.OnNextTutoBubble, OnNextTutoBubble);
+		}
+
+		Display(aBubble);
+	}
+
+	/// <summary>
+	/// Press on the shown bubble. Ignored while its animation has not settled.
+	/// </summary>
+	public void OnBubblePressed()
+	{
+		if (mCurrentBubble != null && mCurrentBubble.IsReady())
+		{
+			NextBubble();
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (IsInitialized && MonoSingleton<EventManager>.IsInstantiated)
+		{
+			MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnNextTutoBubble, OnNextTutoBubble);
+		}
+	}
+
+	private void OnNextTutoBubble()
+	{
+		NextBubble();
+	}
+
+	private void NextBubble()
+	{
+		if (mCurrentBubble == null)
+		{
+			return;
+		}
+
+		BubbleButton lBubble = mCurrentBubble;
+		lBubble.CloseBubble();
+		mCurrentBubble = null;
+
+		if (!lBubble.IsClosedOnClick())
+		{
+			Display(lBubble.GetNextBubbleToDisplay());
+		}
+	}
+
+	private void Display(ETutorialBubble aBubble)
+	{
+		int lIndex = (int)aBubble;
+		if (lIndex < 0 || lIndex >= m_Bubbles.Length || m_Bubbles[lIndex] == null)
+		{
+			return;
+		}
+
+		if (mCurrentBubble != null && mCurrentBubble != m_Bubbles[lIndex])
+		{
+			mCurrentBubble.CloseBubble();
+		}
+
+		mCurrentBubble = m_Bubbles[lIndex];
+		mCurrentBubble.DisplayBubble();
+	}
+}

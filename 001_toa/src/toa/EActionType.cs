@@ -1,0 +1,14 @@
+namespace toa
+{
+    /// <summary>
+    /// Kinds of AI action.
+    /// </summary>
+    public enum EActionType
+    {
+        DRAW,
+        UPGRADE,
+        COMBO,
+        COUNTER,
+        SPELL
+    }
+}

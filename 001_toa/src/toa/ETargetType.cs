@@ -1,0 +1,9 @@
+namespace toa
+{
+    /// <summary>
+    /// SpellTemplate.targetType. No value is tested by name.
+    /// </summary>
+    public enum ETargetType
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace toa
+{
+    /// <summary>
+    /// Target marker mode.
+    /// </summary>
+    public enum ETargeting
+    {
+        Single,
+        Multiple
+    }
+}

@@ -1,0 +1,10 @@
+namespace toa
+{
+    /// <summary>
+    /// DeltaDNA transaction server, sent by name.
+    /// </summary>
+    public enum ETransactionServer
+    {
+        GOOGLE
+    }
+}

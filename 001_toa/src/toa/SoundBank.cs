@@ -1,0 +1,11 @@
+namespace toa
+{
+    /// <summary>
+    /// Sound banks loaded at start, through ESoundBankMap.
+    /// </summary>
+    public enum SoundBank
+    {
+        MainMusic,
+        SFX
+    }
+}

@@ -1,0 +1,101 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FrimaEngine
+{
+    /// <summary>A playing sound or music.</summary>
+    public interface IAudioObject
+    {
+        string Name { get; }
+
+        float Volume { get; set; }
+    }
+
+    /// <summary>A silent sound: its name and volume.</summary>
+    internal class AudioObject : IAudioObject
+    {
+        public string Name { get; set; }
+
+        public float Volume { get; set; }
+    }
+
+    /// <summary>
+    /// Audio is inert headless: nothing is heard. The manager keeps the current music and the
+    /// category volumes; LoadSoundBanks loads the bank assets and completes.
+    /// </summary>
+    public class AudioManager : MonoSingleton<AudioManager>
+    {
+        private readonly Dictionary<string, float> mCategoryVolumes = new Dictionary<string, float>();
+
+        /// <summary>The music asked last (null when none).</summary>
+        public IAudioObject CurrentMusic { get; private set; }
+
+        public IAudioObject PlaySound(string aName, float aVolume = 1f, float aDelay = 0f, float aPitchOffset = 0f)
+        {
+            return new AudioObject { Name = aName, Volume = aVolume };
+        }
+
+        public IAudioObject PlayMusic(string aName, float aVolume = 1f, float aDelay = 0f, float aFadeTime = 0f)
+        {
+            CurrentMusic = new AudioObject { Name = aName, Volume = aVolume };
+            return CurrentMusic;
+        }
+
+        public void StopSound(string aName)
+        {
+            if (CurrentMusic != null && CurrentMusic.Name == aName)
+            {
+                CurrentMusic = null;
+            }
+        }
+
+        public void SetCategoryVolume(string aCategory, float aVolume)
+        {
+            mCategoryVolumes[aCategory ?? string.Empty] = aVolume;
+        }
+
+        /// <summary>Loads each bank's asset (a missing one is skipped); yield on the result to wait.</summary>
+        public Coroutine LoadSoundBanks<TEnum>(List<RDataAndEnum<TEnum>> aBanks)
+        {
+            return StartCoroutine(LoadBanks(aBanks));
+        }
+
+        private IEnumerator LoadBanks<TEnum>(List<RDataAndEnum<TEnum>> aBanks)
+        {
+            if (aBanks != null)
+            {
+                foreach (RDataAndEnum<TEnum> bank in aBanks)
+                {
+                    if (bank == null)
+                    {
+                        continue;
+                    }
+                    bank.Load<Object>();
+                }
+            }
+            yield return null;
+        }
+    }
+}
+
+/// <summary>The audio toolkit under AudioManager: only the current music is asked for.</summary>
+public static class AudioController
+{
+    /// <summary>The music playing (a silent placeholder when none).</summary>
+    public static FrimaEngine.IAudioObject GetCurrentMusic()
+    {
+        FrimaEngine.IAudioObject music = FrimaEngine.AudioManager.IsInstantiated ? FrimaEngine.AudioManager.Instance.CurrentMusic : null;
+        return music ?? new FrimaEngine.AudioObject { Name = string.Empty, Volume = 1f };
+    }
+}
+
+namespace FrimaEngine
+{
+    /// <summary>The volume groups sounds belong to.</summary>
+    public enum SoundCategory
+    {
+        Sfx,
+        Music
+    }
+}
