@@ -1,3 +1,5 @@
+// Stands in for the sound device (not the maker's audio engine): nothing is heard; sounds and music are
+// named placeholders, and the sound banks load and complete.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -34,7 +34,7 @@ namespace FrimaEngine
         public static int BestResolutionIndex { get; set; }
     }
 
-    /// <summary>Marks a manager of the maker's newer framework name (AllalorEngine); no effect.</summary>
+    /// <summary>Marks a manager of the maker's newer framework name (AllalorEngine) that RDataLauncher starts.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AllalorManagerAttribute : Attribute
     {
@@ -54,7 +54,7 @@ namespace FrimaEngine.Extension.Unity
     }
 }
 
-/// <summary>Marks the class that launches the framework's managers; no effect headless.</summary>
+/// <summary>Marks a manager class that RDataLauncher starts at boot.</summary>
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class FrimaManagerLauncherAttribute : Attribute
 {

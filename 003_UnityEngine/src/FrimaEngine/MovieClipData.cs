@@ -1,3 +1,5 @@
+// Stands in for the renderer's movie clip data (not the maker's renderer): the skeletons, bones and timed
+// animations the blank clips of MovieClips.cs play; nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,6 @@
+// Stands in for the renderer's skeletal movie clips (not the maker's renderer): nothing is drawn; a clip is a
+// blank placeholder that plays for a set time and raises Created, Started, its frame events, LoopCompleted
+// and Completed, so the game's callbacks run; timeScale 0 pauses it.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -196,8 +196,9 @@ namespace FrimaEngine
     }
 
     /// <summary>
-    /// Boot component: instantiates its target prefabs (the managers), keeps them across scene
-    /// loads, then, one frame later, raises OnTargetsLaunched with itself.
+    /// Boot component: instantiates its target prefabs, then starts every manager class marked
+    /// [FrimaManagerLauncher] or [AllalorManager] that has no live instance (a new object carrying
+    /// it), keeps them across scene loads, then, one frame later, raises OnTargetsLaunched with itself.
     /// </summary>
     public class RDataLauncher : UnityBehaviour
     {
@@ -226,11 +227,51 @@ namespace FrimaEngine
                 instance.name = prefab.name;
                 DontDestroyOnLoad(instance);
             }
+            foreach (Type manager in MarkedManagers())
+            {
+                if (FindObjectsOfType(manager).Length > 0)
+                {
+                    continue;
+                }
+                var holder = new GameObject(manager.Name);
+                DontDestroyOnLoad(holder);
+                holder.AddComponent(manager);
+            }
             yield return null;
             if (OnTargetsLaunched != null)
             {
                 OnTargetsLaunched(this);
             }
+        }
+
+        /// <summary>The component classes of the loaded assemblies marked as managers to launch.</summary>
+        private static List<Type> MarkedManagers()
+        {
+            var result = new List<Type>();
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = Array.FindAll(e.Types, t => t != null);
+                }
+                foreach (Type type in types)
+                {
+                    if (type.IsAbstract || type.ContainsGenericParameters || !typeof(Component).IsAssignableFrom(type))
+                    {
+                        continue;
+                    }
+                    if (type.IsDefined(typeof(FrimaManagerLauncherAttribute), false) || type.IsDefined(typeof(AllalorManagerAttribute), false))
+                    {
+                        result.Add(type);
+                    }
+                }
+            }
+            return result;
         }
     }
 }
