@@ -12,6 +12,7 @@ namespace ToaServer
         public static void Register(Server server)
         {
             server.Handlers["GetVersion"] = GetVersion;
+            Game.GameProcedures.Register(server.Game);
         }
 
         /// <summary>Census version and CDN address; cacheLockState 2 = Unlocked, so the client loads at once.</summary>

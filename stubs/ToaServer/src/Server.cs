@@ -9,6 +9,7 @@ using com.garrarel.snowstorm.communication;
 using com.garrarel.snowstorm.communication.messaging.exceptions;
 using com.garrarel.snowstorm.core;
 using com.garrarel.snowstorm.rpc.messaging;
+using allalor.common.typeregistry;
 
 namespace ToaServer
 {
@@ -43,10 +44,14 @@ namespace ToaServer
             Settings = settings;
             http = new HttpFront(this);
             tcp = new TcpFront(this);
+            Game = new ToaServer.Game.GameWorld(this);
             Procedures.Register(this);
         }
 
         public ServerSettings Settings { get; private set; }
+
+        /// <summary>The game data and the players' state (loaded by Start).</summary>
+        public ToaServer.Game.GameWorld Game { get; private set; }
 
         /// <summary>The data folder's settings.json, read by Start.</summary>
         public DataSettings Data { get; private set; }
@@ -88,7 +93,9 @@ namespace ToaServer
         {
             CommunicationAssembly.Initialize();
             CoreAssembly.Initialize();
+            TypeRegistry.RegisterAssembly(typeof(DataManager).Assembly);
             Data = DataSettings.Load(Settings.DataPath);
+            Game.Start();
             SetUpCertificate();
             tcp.Start(Settings.TcpPort);
             http.Start(Settings.HttpPort);
@@ -179,6 +186,7 @@ namespace ToaServer
             }
             catch (ProcedureException e)
             {
+                Log("RPC {0} refused: {1}", request.procedureName, e.Reply);
                 return e.Reply;
             }
             catch (Exception e)

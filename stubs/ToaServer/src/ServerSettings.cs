@@ -9,8 +9,9 @@ namespace ToaServer
     /// <summary>
     /// Settings of the server stand-in. Ports of 0 pick a free port. Read from environment variables
     /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE,
-    /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH) and command-line arguments (--http-port N, --tcp-port N,
-    /// --data PATH, --outdated, --maintenance, --http, --cert-path PATH).
+    /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH, TOA_SERVER_PLAYERS, TOA_SERVER_MATCHMAKING_DELAY_MS) and
+    /// command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated, --maintenance, --http,
+    /// --cert-path PATH, --players PATH, --matchmaking-delay MS).
     /// </summary>
     public class ServerSettings
     {
@@ -18,6 +19,13 @@ namespace ToaServer
         public int TcpPort = 9000;
         /// <summary>Folder holding settings.json and cdn/.</summary>
         public string DataPath = Path.Combine(AppContext.BaseDirectory, "Data");
+        /// <summary>
+        /// Folder of the saved accounts (one JSON file each); null means `&lt;DataPath&gt;/players` (beside the built
+        /// program by default, never the source tree).
+        /// </summary>
+        public string PlayersPath;
+        /// <summary>Time from StartMatchmaking to the NoOpponentFound notification (the AI match), in ms.</summary>
+        public int MatchmakingDelayMs = 1500;
         /// <summary>Host name the routing answer sends the client to.</summary>
         public string GameServerHost = "localhost";
         public bool IsOutdated;
@@ -49,6 +57,8 @@ namespace ToaServer
             settings.IsOnMaintenance = Environment.GetEnvironmentVariable("TOA_SERVER_MAINTENANCE") == "true";
             settings.PlainHttp = Environment.GetEnvironmentVariable("TOA_SERVER_PLAIN_HTTP") == "true";
             settings.CertificatePath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_CERT_PATH"));
+            settings.PlayersPath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_PLAYERS"));
+            settings.MatchmakingDelayMs = IntSetting("TOA_SERVER_MATCHMAKING_DELAY_MS", settings.MatchmakingDelayMs);
             for (int i = 0; args != null && i < args.Length; i++)
             {
                 switch (args[i])
@@ -60,6 +70,8 @@ namespace ToaServer
                     case "--maintenance": settings.IsOnMaintenance = true; break;
                     case "--http": settings.PlainHttp = true; break;
                     case "--cert-path": settings.CertificatePath = args[++i]; break;
+                    case "--players": settings.PlayersPath = args[++i]; break;
+                    case "--matchmaking-delay": settings.MatchmakingDelayMs = int.Parse(args[++i]); break;
                     default: throw new ArgumentException("Unknown argument '" + args[i] + "'.");
                 }
             }
