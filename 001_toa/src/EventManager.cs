@@ -19,8 +19,8 @@ public class EventManager : MonoSingleton<EventManager>
 
     private void CheckRef(EGlobalEvent aEvent)
     {
-        // Call only for a key known to exist; the indexer throws otherwise.
-        if (mEvents[aEvent].Count <= 0)
+        // The key may be gone already: a listener that removes itself during Dispatch drops it.
+        if (mEvents.ContainsKey(aEvent) && mEvents[aEvent].Count <= 0)
         {
             mEvents.Remove(aEvent);
         }

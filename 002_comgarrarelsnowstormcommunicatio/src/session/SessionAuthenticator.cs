@@ -147,6 +147,10 @@ namespace com.garrarel.snowstorm.communication.session
                     {
                         handleWebException(exception);
                     }
+                    catch (Exception exception)
+                    {
+                        resultHandler(HttpStatusCode.NotFound, exception, null);
+                    }
                 }, null);
             }
             catch (WebException exception)

@@ -175,6 +175,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			catch (Exception e)
 			{
 				connectionException = e;
+				StopBackgroundWorker();
+				_tcpClient.Close();
 			}
 			finally
 			{
@@ -208,6 +210,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 						catch (TCPHandshakeException tcpHandshakeException)
 						{
 							StopBackgroundWorker();
+							_tcpClient.Close();
 
 							if (OnTCPHandshakeComplete != null)
 							{
@@ -249,6 +252,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 		protected void RaiseConnectionLost()
 		{
 			StopBackgroundWorker();
+			_tcpClient.Close();
 
 			_isHandshaken = false;
 

@@ -1,0 +1,32 @@
+#!/usr/bin/env bash
+# The start: builds and starts the server stand-in (stubs/ToaServer) in the background and the player
+# (example/ToaPlayer) on this terminal, the player trusting the server's own https certificate.
+# Settings: TOA_SERVER_HTTP_PORT (8080), TOA_SERVER_TCP_PORT (9000), TOA_SERVER_MAINTENANCE=true,
+# TOA_SERVER_OUTDATED=true, TOA_DATA_PATH (the player's saved files; default: a "data" folder beside it),
+# TOA_START_PATH (where the certificate and the server log go; default <temp>/toa-start).
+# Arguments go to the player (e.g. --offline). Type commands on stdin: show, press, click, drag, type, wait, quit.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+export TOA_SERVER_HTTP_PORT="${TOA_SERVER_HTTP_PORT:-8080}"
+export TOA_SERVER_TCP_PORT="${TOA_SERVER_TCP_PORT:-9000}"
+run="${TOA_START_PATH:-${TMPDIR:-/tmp}/toa-start}"
+mkdir -p "$run"
+export TOA_SERVER_CERT_PATH="${TOA_SERVER_CERT_PATH:-$run/localhost.pem}"
+export TOA_TRUSTED_CERT="$TOA_SERVER_CERT_PATH"
+
+for project in stubs/ToaServer/ToaServer.csproj example/ToaPlayer/ToaPlayer.csproj; do
+    dotnet build "$project" -nologo -v q > "$run/build.log" 2>&1 || { cat "$run/build.log" >&2; exit 1; }
+done
+
+dotnet stubs/ToaServer/bin/Debug/net10.0/ToaServer.dll > "$run/server.log" 2>&1 &
+server=$!
+trap 'kill "$server" 2>/dev/null || true' EXIT
+until grep -q "Ctrl+C stops" "$run/server.log"; do
+    if ! kill -0 "$server" 2>/dev/null; then
+        cat "$run/server.log" >&2
+        exit 1
+    fi
+    sleep 0.2
+done
+echo "Server stand-in: https://localhost:$TOA_SERVER_HTTP_PORT (log: $run/server.log)"
+dotnet example/ToaPlayer/bin/Debug/net10.0/ToaPlayer.dll "$@"
