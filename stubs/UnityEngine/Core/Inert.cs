@@ -330,6 +330,14 @@ namespace UnityEngine
     /// </summary>
     public sealed class Animator : Behaviour
     {
+        /// <summary>
+        /// The events of the clips this animator plays, as a prefab describes them: setting
+        /// <see cref="AnimatorEvent.parameter" /> (a trigger, or a parameter to <see cref="AnimatorEvent.value" />)
+        /// calls <see cref="AnimatorEvent.function" /> on this object's behaviours <see cref="AnimatorEvent.delay" />
+        /// seconds later, as the clip it starts would.
+        /// </summary>
+        public List<AnimatorEvent> events = new List<AnimatorEvent>();
+
         private readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
         private readonly HashSet<string> m_Triggers = new HashSet<string>();
         private bool m_Initialized;
@@ -382,6 +390,7 @@ namespace UnityEngine
         {
             m_Triggers.Add(name);
             Changed();
+            RaiseEvents(name, null);
         }
 
         public void SetTrigger(int id) => SetTrigger(id.ToString());
@@ -427,12 +436,54 @@ namespace UnityEngine
         {
             m_Parameters[name] = value;
             Changed();
+            RaiseEvents(name, value);
+        }
+
+        private void RaiseEvents(string name, object value)
+        {
+            foreach (var animationEvent in events)
+            {
+                if (animationEvent.parameter == name
+                    && (value == null || string.Equals(animationEvent.value, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)))
+                {
+                    Raise(animationEvent.function, Time.time + animationEvent.delay);
+                }
+            }
+        }
+
+        private void Raise(string function, float due)
+        {
+            HostLoop.RunNextFrame(() =>
+            {
+                if (this == null)
+                {
+                    return;
+                }
+                if (Time.time < due)
+                {
+                    Raise(function, due);
+                }
+                else
+                {
+                    gameObject.SendMessage(function, null, SendMessageOptions.DontRequireReceiver);
+                }
+            });
         }
 
         private void Changed()
         {
             m_ExplicitState = false;
         }
+    }
+
+    /// <summary>An animation clip's event; see <see cref="Animator.events" />.</summary>
+    [Serializable]
+    public class AnimatorEvent
+    {
+        public string parameter;
+        public string value = "true";
+        public string function;
+        public float delay;
     }
 
     public static class Gizmos
