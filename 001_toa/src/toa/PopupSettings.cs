@@ -273,7 +273,7 @@ namespace toa
                         if (string.Compare( Social.localUser.userName, UserSavedInfo.mCurrent.PlayerName) != 0)
                         {
                             // Username different then save local account & notify anything game related.
-                            UserSavedInfo.mCurrent.PlayerName = ToaConfiguration.LocalUserName;
+                            UserSavedInfo.mCurrent.PlayerName = Social.localUser.userName;
                             UserSavedInfo.Save();
                             DataManager.Instance.UpdatePlayerName(UserSavedInfo.mCurrent.PlayerName);
                         }

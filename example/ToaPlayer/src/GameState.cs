@@ -14,7 +14,7 @@ namespace ToaPlayer
 {
     /// <summary>
     /// The game keeps its session in statics (the modules with the logged-in account, the entities, the loaded
-    /// census and templates, the view census, the saved user info): Reset drops them as the end of the process would.
+    /// census and templates, the view census, the saved user info, the platform sign-in): Reset drops them as the end of the process would.
     /// </summary>
     internal static class GameState
     {
@@ -41,6 +41,9 @@ namespace ToaPlayer
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;
+            // The platform sign-in ends with the process (the account a test put on the device stays).
+            GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
+            UnityEngine.Social.Active = null;
         }
     }
 }

@@ -13,6 +13,7 @@ using FrimaEngine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -367,7 +368,10 @@ namespace ToaPlayer
             return null;
         }
 
-        /// <summary>A click on the object: the mouse at (x, y), OnMouseDown, a frame, OnMouseUp and OnMouseUpAsButton.</summary>
+        /// <summary>
+        /// A click on the object: the mouse at (x, y), OnMouseDown, a frame, OnMouseUp and OnMouseUpAsButton, and the
+        /// UI's pointer click (a button, a toggle) as the event system sends it.
+        /// </summary>
         public void Click(GameObject target, float x, float y)
         {
             Input.SetMousePosition(x, y);
@@ -376,6 +380,7 @@ namespace ToaPlayer
             Step();
             HostLoop.SendMouseMessage(target, "OnMouseUp");
             HostLoop.SendMouseMessage(target, "OnMouseUpAsButton");
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = new Vector2(x, y) }, ExecuteEvents.pointerClickHandler);
             Step();
         }
 

@@ -1,0 +1,202 @@
+// Tests of the settings job: options saved in userinfo.sav, the Google Play sign-in (link, rename, switch of
+// account), the terms link and the credits, run from the start against the server stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using allalor.common.patterns;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.authentication;
+using GooglePlayGames;
+using TMPro;
+using ToaPlayer;
+using ToaServer;
+using UnityEngine;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class SettingsTests
+    {
+        private const string TermsUrl = "https://toa.example/terms-of-service";
+
+        /// <summary>The server stand-in and one player device (its own data folder), booted as a user starts the game.</summary>
+        private sealed class Run : IDisposable
+        {
+            private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-settings-" + Guid.NewGuid().ToString("N"));
+            private readonly string mTrusted = WWW.TrustedCertificatePath;
+            private readonly string mDataPath = Application.persistentDataPath;
+            private readonly string mResources = Resources.RootPath;
+            private readonly Application.LogCallback mOnLog;
+            public readonly List<string> Errors = new List<string>();
+            public readonly ToaServer.Server Server;
+            public PlayerHost Player;
+
+            public Run()
+            {
+                mOnLog = (message, stack, type) =>
+                {
+                    if (type == LogType.Error || type == LogType.Exception)
+                    {
+                        Errors.Add(message);
+                    }
+                };
+                Application.logMessageReceived += mOnLog;
+                PlayGamesPlatform.SignInForTests(null, null);
+                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players") });
+                Server.Start();
+            }
+
+            /// <summary>Starts the game on the named device; a new player skips the tutorial. Ends on the main menu.</summary>
+            public void StartToMainMenu(string device = "data")
+            {
+                if (Player != null)
+                {
+                    Player.Shutdown();
+                }
+                Player = new PlayerHost(new PlayerSettings
+                {
+                    DataPath = Path.Combine(mFolder, device),
+                    TrustedCertificatePath = Server.CertificatePath,
+                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                    Log = "errors"
+                });
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection") || Player.IsShown("SCREEN_MainMenu"), 60), "no start:\n" + Player.Show());
+                if (Player.IsShown("POPUP_FactionSelection"))
+                {
+                    Player.Press("PopupFactionSelection.OnSkipTutorial");
+                }
+                Assert.True(Player.RunUntil(() => MainMenuReady(), 60), "no main menu:\n" + Player.Show());
+            }
+
+            /// <summary>The main menu alone, its name filled in.</summary>
+            public bool MainMenuReady()
+            {
+                return Player.ScreenNames() == "SCREEN_MainMenu" && Text("Player/Name") != "";
+            }
+
+            public void Click(string name)
+            {
+                Player.Click(Player.FindObject(name), 0, 0);
+            }
+
+            public string Text(string path)
+            {
+                GameObject go = Player.FindObject(path);
+                return go != null ? go.GetComponent<TMP_Text>().text : null;
+            }
+
+            public void OpenSettings()
+            {
+                Click("SettingsButton");
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_Settings") && Text("Panel/Version") != "", 5), "no settings:\n" + Player.Show());
+                Player.Wait(0.1f);
+            }
+
+            public string SignInLabel
+            {
+                get { return Text("Panel/SignInButton/Label"); }
+            }
+
+            /// <summary>The toggle's shown state: "on", "off", or null when it is not shown.</summary>
+            public string Toggle(string name)
+            {
+                return Player.FindObject("Panel/" + name + "/On") != null ? "on" : Player.FindObject("Panel/" + name + "/Off") != null ? "off" : null;
+            }
+
+            /// <summary>The server's copy of the account saved under that user id (the player's UserId).</summary>
+            public ToaServer.Game.PlayerState Stored(string userId)
+            {
+                lock (Server.Game.Lock)
+                {
+                    return Server.Game.FindByUserName(userId);
+                }
+            }
+
+            public void Dispose()
+            {
+                Application.logMessageReceived -= mOnLog;
+                if (Player != null)
+                {
+                    Player.Shutdown();
+                }
+                PlayGamesPlatform.SignInForTests(null, null);
+                Server.Dispose();
+                WWW.TrustedCertificatePath = mTrusted;
+                Application.persistentDataPath = mDataPath;
+                Resources.RootPath = mResources;
+                if (Directory.Exists(mFolder))
+                {
+                    Directory.Delete(mFolder, true);
+                }
+            }
+        }
+
+        private static string LoggedAccountId()
+        {
+            var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
+            return authentication != null && authentication.IsLoggedIn ? authentication.LoggedAccount.Id.ToString() : null;
+        }
+
+        [Fact]
+        public void APlayerTurnsMusicOffAndRenamesThemselfBothHoldAfterARestartAndTheCreditsShowTheirGroups()
+        {
+            using var run = new Run();
+            run.StartToMainMenu();
+            string userId = UserSavedInfo.mCurrent.UserId;
+            Assert.Equal("UI/GENERIC/GuessPlayerName", run.Text("Player/Name"));
+
+            run.OpenSettings();
+            Assert.Equal("on", run.Toggle("MusicToggle"));
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            run.Click("MusicToggle");
+            Assert.Equal("off", run.Toggle("MusicToggle"));
+            run.Click("TermsButton");
+            Assert.Equal(TermsUrl, Application.OpenedUrls.LastOrDefault());
+
+            // Google Play: the test puts an account on the device; signing in links it to this save.
+            PlayGamesPlatform.SignInForTests("g-1001", "Alice");
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.SignInLabel == "UI/BUTTON/BTN_SignOut" && run.Stored(userId).Player.socialId == "g-1001", 10), "not linked:\n" + run.Player.Show());
+            Assert.Equal("Alice", run.Stored(userId).Player.playerName);
+
+            // The account is renamed on the device; signing out and in again renames the player.
+            run.Click("SignInButton");
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            PlayGamesPlatform.SignInForTests("g-1001", "Alice Cooper");
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.Stored(userId).Player.playerName == "Alice Cooper", 10), "not renamed:\n" + run.Player.Show());
+            Assert.Equal("UI/BUTTON/BTN_SignOut", run.SignInLabel);
+            run.Click("CloseButton");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_Settings"), 5));
+
+            // A restart with the account gone from the device: the saved name and options hold.
+            PlayGamesPlatform.SignInForTests(null, null);
+            run.StartToMainMenu();
+            Assert.Equal(userId, UserSavedInfo.mCurrent.UserId);
+            Assert.Equal("Alice Cooper", run.Text("Player/Name"));
+            run.OpenSettings();
+            Assert.Equal("off", run.Toggle("MusicToggle"));
+            Assert.Equal("on", run.Toggle("SFXToggle"));
+            Assert.Equal("on", run.Toggle("CameraToggle"));
+
+            // The credits show every group of Credits/CreditsData, scroll, and close at the end.
+            run.Click("CreditsButton");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Credits") && run.Player.Show().Contains("xUnit"), 5), "no credits:\n" + run.Player.Show());
+            string credits = run.Player.Show();
+            foreach (string line in new[] { "CREDITS/TOA_TEAM", "The toa game team", "CREDITS/STAND_INS", "The server stand-in" })
+            {
+                Assert.Contains(line, credits);
+            }
+            Transform container = run.Player.FindObject("Container").transform;
+            float start = container.localPosition.y;
+            run.Player.Wait(2);
+            Assert.True(container.localPosition.y > start, "the credits do not scroll");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_Credits"), 60), "the credits never end");
+            Assert.True(run.Player.IsShown("POPUP_Settings"));
+            Assert.Empty(run.Errors);
+        }
+    }
+}
