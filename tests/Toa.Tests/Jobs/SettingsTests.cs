@@ -198,5 +198,81 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.IsShown("POPUP_Settings"));
             Assert.Empty(run.Errors);
         }
+
+        [Fact]
+        public void AGoogleAccountLinkedToAnotherSaveIsLeftOnNoAndLoadedOnYes()
+        {
+            using var run = new Run();
+            // Device A links the Google account to its save.
+            run.StartToMainMenu("device-a");
+            string userA = UserSavedInfo.mCurrent.UserId;
+            string accountA = LoggedAccountId();
+            PlayGamesPlatform.SignInForTests("g-2002", "Bob");
+            run.OpenSettings();
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.Stored(userA).Player.socialId == "g-2002", 10), "not linked:\n" + run.Player.Show());
+
+            // Device B, a new player without the account, then signs in with it in the settings.
+            PlayGamesPlatform.SignInForTests(null, null);
+            run.StartToMainMenu("device-b");
+            string userB = UserSavedInfo.mCurrent.UserId;
+            Assert.NotEqual(userA, userB);
+            PlayGamesPlatform.SignInForTests("g-2002", "Bob");
+            run.OpenSettings();
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TextPromptLoading") && run.Text("Caption") == "UI/POPUP/POPUP_SavegameGoogle_Title", 10), "no question:\n" + run.Player.Show());
+
+            // No: signed out again, still on B, nothing linked to B.
+            run.Click("CancelButton");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TextPromptLoading"), 5));
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            Assert.False(Social.localUser.authenticated);
+            Assert.Equal(userB, UserSavedInfo.mCurrent.UserId);
+            Assert.True(string.IsNullOrEmpty(run.Stored(userB).Player.socialId));
+
+            // Yes: the settings close and the game logs into A's save (ConnectionManager.SwitchAccount).
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TextPromptLoading") && run.Text("Caption") == "UI/POPUP/POPUP_SavegameGoogle_Title", 10), "no question:\n" + run.Player.Show());
+            run.Click("ConfirmButton");
+            Assert.True(run.Player.RunUntil(() => LoggedAccountId() == accountA && run.MainMenuReady(), 20), "no switch: " + LoggedAccountId() + " vs " + accountA + " errors: " + string.Join(" / ", run.Errors) + "\n" + run.Player.Show());
+            Assert.Equal(userA, UserSavedInfo.mCurrent.UserId);
+            Assert.Equal("g-2002", UserSavedInfo.mCurrent.SocialId);
+            Assert.Equal("Bob", run.Text("Player/Name"));
+
+            // The next start on device B opens A's save.
+            run.StartToMainMenu("device-b");
+            Assert.Equal(accountA, LoggedAccountId());
+            Assert.Empty(run.Errors);
+        }
+
+        [Fact]
+        public void ASignInWithoutAnAccountOnTheDeviceLinksNothingAndASignOutHoldsAtTheNextStart()
+        {
+            using var run = new Run();
+            run.StartToMainMenu();
+            string userId = UserSavedInfo.mCurrent.UserId;
+            run.OpenSettings();
+            run.Click("SignInButton");
+            run.Player.Wait(0.5f);
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            Assert.True(run.Player.FindObject("Panel/SignInButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.False(Social.localUser.authenticated);
+            Assert.True(string.IsNullOrEmpty(UserSavedInfo.mCurrent.SocialId));
+            Assert.True(string.IsNullOrEmpty(run.Stored(userId).Player.socialId));
+
+            // Linked, then signed out: the next start does not sign in, though the account is still on the device.
+            PlayGamesPlatform.SignInForTests("g-3003", "Carol");
+            run.Click("SignInButton");
+            Assert.True(run.Player.RunUntil(() => run.SignInLabel == "UI/BUTTON/BTN_SignOut" && run.Stored(userId).Player.socialId == "g-3003", 10), "not linked:\n" + run.Player.Show());
+            run.Click("SignInButton");
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            Assert.True(UserSavedInfo.mCurrent.UserDeniedSocialSignIn);
+            run.StartToMainMenu();
+            Assert.False(Social.localUser.authenticated);
+            Assert.Equal("Carol", run.Text("Player/Name"));
+            run.OpenSettings();
+            Assert.Equal("UI/BUTTON/BTN_SignIn", run.SignInLabel);
+            Assert.Empty(run.Errors);
+        }
     }
 }
