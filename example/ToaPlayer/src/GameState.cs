@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using allalor.common.patterns;
 using com.garrarel.entitysystem.entity.caching;
+using com.garrarel.entitysystem.prefab;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.versioning.census;
@@ -39,6 +40,12 @@ namespace ToaPlayer
                 templates.Clear();
             }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The entity containers the prefab adaptor keeps were destroyed with the scene: the next entities get new ones.
+            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PrefabManager.Instance) as IEnumerable;
+            foreach (var adaptor in adaptors.OfType<UnityEngine.Snowstorm.UnityPrefabAdaptor>())
+            {
+                ((IDictionary)typeof(UnityEngine.Snowstorm.UnityPrefabAdaptor).GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(adaptor)).Clear();
+            }
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;
         }

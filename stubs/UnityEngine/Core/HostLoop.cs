@@ -195,7 +195,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.ResetState();
-            Purchasing.UnityPurchasing.Listeners.Clear();
+            Purchasing.UnityPurchasing.Reset();
             CurrentSceneName = null;
         }
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity IAP's UnityEngine.Purchasing API (not Unity's code): a store that never initializes and never pays.
+// Stand-in for Unity IAP's UnityEngine.Purchasing API (not Unity's code): a store that never initializes and never pays
+// (a test's own call may open it and report a purchase; the receipt validator still refuses every receipt).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -107,7 +108,10 @@ namespace UnityEngine.Purchasing
         public decimal localizedPrice { get; }
     }
 
-    /// <summary>A product; never available to purchase here, never has a receipt.</summary>
+    /// <summary>
+    /// A product; never available to purchase and without a receipt, except in the store a test opened
+    /// (UnityPurchasing.OpenForTests), where a purchase the test reported paid carries the test's receipt.
+    /// </summary>
     public class Product
     {
         public Product(ProductDefinition definition, ProductMetadata metadata)
@@ -116,12 +120,18 @@ namespace UnityEngine.Purchasing
             this.metadata = metadata ?? new ProductMetadata();
         }
 
+        internal Product(ProductDefinition definition, bool available, string receipt) : this(definition, null)
+        {
+            availableToPurchase = available;
+            this.receipt = receipt;
+        }
+
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
-        public bool availableToPurchase => false;
+        public bool availableToPurchase { get; }
         public string transactionID => null;
-        public bool hasReceipt => false;
-        public string receipt => null;
+        public bool hasReceipt => receipt != null;
+        public string receipt { get; }
     }
 
     public class ProductCollection
@@ -269,12 +279,48 @@ namespace UnityEngine.Purchasing
 
     /// <summary>
     /// The store never becomes available: Initialize reports
-    /// InitializationFailureReason.PurchasingUnavailable to the listener on the next frame.
+    /// InitializationFailureReason.PurchasingUnavailable to the listener on the next frame. Only a test's own call
+    /// changes that (OpenForTests, ReportNextPurchaseForTests); HostLoop.Reset closes it again.
     /// </summary>
     public static class UnityPurchasing
     {
         /// <summary>The listeners passed to Initialize (host/test inspection).</summary>
         public static readonly List<IStoreListener> Listeners = new List<IStoreListener>();
+
+        private static bool s_OpenForTests;
+        private static readonly Queue<string> s_ReceiptsForTests = new Queue<string>();
+
+        /// <summary>
+        /// Tests only: the next Initialize succeeds with the registered products. A purchase started there is then
+        /// declined (PaymentDeclined) on the next frame, unless ReportNextPurchaseForTests gave it a receipt.
+        /// </summary>
+        public static void OpenForTests()
+        {
+            s_OpenForTests = true;
+        }
+
+        /// <summary>
+        /// Tests only: the next purchase in the opened store is reported as made (ProcessPurchase) with this receipt.
+        /// The receipt check stays: CrossPlatformValidator refuses every receipt.
+        /// </summary>
+        public static void ReportNextPurchaseForTests(string receipt)
+        {
+            lock (s_ReceiptsForTests)
+            {
+                s_ReceiptsForTests.Enqueue(receipt ?? "");
+            }
+        }
+
+        /// <summary>Forgets the listeners and closes the store a test opened (HostLoop.Reset).</summary>
+        public static void Reset()
+        {
+            Listeners.Clear();
+            s_OpenForTests = false;
+            lock (s_ReceiptsForTests)
+            {
+                s_ReceiptsForTests.Clear();
+            }
+        }
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
@@ -283,11 +329,73 @@ namespace UnityEngine.Purchasing
                 throw new ArgumentNullException(nameof(listener));
             }
             Listeners.Add(listener);
+            if (s_OpenForTests && builder != null)
+            {
+                var store = new TestStore(listener, builder.products);
+                HostLoop.RunNextFrame(() => listener.OnInitialized(store, store));
+                return;
+            }
             HostLoop.RunNextFrame(() => listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable));
         }
 
         public static void ClearTransactionLog()
         {
+        }
+
+        private static string TakeReceipt()
+        {
+            lock (s_ReceiptsForTests)
+            {
+                return s_ReceiptsForTests.Count > 0 ? s_ReceiptsForTests.Dequeue() : null;
+            }
+        }
+
+        /// <summary>The store a test opened: it answers on the next frame, and pays only what the test reported.</summary>
+        private sealed class TestStore : IStoreController, IExtensionProvider
+        {
+            private readonly IStoreListener m_Listener;
+
+            public TestStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+            {
+                m_Listener = listener;
+                products = new ProductCollection(definitions.Select(d => new Product(d, true, null)));
+            }
+
+            public ProductCollection products { get; }
+
+            public void InitiatePurchase(string productId)
+            {
+                Product product = products.WithID(productId) ?? new Product(new ProductDefinition(productId, ProductType.Consumable), false, null);
+                InitiatePurchase(product);
+            }
+
+            public void InitiatePurchase(Product product)
+            {
+                HostLoop.RunNextFrame(() =>
+                {
+                    if (!product.availableToPurchase)
+                    {
+                        m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
+                        return;
+                    }
+                    string receipt = TakeReceipt();
+                    if (receipt == null)
+                    {
+                        m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                        return;
+                    }
+                    m_Listener.ProcessPurchase(new PurchaseEventArgs(new Product(product.definition, true, receipt)));
+                });
+            }
+
+            public void ConfirmPendingPurchase(Product product)
+            {
+            }
+
+            public T GetExtension<T>() where T : IStoreExtension
+            {
+                return default(T);
+            }
         }
     }
 }

@@ -1,0 +1,273 @@
+// Tests of the store and energy job, from the start: the currency store (soft packs for hard currency, real-money
+// packages the store stand-in never pays), the energy store and the energy refill timer.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using allalor.common.patterns;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.shop;
+using FrimaEngine;
+using TMPro;
+using toa;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class StoreTests
+    {
+        /// <summary>A server stand-in and a player booted through PlayerHost, both under one temporary folder.</summary>
+        private sealed class Run : IDisposable
+        {
+            private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-store-" + Guid.NewGuid().ToString("N"));
+            private readonly string mTrusted = WWW.TrustedCertificatePath;
+            private readonly string mDataPath = Application.persistentDataPath;
+            private readonly string mResources = Resources.RootPath;
+            public readonly List<string> Errors = new List<string>();
+            public readonly ToaServer.Server Server;
+            public readonly PlayerHost Player;
+
+            public Run()
+            {
+                Application.logMessageReceived += OnLog;
+                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players") });
+                Server.Start();
+                Player = new PlayerHost(new PlayerSettings
+                {
+                    DataPath = Path.Combine(mFolder, "data"),
+                    TrustedCertificatePath = Server.CertificatePath,
+                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                    Log = "errors"
+                });
+            }
+
+            private void OnLog(string message, string stack, LogType type)
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    Errors.Add(message);
+                }
+            }
+
+            /// <summary>A new player skips the tutorial and reaches the main menu.</summary>
+            public void NewPlayerToMenu()
+            {
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
+                Player.Press("PopupFactionSelection.OnSkipTutorial");
+                ReachMenu();
+            }
+
+            /// <summary>Boots again with the same saved files (the same account) up to the main menu.</summary>
+            public void RestartToMenu(Action beforeTheMenu = null)
+            {
+                Player.Boot();
+                if (beforeTheMenu != null)
+                {
+                    beforeTheMenu();
+                }
+                ReachMenu();
+            }
+
+            private void ReachMenu()
+            {
+                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
+                // The menu builds itself over a few frames (the store service is launched there).
+                Player.Wait(1.5f);
+            }
+
+            /// <summary>Reads or changes the account the server keeps (there is one).</summary>
+            public T OnServer<T>(Func<PlayerState, T> read)
+            {
+                lock (Server.Game.Lock)
+                {
+                    return read(Server.Game.Players.Single());
+                }
+            }
+
+            public void Dispose()
+            {
+                Application.logMessageReceived -= OnLog;
+                Player.Shutdown();
+                Server.Dispose();
+                WWW.TrustedCertificatePath = mTrusted;
+                Application.persistentDataPath = mDataPath;
+                Resources.RootPath = mResources;
+                if (Directory.Exists(mFolder))
+                {
+                    Directory.Delete(mFolder, true);
+                }
+            }
+        }
+
+        private static long Local(ECurrency currency)
+        {
+            return MonoSingleton<DataManager>.Instance.GetCurrencyAmount(currency);
+        }
+
+        private static long Stored(PlayerState player, ECurrency currency)
+        {
+            return player.Currency((int)currency).Quantity;
+        }
+
+        private static string Text(PlayerHost player, string path)
+        {
+            GameObject go = player.FindObject(path);
+            Assert.True(go != null, "nothing shown at " + path + ":\n" + player.Show());
+            return go.GetComponent<TextMeshProUGUI>().text;
+        }
+
+        private static bool Interactable(PlayerHost player, string path)
+        {
+            return player.FindObject(path).GetComponent<ButtonIgloo>().interactable;
+        }
+
+        private static Func<bool> TellsThePurchaseFailed(PlayerHost player)
+        {
+            return () => player.IsShown("POPUP_TextPrompt") && Text(player, "Panel/Caption") == "UI/POPUP/POPUP_PurchaseFailed_Title"
+                && Text(player, "Panel/Message") == "UI/POPUP/POPUP_PurchaseFailed_Desc";
+        }
+
+        [Fact]
+        public void SoftCurrencyPackBoughtWithHardCurrencyFromTheStart()
+        {
+            using var run = new Run();
+            run.NewPlayerToMenu();
+            long soft = Local(ECurrency.SOFT), hard = Local(ECurrency.HARD);
+            Assert.Equal(500, soft);
+            Assert.Equal(150, hard);
+
+            run.Player.Press("ScreenMainMenu.OnStoreSoftCurrencyPressed");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/SoftTab"), 10), "no soft packs:\n" + run.Player.Show());
+            Assert.False(Interactable(run.Player, "Tabs/SoftTab"));
+            Assert.True(Interactable(run.Player, "Tabs/HardTab"));
+            Assert.Equal("20", Text(run.Player, "SoftPackages/SoftPackage1/Cost"));
+            Assert.Equal("500", Text(run.Player, "SoftPackages/SoftPackage1/Quantity"));
+
+            // 20 hard currency for 500 soft.
+            run.Player.Press("PopupCurrencyStore.OnBuySoftPackage", "0");
+            Assert.Equal(soft + 500, Local(ECurrency.SOFT));
+            Assert.Equal(hard - 20, Local(ECurrency.HARD));
+            Assert.True(run.Player.RunUntil(() => run.OnServer(p => Stored(p, ECurrency.SOFT) == soft + 500 && Stored(p, ECurrency.HARD) == hard - 20), 10),
+                "the server did not store the purchase");
+            // The coins fly to the balance, then the popup closes.
+            run.Player.Wait(2f);
+            run.Player.Press("PopupCurrencyStore.OnClosePressed");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_CurrencyStore"), 5), run.Player.Show());
+            Assert.True(run.Player.IsShown("SCREEN_MainMenu"));
+
+            // A restart reads the balances the server kept.
+            run.RestartToMenu();
+            Assert.Equal(soft + 500, Local(ECurrency.SOFT));
+            Assert.Equal(hard - 20, Local(ECurrency.HARD));
+            Assert.Empty(run.Errors);
+        }
+
+        [Fact]
+        public void ARealMoneyPurchaseTheStoreRefusesLeavesThePlayerUnpaid()
+        {
+            using var run = new Run();
+            run.NewPlayerToMenu();
+            long hard = Local(ECurrency.HARD);
+            Func<bool> unpaid = () => Local(ECurrency.HARD) == hard && run.OnServer(p => Stored(p, ECurrency.HARD) == hard && p.Currency((int)ECurrency.HARD).PremiumQuantity == 0);
+
+            // The store stand-in never initializes: the purchase cannot start, and the player is told.
+            Assert.False(MonoSingleton<InAppPurchase.InAppStore>.Instance.IsReady);
+            run.Player.Press("ScreenMainMenu.OnStoreHardCurrencyPressed");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
+            run.Player.Press("PopupCurrencyStore.OnBuyHardPackage", "0");
+            Assert.True(run.Player.RunUntil(TellsThePurchaseFailed(run.Player), 5), run.Player.Show());
+            run.Player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TextPrompt"), 5), run.Player.Show());
+            run.Player.Wait(1f);
+            Assert.True(unpaid());
+
+            // A store that answers (this test's own call): a declined payment, then a purchase reported made whose
+            // receipt the validator refuses. Neither gives anything.
+            run.RestartToMenu(UnityPurchasing.OpenForTests);
+            Assert.True(MonoSingleton<InAppPurchase.InAppStore>.Instance.IsReady);
+            run.Player.Press("ScreenMainMenu.OnStoreHardCurrencyPressed");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
+            var completed = new List<string>();
+            var failures = new List<PurchaseFailureReason>();
+            MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseCompleted += (id, result) => completed.Add(id);
+            MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseError += (id, reason) => failures.Add(reason);
+            foreach (string receipt in new[] { null, "{\"Store\":\"GooglePlay\",\"TransactionID\":\"t1\",\"Payload\":\"unsigned\"}" })
+            {
+                if (receipt != null)
+                {
+                    UnityPurchasing.ReportNextPurchaseForTests(receipt);
+                }
+                run.Player.Press("PopupCurrencyStore.OnBuyHardPackage", "4");
+                Assert.True(run.Player.RunUntil(TellsThePurchaseFailed(run.Player), 5), run.Player.Show());
+                run.Player.Press("PopupTextPrompt.OnClickConfirm");
+                Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TextPrompt"), 5), run.Player.Show());
+                run.Player.Wait(1f);
+                Assert.True(unpaid());
+            }
+            Assert.Equal(new[] { PurchaseFailureReason.PaymentDeclined, PurchaseFailureReason.SignatureInvalid }, failures);
+            Assert.Empty(completed);
+            Assert.Empty(run.Errors);
+
+            // Nor does the server give a real-money package asked for without the store.
+            Singleton<ModuleManager>.Instance.GetModule<ShopModule>().BuyItem("ShopItem_Package_001");
+            Assert.True(run.Player.RunUntil(() => run.Errors.Any(e => e.Contains("PurchaseNotVerified")), 5), string.Join("\n", run.Errors));
+            Assert.Equal(hard, run.OnServer(p => Stored(p, ECurrency.HARD)));
+        }
+
+        [Fact]
+        public void EnergyRefillsOnItsTimerAndIsBoughtWithHardCurrency()
+        {
+            using var run = new Run();
+            run.NewPlayerToMenu();
+            Assert.Equal("10/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
+            Assert.Equal("", Text(run.Player, "Buttons/EnergyButton/Timer"));
+            long hard = Local(ECurrency.HARD);
+
+            // Energy 4 of 10, the last point refilled 590 s ago: one point comes after the 600 s refill time.
+            run.Player.Shutdown();
+            long lastRefill = GameWorld.Now() - 590000;
+            run.OnServer(p => { p.Energy.quantity = 4; p.Energy.lastRefillTime = lastRefill; return 0; });
+            run.RestartToMenu();
+            Assert.Equal("4/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
+            Assert.NotEqual("", Text(run.Player, "Buttons/EnergyButton/Timer"));
+            Assert.True(run.Player.RunUntil(() => Text(run.Player, "Buttons/EnergyButton/Amount") == "5/10", 15), run.Player.Show());
+            Assert.Equal(lastRefill + 600000, MonoSingleton<DataManager>.Instance.GetLastEnergyRefill());
+
+            // The 5 missing points cost 5 hard currency each.
+            run.Player.Press("ScreenMainMenu.OnBtnEnergyPressed");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Energy"), 5), run.Player.Show());
+            Assert.Equal("25", Text(run.Player, "BuyButton/Cost"));
+            run.Player.Press("PopupEnergyStore.OnBuyEnergy");
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_Energy"), 5), run.Player.Show());
+            Assert.Equal("10/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
+            Assert.Equal(hard - 25, Local(ECurrency.HARD));
+            Assert.True(run.Player.RunUntil(() => run.OnServer(p => p.Energy.quantity == 10 && Stored(p, ECurrency.HARD) == hard - 25), 10),
+                "the server did not store the energy bought");
+            Assert.Empty(run.Errors);
+
+            // Without the hard currency to pay, nothing is bought and the store opens on its hard currency tab.
+            run.Player.Shutdown();
+            run.OnServer(p => { p.Energy.quantity = 0; p.Energy.lastRefillTime = GameWorld.Now(); p.Currency((int)ECurrency.HARD).Quantity = 10; return 0; });
+            run.RestartToMenu();
+            Assert.Equal("0/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
+            run.Player.Press("ScreenMainMenu.OnBtnEnergyPressed");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Energy"), 5), run.Player.Show());
+            Assert.Equal("50", Text(run.Player, "BuyButton/Cost"));
+            run.Player.Press("PopupEnergyStore.OnBuyEnergy");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
+            run.Player.Wait(1f);
+            Assert.Equal("0/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
+            Assert.Equal(10, Local(ECurrency.HARD));
+            Assert.Equal(0, MonoSingleton<DataManager>.Instance.GetEnergyAmount());
+            Assert.Equal(0, run.OnServer(p => p.Energy.quantity));
+            Assert.Empty(run.Errors);
+        }
+    }
+}
