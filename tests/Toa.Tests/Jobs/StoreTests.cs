@@ -145,7 +145,6 @@ namespace Toa.Tests.Jobs
 
             run.Player.Press("ScreenMainMenu.OnStoreSoftCurrencyPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/SoftTab"), 10), "no soft packs:\n" + run.Player.Show());
-            Assert.False(Interactable(run.Player, "Tabs/SoftTab"));
             Assert.True(Interactable(run.Player, "Tabs/HardTab"));
             Assert.Equal("20", Text(run.Player, "SoftPackages/SoftPackage1/Cost"));
             Assert.Equal("500", Text(run.Player, "SoftPackages/SoftPackage1/Quantity"));
