@@ -15,6 +15,7 @@ namespace toa
         SCREEN_BattleHud,
         SCREEN_Cards,
         SCREEN_Dev,
+        SCREEN_Gacha,
         POPUP_TextPrompt,
         POPUP_TextPromptLoading,
         POPUP_FactionSelection,

@@ -284,9 +284,9 @@ namespace toa
 
         private void OnMoveToOpenCompleted()
         {
-            // The special bundle goes through the PvP gacha call; every other pack uses the
-            // regular one.
-            if (this.mGachaConfig.mGachaPack == EGachaPack.SPECIAL_BUNDLE)
+            // The arena pack goes through the PvP gacha call; every other pack uses the regular
+            // one.
+            if (this.mGachaConfig.mGachaPack == EGachaPack.ARENA)
             {
                 frima.common.patterns.Singleton<ModuleManager>.Instance.GetModule<GachaModule>().UsePvpGacha(this.mGachaConfig.mGachaTemplate.Id, new System.Action<GameReward>(this.OnGachaRewardReceived));
             }
