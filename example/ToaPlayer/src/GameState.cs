@@ -32,6 +32,12 @@ namespace ToaPlayer
                 }
             }
             Singleton<EntityCache>.Instance.Clear();
+            // The prefab adaptor (added once per process) keeps the entity views' parents, gone with the objects.
+            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<PrefabManager>.Instance) as IList;
+            foreach (object adaptor in adaptors.Cast<object>().ToList())
+            {
+                (adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(adaptor) as IDictionary)?.Clear();
+            }
             Singleton<CensusCache>.Instance.Cache.Clear();
             var templates = typeof(TemplateCache).GetField("templates", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Singleton<TemplateManager>.Instance.TemplateCache) as IDictionary;
