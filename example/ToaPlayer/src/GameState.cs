@@ -32,12 +32,6 @@ namespace ToaPlayer
                 }
             }
             Singleton<EntityCache>.Instance.Clear();
-            // The prefab adaptor (added once per process) keeps the entity views' parents, gone with the objects.
-            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<PrefabManager>.Instance) as IList;
-            foreach (object adaptor in adaptors.Cast<object>().ToList())
-            {
-                (adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(adaptor) as IDictionary)?.Clear();
-            }
             Singleton<CensusCache>.Instance.Cache.Clear();
             var templates = typeof(TemplateCache).GetField("templates", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Singleton<TemplateManager>.Instance.TemplateCache) as IDictionary;
@@ -46,12 +40,6 @@ namespace ToaPlayer
                 templates.Clear();
             }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            // The entity containers the prefab adaptor keeps were destroyed with the scene: the next entities get new ones.
-            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PrefabManager.Instance) as IEnumerable;
-            foreach (var adaptor in adaptors.OfType<UnityEngine.Snowstorm.UnityPrefabAdaptor>())
-            {
-                ((IDictionary)typeof(UnityEngine.Snowstorm.UnityPrefabAdaptor).GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(adaptor)).Clear();
-            }
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;
             // The platform sign-in ends with the process (the account a test put on the device stays).

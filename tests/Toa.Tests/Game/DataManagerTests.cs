@@ -90,7 +90,6 @@ namespace Toa.Tests.Game
             Resources.RootPath = Root;
             HostLoop.Reset();
             ForgetCensus();
-            ForgetEntityContainers();
             TypeRegistry.RegisterAssembly(typeof(DataManager).Assembly);
             new GameObject("Snowstorm").AddComponent<SnowstormUpdater>();
 
@@ -109,7 +108,6 @@ namespace Toa.Tests.Game
         {
             HostLoop.Reset();
             ForgetCensus();
-            ForgetEntityContainers();
             Resources.RootPath = mPreviousRoot;
         }
 
@@ -227,21 +225,6 @@ namespace Toa.Tests.Game
         private static void ForgetCensus()
         {
             UnityEngine.Object.DestroyImmediate(SnowstormViewCensus.Instance);
-        }
-
-        /// <summary>
-        /// The Unity prefab adaptor keeps its "SnowstormData" collection containers for the
-        /// session; HostLoop.Reset destroyed them (the adaptor makes the coordinator again, not the
-        /// containers), so they are dropped for the next entities to be parented in the scene.
-        /// </summary>
-        private static void ForgetEntityContainers()
-        {
-            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            IEnumerable adaptors = (IEnumerable)typeof(PrefabManager).GetField("adaptors", flags).GetValue(PrefabManager.Instance);
-            foreach (UnityPrefabAdaptor adaptor in adaptors.OfType<UnityPrefabAdaptor>())
-            {
-                ((IDictionary)typeof(UnityPrefabAdaptor).GetField("collectionTransforms", flags).GetValue(adaptor)).Clear();
-            }
         }
     }
 }
