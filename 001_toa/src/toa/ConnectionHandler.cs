@@ -181,12 +181,6 @@ namespace toa
             versioningModule.OnNewOrUpdatedCensusItemsReady += OnNewOrUpdatedCensusItemsReady;
 
             versioningModule.RequestVersionAndLoadCensusAndTemplates(OnTemplatesLoaded, OnTemplateLoaded);
-
-            for (int i = 0; i < mReconnectionQueue.Count; i++)
-            {
-                mReconnectionQueue[i].ProcessAction();
-            }
-            mReconnectionQueue.Clear();
         }
 
         private void OnSocialPlatformConnected(bool aSuccess)
@@ -237,6 +231,12 @@ namespace toa
             mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
             mAuthenticationModule.OnLoginError -= OnLoginError;
             mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
+
+            for (int i = 0; i < mReconnectionQueue.Count; i++)
+            {
+                mReconnectionQueue[i].ProcessAction();
+            }
+            mReconnectionQueue.Clear();
 
             if (OnConnectionSuccess != null)
             {
@@ -341,6 +341,11 @@ namespace toa
                             ConnectToSocialAccount();
                         }
                     }
+                }
+                else if (mAuthenticationModule != null)
+                {
+                    // A reconnection: the server may hold a new session, so the account logs in again.
+                    ReLogin();
                 }
             }
             else

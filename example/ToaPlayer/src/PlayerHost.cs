@@ -405,6 +405,13 @@ namespace ToaPlayer
             }
         }
 
+        /// <summary>The back key (Escape, Android's back button): down and up in the next frame.</summary>
+        public void Back()
+        {
+            Input.PressKeyForOneFrame(KeyCode.Escape);
+            Step();
+        }
+
         /// <summary>Types into the named input field as a player would (value changed, then end of edit).</summary>
         public void Type(string field, string text)
         {

@@ -17,6 +17,7 @@ namespace ToaPlayer
     ///   type &lt;field&gt; &lt;text&gt;                    types into that input field
     ///   wait &lt;seconds&gt;                         runs frames (game time)
     ///   network on|off                         marks the network reachable or not
+    ///   back                                   the back key (Escape)
     ///   quit
     /// Between commands the frames go on; each change of the shown screens is printed as "* screens: ...".
     /// </summary>
@@ -117,6 +118,10 @@ namespace ToaPlayer
                             player.Step();
                             Report(player, ref shown);
                         }
+                        break;
+                    case "back":
+                        player.Back();
+                        Console.WriteLine("pressed the back key");
                         break;
                     case "network":
                         player.SetOffline(words.Length > 1 && words[1] == "off");

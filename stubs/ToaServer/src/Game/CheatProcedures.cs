@@ -11,7 +11,7 @@ namespace ToaServer.Game
             world.Register("AddCurrency", (session, player, p) =>
             {
                 player.AddCurrency(GameWorld.Arg<int>(p, 0), GameWorld.Arg<int>(p, 1));
-                return null;
+                return Entities.Currency(player, player.Currency(GameWorld.Arg<int>(p, 0)));
             });
             world.Register("AddEloRating", (session, player, p) =>
             {

@@ -128,8 +128,10 @@ namespace com.garrarel.snowstorm.toa.module.cheat
         }
 
         [Response("AddCurrency")]
-		private void OnAddCurrency()
+		private void OnAddCurrency(TransportEntity aCurrency)
 		{
+			Singleton<PrefabManager>.Instance.Reconstruct(aCurrency);
+			MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnCurrencyUpdated);
 		}
 
 		[Response("AddEloRating")]

@@ -1,0 +1,165 @@
+// Tests of the popups job: cheats, connection loss and the offline queue, the back key, the update reward, the
+// generic text prompt; from the start, as a player drives them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using allalor.common.patterns;
+using com.garrarel.entitysystem.entity;
+using com.garrarel.entitysystem.entity.caching;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.deck;
+using com.garrarel.snowstorm.toa.module.deck.component;
+using FrimaEngine;
+using TMPro;
+using toa;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class PopupsTests
+    {
+        /// <summary>A server stand-in on fixed ports (so a restart answers at the same address) and a player.</summary>
+        private sealed class Run : IDisposable
+        {
+            private readonly string mTrusted = WWW.TrustedCertificatePath;
+            private readonly string mDataPath = Application.persistentDataPath;
+            private readonly string mResources = Resources.RootPath;
+            private readonly Application.LogCallback mOnLog;
+
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "toa-popups-" + Guid.NewGuid().ToString("N"));
+            public readonly List<string> Errors = new List<string>();
+            public readonly ServerSettings Settings;
+            public ToaServer.Server Server;
+            public readonly PlayerHost Player;
+
+            public Run()
+            {
+                mOnLog = (message, stack, type) =>
+                {
+                    if (type == LogType.Error || type == LogType.Exception)
+                    {
+                        Errors.Add(message);
+                    }
+                };
+                Application.logMessageReceived += mOnLog;
+                Settings = new ServerSettings { HttpPort = FreePort(), TcpPort = FreePort(), CertificatePath = Path.Combine(Folder, "localhost.pem"), PlayersPath = Path.Combine(Folder, "players") };
+                StartServer();
+                Player = new PlayerHost(new PlayerSettings
+                {
+                    DataPath = Path.Combine(Folder, "data"),
+                    TrustedCertificatePath = Server.CertificatePath,
+                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                    Log = "errors"
+                });
+            }
+
+            /// <summary>A new server process: same ports, same saved players, no sessions.</summary>
+            public void StartServer()
+            {
+                Server = new ToaServer.Server(Settings);
+                Server.Start();
+            }
+
+            public void StopServer()
+            {
+                Server.Dispose();
+            }
+
+            /// <summary>A new player skips the tutorial and lands on the main menu, its display built.</summary>
+            public void ToMainMenu()
+            {
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
+                Player.Press("PopupFactionSelection.OnSkipTutorial");
+                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
+                Player.Wait(2);
+            }
+
+            public T OnServer<T>(Func<PlayerState, T> read)
+            {
+                lock (Server.Game.Lock)
+                {
+                    return read(Server.Game.Players.Single());
+                }
+            }
+
+            public string Text(string path)
+            {
+                GameObject go = Player.FindObject(path);
+                return go != null ? go.GetComponent<TMP_Text>().text : null;
+            }
+
+            public void Dispose()
+            {
+                Application.logMessageReceived -= mOnLog;
+                Player.Shutdown();
+                Server.Dispose();
+                WWW.TrustedCertificatePath = mTrusted;
+                Application.persistentDataPath = mDataPath;
+                Resources.RootPath = mResources;
+                if (Directory.Exists(Folder))
+                {
+                    Directory.Delete(Folder, true);
+                }
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ACheatAddsCurrencyAndADeckSavedOfflineReachesTheRestartedServer()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            // The cheat console (its menu button is hidden: the handler is pressed) lists the cheat manager's entries.
+            string hard = run.Text("Buttons/HardCurrencyButton/Amount");
+            Assert.Equal(run.OnServer(p => p.Balance((int)ECurrency.HARD)).ToString(), hard);
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("Add 1000 hard currency", run.Text("Panel/Cheat1/Label"));
+            player.Press("PopupCheat.OnCheat1Pressed");
+            string expected = (long.Parse(hard) + 1000).ToString();
+            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
+            Assert.Equal(long.Parse(expected), run.OnServer(p => p.Balance((int)ECurrency.HARD)));
+            player.Press("PopupCheat.OnBackPressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+
+            // The server goes down: the connection is lost, the automatic retries fail.
+            run.StopServer();
+            Assert.True(player.RunUntil(() => !MonoSingleton<ConnectionManager>.Instance.IsConnected, 30), "still connected");
+
+            // A deck saved while offline is queued, and the prompt offers to try again.
+            CDeck deck = MonoSingleton<DataManager>.Instance.GetAllDecks().First();
+            deck.dDeck.name = "Saved offline";
+            Singleton<ModuleManager>.Instance.GetModule<DeckModule>().UpdateDeck(Singleton<EntityCache>.Instance.Get(deck.GetId()));
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPromptLoading"), 30), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_TryAgain", run.Text("ConfirmButton/Label"));
+
+            // Back up: try again reconnects, logs in again and replays the queued save.
+            run.StartServer();
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Decks.Any(d => d.Name == "Saved offline")), 60), "the deck did not reach the server:\n" + player.Show() + string.Join("\n", run.Errors));
+            Assert.True(MonoSingleton<ConnectionManager>.Instance.IsConnected);
+            Assert.False(player.IsShown("POPUP_TextPromptLoading"));
+        }
+    }
+}
