@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using allalor.common.patterns;
 using com.garrarel.entitysystem.entity.caching;
+using com.garrarel.entitysystem.prefab;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.template;
 using com.garrarel.snowstorm.versioning.census;
@@ -31,6 +32,13 @@ namespace ToaPlayer
                 }
             }
             Singleton<EntityCache>.Instance.Clear();
+            // The prefab adaptor (one per process) keeps the collection objects the entities go under; they are gone.
+            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<PrefabManager>.Instance) as IList;
+            foreach (object adaptor in adaptors)
+            {
+                var collections = adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic);
+                (collections != null ? collections.GetValue(adaptor) as IDictionary : null)?.Clear();
+            }
             Singleton<CensusCache>.Instance.Cache.Clear();
             var templates = typeof(TemplateCache).GetField("templates", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Singleton<TemplateManager>.Instance.TemplateCache) as IDictionary;

@@ -160,6 +160,78 @@ namespace Toa.Tests.Jobs
             Assert.True(player.RunUntil(() => run.OnServer(p => p.Decks.Any(d => d.Name == "Saved offline")), 60), "the deck did not reach the server:\n" + player.Show() + string.Join("\n", run.Errors));
             Assert.True(MonoSingleton<ConnectionManager>.Instance.IsConnected);
             Assert.False(player.IsShown("POPUP_TextPromptLoading"));
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
+            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
+        }
+
+        [Fact]
+        public void TheBackKeyClosesTheNewestPopupThenAsksToQuitAndOnlyYesQuits()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.5f);
+            Assert.False(player.IsShown("POPUP_TextPrompt"));
+
+            // No popup left: the menu asks to quit (a Yes/No prompt); No stays.
+            player.Back();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/POPUP/POPUP_ExitGame_Title", run.Text("Panel/Caption"));
+            player.Press("PopupTextPrompt.OnClickCancel");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.5f);
+            Assert.False(Application.isQuitting);
+
+            // Yes quits.
+            player.Back();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(Application.isQuitting);
+        }
+
+        [Fact]
+        public void AnOutdatedSavedVersionGetsTheUpdateRewardOnce()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            string version = MonoSingleton<ToaConfiguration>.Instance.AppVersion;
+            Assert.False(player.IsShown("POPUP_Update"));
+            long hard = run.OnServer(p => p.Balance((int)ECurrency.HARD));
+
+            // The account was last played with an older version: the next start offers the update reward.
+            player.Shutdown();
+            lock (run.Server.Game.Lock)
+            {
+                run.Server.Game.Players.Single().Player.versionNumber = "0.0.1";
+            }
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Update"), 60), player.Show());
+            player.Wait(0.1f);
+            int reward = MonoSingleton<ParameterManager>.Instance.GetUpdateRewardQuantity();
+            Assert.True(reward > 0);
+            Assert.Equal("x" + reward, run.Text("Currencies/Amount"));
+            player.Press("PopupUpdate.OnBtnCollectReward");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Update"), 20), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal((hard + reward).ToString(), run.Text("Buttons/HardCurrencyButton/Amount"));
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Player.versionNumber) == version, 10));
+            Assert.Equal(hard + reward, run.OnServer(p => p.Balance((int)ECurrency.HARD)));
+
+            // Once: the next start shows no popup.
+            player.Shutdown();
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 60), player.Show());
+            player.Wait(3);
+            Assert.False(player.IsShown("POPUP_Update"));
         }
     }
 }
