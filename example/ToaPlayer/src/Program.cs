@@ -60,6 +60,10 @@ namespace ToaPlayer
                 }
                 player.Step();
                 Report(player, ref shown);
+                if (UnityEngine.Application.isQuitting)
+                {
+                    break;
+                }
             }
             UnityEngine.HostLoop.Quit();
             player.Shutdown();

@@ -40,7 +40,8 @@ namespace Toa.Tests.Jobs
             public ToaServer.Server Server;
             public readonly PlayerHost Player;
 
-            public Run()
+            /// <param name="editData">Changes a copy of the server's game data set before it starts.</param>
+            public Run(Action<string> editData = null)
             {
                 mOnLog = (message, stack, type) =>
                 {
@@ -51,6 +52,12 @@ namespace Toa.Tests.Jobs
                 };
                 Application.logMessageReceived += mOnLog;
                 Settings = new ServerSettings { HttpPort = FreePort(), TcpPort = FreePort(), CertificatePath = Path.Combine(Folder, "localhost.pem"), PlayersPath = Path.Combine(Folder, "players") };
+                if (editData != null)
+                {
+                    Settings.DataPath = Path.Combine(Folder, "server-data");
+                    Copy(new ServerSettings().DataPath, Settings.DataPath);
+                    editData(Settings.DataPath);
+                }
                 StartServer();
                 Player = new PlayerHost(new PlayerSettings
                 {
@@ -109,6 +116,16 @@ namespace Toa.Tests.Jobs
                 {
                     Directory.Delete(Folder, true);
                 }
+            }
+        }
+
+        private static void Copy(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
             }
         }
 
@@ -232,6 +249,70 @@ namespace Toa.Tests.Jobs
             Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 60), player.Show());
             player.Wait(3);
             Assert.False(player.IsShown("POPUP_Update"));
+        }
+    
+        [Fact]
+        public void CheatLevelsShowOnTheMenuTheLevelUpPopupClosesWithItsCallbackAndTheRatePromptWaitsADay()
+        {
+            string configuration = Path.Combine("cdn", "templates", "com.garrarel.snowstorm.toa.module.game.configuration.GameConfiguration", "GameConfiguration.json");
+            using var run = new Run(data =>
+            {
+                string path = Path.Combine(data, configuration);
+                File.WriteAllText(path, File.ReadAllText(path).Replace("\"appRatingEnabled\": false", "\"appRatingEnabled\": true"));
+            });
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            Assert.Equal("1", run.Text("Player/Level"));
+
+            // "Add one level" is on the cheat list's second page; twice makes level 3.
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Press("CheatPaging.OnNextPressed");
+            Assert.Equal("Add one level", run.Text("Panel/Cheat3/Label"));
+            player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(player.RunUntil(() => run.Text("Player/Level") == "2", 10), player.Show());
+            player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(player.RunUntil(() => run.Text("Player/Level") == "3", 10), player.Show());
+            Assert.Equal(3, run.OnServer(p => p.Level.level));
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+
+            // The level-up popup, as a battle's reward opens it: the back key closes it through its close event, which
+            // runs the caller's callback.
+            bool closed = false;
+            MonoSingleton<global::SceneManager>.Instance.ShowScreenWithInfo(EScreen.POPUP_LevelUp,
+                new PopupLevelUp.SPopupLevelUpConfig { mPlayerLevel = "3", mCallback = () => closed = true }, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_LevelUp"), 5), player.Show());
+            player.Wait(1.5f);
+            Assert.Equal("3", run.Text("Panel/Level"));
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_LevelUp"), 5), player.Show());
+            Assert.True(closed);
+
+            // The rate prompt, as the PvP screen opens it when the player is eligible: Later waits a day.
+            AppRating rating = MonoSingleton<AppRating>.Instance;
+            Assert.True(rating.CheckAppRatingEligibility());
+            MonoSingleton<global::SceneManager>.Instance.ShowScreen(EScreen.POPUP_Rate, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Rate"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_RateLater", run.Text("LaterButton/Label"));
+            player.Press("PopupRate.OnLaterPressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Rate"), 5), player.Show());
+            Assert.False(rating.CheckAppRatingEligibility());
+
+            // A day later it is offered again; Rate opens the store page and it is never offered after.
+            UserSavedInfo.mCurrent.AppRatePopupLastTimeShown = DateTime.Now.AddHours(-25);
+            Assert.True(rating.CheckAppRatingEligibility());
+            MonoSingleton<global::SceneManager>.Instance.ShowScreen(EScreen.POPUP_Rate, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Rate"), 5), player.Show());
+            player.Wait(0.1f);
+            Application.OpenedUrls.Clear();
+            player.Press("PopupRate.OnRatePressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Rate"), 5), player.Show());
+            Assert.Single(Application.OpenedUrls);
+            UserSavedInfo.mCurrent.AppRatePopupLastTimeShown = DateTime.Now.AddHours(-25);
+            Assert.False(rating.CheckAppRatingEligibility());
         }
     }
 }
