@@ -314,5 +314,41 @@ namespace Toa.Tests.Jobs
             UserSavedInfo.mCurrent.AppRatePopupLastTimeShown = DateTime.Now.AddHours(-25);
             Assert.False(rating.CheckAppRatingEligibility());
         }
+    
+        [Fact]
+        public void OnResumeAnOutdatedClientGetsTheUpdatePopupAndAServerInMaintenanceItsPrompt()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            // Maintenance: the prompt's Try again asks the routing again.
+            run.Settings.IsOnMaintenance = true;
+            HostLoop.Pause(true);
+            HostLoop.Pause(false);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 10), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/POPUP/POPUP_Maintenance_Title", run.Text("Panel/Caption"));
+            run.Settings.IsOnMaintenance = false;
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            player.Wait(2);
+            Assert.False(player.IsShown("POPUP_TextPrompt"));
+            Assert.False(player.IsShown("POPUP_Update"));
+
+            // Outdated: the update popup in update mode; its button opens the store page, closing does nothing.
+            run.Settings.IsOutdated = true;
+            HostLoop.Pause(true);
+            HostLoop.Pause(false);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Update"), 10), player.Show());
+            player.Wait(0.1f);
+            Assert.NotNull(player.FindObject("UpdatePanel/UpdateButton"));
+            Assert.Null(player.FindObject("RewardPanel/CollectButton"));
+            Application.OpenedUrls.Clear();
+            player.Press("PopupUpdate.OnBtnGotoUpdatePage");
+            Assert.Single(Application.OpenedUrls);
+            player.Press("PopupUpdate.OnClosePressed");
+            player.Wait(1);
+            Assert.True(player.IsShown("POPUP_Update"));
+        }
     }
 }
