@@ -1108,7 +1108,9 @@ public class DataManager : MonoSingleton<DataManager>
         for (int i = 0; i < lFound.Length; i++)
         {
             SnowstormView lView = lFound[i].GetComponent<SnowstormView>();
-            if (lView != null && !IsOpponentEntity(lView.Id))
+            // A re-login clears the entity cache and rebuilds the entities; the old copies are left out.
+            IEntity lCached = lView != null && lView.Id != null ? Singleton<EntityCache>.Instance.Get(lView.Id) : null;
+            if (lView != null && !IsOpponentEntity(lView.Id) && (lCached == null || ReferenceEquals(lCached, lView)))
             {
                 lResult.Add(lFound[i]);
             }

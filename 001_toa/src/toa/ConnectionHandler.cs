@@ -139,7 +139,15 @@ namespace toa
             mConnectionDroppedPopupDisplayed = false;
             if (aResult == EDialogResult.Ok)
             {
-                this.ReLogin();
+                // The drop closed the connection: connect again first (a reconnection logs in again).
+                if (Communication.MainChannel.Connected)
+                {
+                    this.ReLogin();
+                }
+                else
+                {
+                    this.RetryConnection();
+                }
             }
         }
 

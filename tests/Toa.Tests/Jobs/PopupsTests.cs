@@ -350,5 +350,32 @@ namespace Toa.Tests.Jobs
             player.Wait(1);
             Assert.True(player.IsShown("POPUP_Update"));
         }
+    
+        [Fact]
+        public void AnExpiredSessionDroppedByTheServerAsksToTryAgainAndLogsInAgain()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            Session session = run.Server.Sessions.Single(x => x.Connected);
+
+            session.Drop(0);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPromptLoading"), 30), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_TryAgain", run.Text("ConfirmButton/Label"));
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(player.RunUntil(() => run.Server.Sessions.Any(x => x.Connected && GameWorld.PlayerOf(x) != null), 30), "not logged in again:\n" + player.Show() + string.Join("\n", run.Errors));
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
+
+            // Logged in: a cheat reaches the account.
+            player.Wait(2);
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            long soft = run.OnServer(p => p.Balance((int)ECurrency.SOFT));
+            player.Press("PopupCheat.OnCheat2Pressed");
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Balance((int)ECurrency.SOFT)) == soft + 1000, 10), string.Join("\n", run.Errors));
+            Assert.True(player.RunUntil(() => run.Text("Buttons/SoftCurrencyButton/Amount") == (soft + 1000).ToString(), 5), player.Show());
+        }
     }
 }
