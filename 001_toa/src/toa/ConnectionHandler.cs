@@ -139,7 +139,15 @@ namespace toa
             mConnectionDroppedPopupDisplayed = false;
             if (aResult == EDialogResult.Ok)
             {
-                this.ReLogin();
+                // The drop closed the connection: connect again first (a reconnection logs in again).
+                if (Communication.MainChannel.Connected)
+                {
+                    this.ReLogin();
+                }
+                else
+                {
+                    this.RetryConnection();
+                }
             }
         }
 
@@ -181,12 +189,6 @@ namespace toa
             versioningModule.OnNewOrUpdatedCensusItemsReady += OnNewOrUpdatedCensusItemsReady;
 
             versioningModule.RequestVersionAndLoadCensusAndTemplates(OnTemplatesLoaded, OnTemplateLoaded);
-
-            for (int i = 0; i < mReconnectionQueue.Count; i++)
-            {
-                mReconnectionQueue[i].ProcessAction();
-            }
-            mReconnectionQueue.Clear();
         }
 
         private void OnSocialPlatformConnected(bool aSuccess)
@@ -237,6 +239,12 @@ namespace toa
             mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
             mAuthenticationModule.OnLoginError -= OnLoginError;
             mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
+
+            for (int i = 0; i < mReconnectionQueue.Count; i++)
+            {
+                mReconnectionQueue[i].ProcessAction();
+            }
+            mReconnectionQueue.Clear();
 
             if (OnConnectionSuccess != null)
             {
@@ -341,6 +349,11 @@ namespace toa
                             ConnectToSocialAccount();
                         }
                     }
+                }
+                else if (mAuthenticationModule != null)
+                {
+                    // A reconnection: the server may hold a new session, so the account logs in again.
+                    ReLogin();
                 }
             }
             else

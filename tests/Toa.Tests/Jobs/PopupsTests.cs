@@ -1,0 +1,381 @@
+// Tests of the popups job: cheats, connection loss and the offline queue, the back key, the update reward, the
+// generic text prompt; from the start, as a player drives them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using allalor.common.patterns;
+using com.garrarel.entitysystem.entity;
+using com.garrarel.entitysystem.entity.caching;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.deck;
+using com.garrarel.snowstorm.toa.module.deck.component;
+using FrimaEngine;
+using TMPro;
+using toa;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class PopupsTests
+    {
+        /// <summary>A server stand-in on fixed ports (so a restart answers at the same address) and a player.</summary>
+        private sealed class Run : IDisposable
+        {
+            private readonly string mTrusted = WWW.TrustedCertificatePath;
+            private readonly string mDataPath = Application.persistentDataPath;
+            private readonly string mResources = Resources.RootPath;
+            private readonly Application.LogCallback mOnLog;
+
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "toa-popups-" + Guid.NewGuid().ToString("N"));
+            public readonly List<string> Errors = new List<string>();
+            public readonly ServerSettings Settings;
+            public ToaServer.Server Server;
+            public readonly PlayerHost Player;
+
+            /// <param name="editData">Changes a copy of the server's game data set before it starts.</param>
+            public Run(Action<string> editData = null)
+            {
+                mOnLog = (message, stack, type) =>
+                {
+                    if (type == LogType.Error || type == LogType.Exception)
+                    {
+                        Errors.Add(message);
+                    }
+                };
+                Application.logMessageReceived += mOnLog;
+                Settings = new ServerSettings { HttpPort = FreePort(), TcpPort = FreePort(), CertificatePath = Path.Combine(Folder, "localhost.pem"), PlayersPath = Path.Combine(Folder, "players") };
+                if (editData != null)
+                {
+                    Settings.DataPath = Path.Combine(Folder, "server-data");
+                    Copy(new ServerSettings().DataPath, Settings.DataPath);
+                    editData(Settings.DataPath);
+                }
+                StartServer();
+                Player = new PlayerHost(new PlayerSettings
+                {
+                    DataPath = Path.Combine(Folder, "data"),
+                    TrustedCertificatePath = Server.CertificatePath,
+                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                    Log = "errors"
+                });
+            }
+
+            /// <summary>A new server process: same ports, same saved players, no sessions.</summary>
+            public void StartServer()
+            {
+                Server = new ToaServer.Server(Settings);
+                Server.Start();
+            }
+
+            public void StopServer()
+            {
+                Server.Dispose();
+            }
+
+            /// <summary>A new player skips the tutorial and lands on the main menu, its display built.</summary>
+            public void ToMainMenu()
+            {
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
+                Player.Press("PopupFactionSelection.OnSkipTutorial");
+                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
+                Player.Wait(2);
+            }
+
+            public T OnServer<T>(Func<PlayerState, T> read)
+            {
+                lock (Server.Game.Lock)
+                {
+                    return read(Server.Game.Players.Single());
+                }
+            }
+
+            public string Text(string path)
+            {
+                GameObject go = Player.FindObject(path);
+                return go != null ? go.GetComponent<TMP_Text>().text : null;
+            }
+
+            public void Dispose()
+            {
+                Application.logMessageReceived -= mOnLog;
+                Player.Shutdown();
+                Server.Dispose();
+                WWW.TrustedCertificatePath = mTrusted;
+                Application.persistentDataPath = mDataPath;
+                Resources.RootPath = mResources;
+                if (Directory.Exists(Folder))
+                {
+                    Directory.Delete(Folder, true);
+                }
+            }
+        }
+
+        private static void Copy(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ACheatAddsCurrencyAndADeckSavedOfflineReachesTheRestartedServer()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            // The cheat console (its menu button is hidden: the handler is pressed) lists the cheat manager's entries.
+            string hard = run.Text("Buttons/HardCurrencyButton/Amount");
+            Assert.Equal(run.OnServer(p => p.Balance((int)ECurrency.HARD)).ToString(), hard);
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("Add 1000 hard currency", run.Text("Panel/Cheat1/Label"));
+            player.Press("PopupCheat.OnCheat1Pressed");
+            string expected = (long.Parse(hard) + 1000).ToString();
+            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
+            Assert.Equal(long.Parse(expected), run.OnServer(p => p.Balance((int)ECurrency.HARD)));
+            player.Press("PopupCheat.OnBackPressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+
+            // The server goes down: the connection is lost, the automatic retries fail.
+            run.StopServer();
+            Assert.True(player.RunUntil(() => !MonoSingleton<ConnectionManager>.Instance.IsConnected, 30), "still connected");
+
+            // A deck saved while offline is queued, and the prompt offers to try again.
+            CDeck deck = MonoSingleton<DataManager>.Instance.GetAllDecks().First();
+            deck.dDeck.name = "Saved offline";
+            Singleton<ModuleManager>.Instance.GetModule<DeckModule>().UpdateDeck(Singleton<EntityCache>.Instance.Get(deck.GetId()));
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPromptLoading"), 30), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_TryAgain", run.Text("ConfirmButton/Label"));
+
+            // Back up: try again reconnects, logs in again and replays the queued save.
+            run.StartServer();
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Decks.Any(d => d.Name == "Saved offline")), 60), "the deck did not reach the server:\n" + player.Show() + string.Join("\n", run.Errors));
+            Assert.True(MonoSingleton<ConnectionManager>.Instance.IsConnected);
+            Assert.False(player.IsShown("POPUP_TextPromptLoading"));
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
+            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
+        }
+
+        [Fact]
+        public void TheBackKeyClosesTheNewestPopupThenAsksToQuitAndOnlyYesQuits()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.5f);
+            Assert.False(player.IsShown("POPUP_TextPrompt"));
+
+            // No popup left: the menu asks to quit (a Yes/No prompt); No stays.
+            player.Back();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/POPUP/POPUP_ExitGame_Title", run.Text("Panel/Caption"));
+            player.Press("PopupTextPrompt.OnClickCancel");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.5f);
+            Assert.False(Application.isQuitting);
+
+            // Yes quits.
+            player.Back();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(Application.isQuitting);
+        }
+
+        [Fact]
+        public void AnOutdatedSavedVersionGetsTheUpdateRewardOnce()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            string version = MonoSingleton<ToaConfiguration>.Instance.AppVersion;
+            Assert.False(player.IsShown("POPUP_Update"));
+            long hard = run.OnServer(p => p.Balance((int)ECurrency.HARD));
+
+            // The account was last played with an older version: the next start offers the update reward.
+            player.Shutdown();
+            lock (run.Server.Game.Lock)
+            {
+                run.Server.Game.Players.Single().Player.versionNumber = "0.0.1";
+            }
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Update"), 60), player.Show());
+            player.Wait(0.1f);
+            int reward = MonoSingleton<ParameterManager>.Instance.GetUpdateRewardQuantity();
+            Assert.True(reward > 0);
+            Assert.Equal("x" + reward, run.Text("Currencies/Amount"));
+            player.Press("PopupUpdate.OnBtnCollectReward");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Update"), 20), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal((hard + reward).ToString(), run.Text("Buttons/HardCurrencyButton/Amount"));
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Player.versionNumber) == version, 10));
+            Assert.Equal(hard + reward, run.OnServer(p => p.Balance((int)ECurrency.HARD)));
+
+            // Once: the next start shows no popup.
+            player.Shutdown();
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 60), player.Show());
+            player.Wait(3);
+            Assert.False(player.IsShown("POPUP_Update"));
+        }
+    
+        [Fact]
+        public void CheatLevelsShowOnTheMenuTheLevelUpPopupClosesWithItsCallbackAndTheRatePromptWaitsADay()
+        {
+            string configuration = Path.Combine("cdn", "templates", "com.garrarel.snowstorm.toa.module.game.configuration.GameConfiguration", "GameConfiguration.json");
+            using var run = new Run(data =>
+            {
+                string path = Path.Combine(data, configuration);
+                File.WriteAllText(path, File.ReadAllText(path).Replace("\"appRatingEnabled\": false", "\"appRatingEnabled\": true"));
+            });
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            Assert.Equal("1", run.Text("Player/Level"));
+
+            // "Add one level" is on the cheat list's second page; twice makes level 3.
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            player.Press("CheatPaging.OnNextPressed");
+            Assert.Equal("Add one level", run.Text("Panel/Cheat3/Label"));
+            player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(player.RunUntil(() => run.Text("Player/Level") == "2", 10), player.Show());
+            player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(player.RunUntil(() => run.Text("Player/Level") == "3", 10), player.Show());
+            Assert.Equal(3, run.OnServer(p => p.Level.level));
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+
+            // The level-up popup, as a battle's reward opens it: the back key closes it through its close event, which
+            // runs the caller's callback.
+            bool closed = false;
+            MonoSingleton<global::SceneManager>.Instance.ShowScreenWithInfo(EScreen.POPUP_LevelUp,
+                new PopupLevelUp.SPopupLevelUpConfig { mPlayerLevel = "3", mCallback = () => closed = true }, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_LevelUp"), 5), player.Show());
+            player.Wait(1.5f);
+            Assert.Equal("3", run.Text("Panel/Level"));
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_LevelUp"), 5), player.Show());
+            Assert.True(closed);
+
+            // The rate prompt, as the PvP screen opens it when the player is eligible: Later waits a day.
+            AppRating rating = MonoSingleton<AppRating>.Instance;
+            Assert.True(rating.CheckAppRatingEligibility());
+            MonoSingleton<global::SceneManager>.Instance.ShowScreen(EScreen.POPUP_Rate, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Rate"), 5), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_RateLater", run.Text("LaterButton/Label"));
+            player.Press("PopupRate.OnLaterPressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Rate"), 5), player.Show());
+            Assert.False(rating.CheckAppRatingEligibility());
+
+            // A day later it is offered again; Rate opens the store page and it is never offered after.
+            UserSavedInfo.mCurrent.AppRatePopupLastTimeShown = DateTime.Now.AddHours(-25);
+            Assert.True(rating.CheckAppRatingEligibility());
+            MonoSingleton<global::SceneManager>.Instance.ShowScreen(EScreen.POPUP_Rate, true);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Rate"), 5), player.Show());
+            player.Wait(0.1f);
+            Application.OpenedUrls.Clear();
+            player.Press("PopupRate.OnRatePressed");
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Rate"), 5), player.Show());
+            Assert.Single(Application.OpenedUrls);
+            UserSavedInfo.mCurrent.AppRatePopupLastTimeShown = DateTime.Now.AddHours(-25);
+            Assert.False(rating.CheckAppRatingEligibility());
+        }
+    
+        [Fact]
+        public void OnResumeAnOutdatedClientGetsTheUpdatePopupAndAServerInMaintenanceItsPrompt()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+
+            // Maintenance: the prompt's Try again asks the routing again.
+            run.Settings.IsOnMaintenance = true;
+            HostLoop.Pause(true);
+            HostLoop.Pause(false);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 10), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/POPUP/POPUP_Maintenance_Title", run.Text("Panel/Caption"));
+            run.Settings.IsOnMaintenance = false;
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            player.Wait(2);
+            Assert.False(player.IsShown("POPUP_TextPrompt"));
+            Assert.False(player.IsShown("POPUP_Update"));
+
+            // Outdated: the update popup in update mode; its button opens the store page, closing does nothing.
+            run.Settings.IsOutdated = true;
+            HostLoop.Pause(true);
+            HostLoop.Pause(false);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Update"), 10), player.Show());
+            player.Wait(0.1f);
+            Assert.NotNull(player.FindObject("UpdatePanel/UpdateButton"));
+            Assert.Null(player.FindObject("RewardPanel/CollectButton"));
+            Application.OpenedUrls.Clear();
+            player.Press("PopupUpdate.OnBtnGotoUpdatePage");
+            Assert.Single(Application.OpenedUrls);
+            player.Press("PopupUpdate.OnClosePressed");
+            player.Wait(1);
+            Assert.True(player.IsShown("POPUP_Update"));
+        }
+    
+        [Fact]
+        public void AnExpiredSessionDroppedByTheServerAsksToTryAgainAndLogsInAgain()
+        {
+            using var run = new Run();
+            run.ToMainMenu();
+            PlayerHost player = run.Player;
+            Session session = run.Server.Sessions.Single(x => x.Connected);
+
+            session.Drop(0);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPromptLoading"), 30), player.Show());
+            player.Wait(0.1f);
+            Assert.Equal("UI/BUTTON/BTN_TryAgain", run.Text("ConfirmButton/Label"));
+            player.Press("PopupTextPrompt.OnClickConfirm");
+            Assert.True(player.RunUntil(() => run.Server.Sessions.Any(x => x.Connected && GameWorld.PlayerOf(x) != null), 30), "not logged in again:\n" + player.Show() + string.Join("\n", run.Errors));
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
+
+            // Logged in: a cheat reaches the account.
+            player.Wait(2);
+            player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            player.Wait(0.1f);
+            long soft = run.OnServer(p => p.Balance((int)ECurrency.SOFT));
+            player.Press("PopupCheat.OnCheat2Pressed");
+            Assert.True(player.RunUntil(() => run.OnServer(p => p.Balance((int)ECurrency.SOFT)) == soft + 1000, 10), string.Join("\n", run.Errors));
+            Assert.True(player.RunUntil(() => run.Text("Buttons/SoftCurrencyButton/Amount") == (soft + 1000).ToString(), 5), player.Show());
+        }
+    }
+}
