@@ -32,13 +32,6 @@ namespace ToaPlayer
                 }
             }
             Singleton<EntityCache>.Instance.Clear();
-            // The prefab adaptor (one per process) keeps the collection objects the entities go under; they are gone.
-            var adaptors = typeof(PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<PrefabManager>.Instance) as IList;
-            foreach (object adaptor in adaptors)
-            {
-                var collections = adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic);
-                (collections != null ? collections.GetValue(adaptor) as IDictionary : null)?.Clear();
-            }
             Singleton<CensusCache>.Instance.Cache.Clear();
             var templates = typeof(TemplateCache).GetField("templates", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Singleton<TemplateManager>.Instance.TemplateCache) as IDictionary;
