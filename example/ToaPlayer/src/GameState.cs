@@ -38,6 +38,13 @@ namespace ToaPlayer
             {
                 templates.Clear();
             }
+            // The prefab adaptor (made once per process) keeps the entity containers it parented under: drop them.
+            var adaptors = typeof(com.garrarel.entitysystem.prefab.PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(com.garrarel.entitysystem.prefab.PrefabManager.Instance) as IEnumerable;
+            foreach (object adaptor in adaptors.Cast<object>().ToList())
+            {
+                (adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(adaptor) as IDictionary)?.Clear();
+            }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;

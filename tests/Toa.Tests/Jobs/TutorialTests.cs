@@ -1,0 +1,192 @@
+// Tests of the tutorial job, from the start: a new player chooses a faction (the server builds the starter deck, the
+// client rebuilds its entities, the tutorial moves on and saves its checkpoint, a restart resumes there), and a new
+// player who skips the tutorial lands on the main menu with the tutorial marked done.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using allalor.common.patterns;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.authentication;
+using FrimaEngine;
+using toa;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using UnityEngine;
+using Xunit;
+using Step = toa.TutorialManager.ETutorialStep;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class TutorialTests
+    {
+        /// <summary>A server stand-in and a player booted against it, with the errors the game logs.</summary>
+        private sealed class Run : IDisposable
+        {
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "toa-tutorial-" + Guid.NewGuid().ToString("N"));
+            private readonly string trusted = WWW.TrustedCertificatePath;
+            private readonly string dataPath = Application.persistentDataPath;
+            private readonly string resources = Resources.RootPath;
+            public readonly List<string> Errors = new List<string>();
+            public readonly ToaServer.Server Server;
+            public readonly PlayerHost Player;
+
+            public Run()
+            {
+                Application.logMessageReceived += OnLog;
+                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(folder, "localhost.pem"), PlayersPath = Path.Combine(folder, "players") });
+                Server.Start();
+                Player = new PlayerHost(new PlayerSettings
+                {
+                    DataPath = Path.Combine(folder, "data"),
+                    TrustedCertificatePath = Server.CertificatePath,
+                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                    Log = "errors"
+                });
+            }
+
+            private void OnLog(string message, string stack, LogType type)
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    Errors.Add(message);
+                }
+            }
+
+            /// <summary>Boots the player and waits for the faction selection of a new player.</summary>
+            public void BootToFactionSelection()
+            {
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
+                Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
+                Assert.Equal(Step.STEP_FACTION_SELECTION, Tutorial.Step);
+                Assert.True(Tutorial.IsInTutorial);
+                Assert.Empty(Errors);
+            }
+
+            /// <summary>The server's state of the logged account.</summary>
+            public PlayerState Account()
+            {
+                var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
+                Assert.True(authentication != null && authentication.IsLoggedIn);
+                string id = authentication.LoggedAccount.Id.ToString();
+                lock (Server.Game.Lock)
+                {
+                    return Server.Game.Players.Single(p => p.AccountId == id);
+                }
+            }
+
+            public void Dispose()
+            {
+                Application.logMessageReceived -= OnLog;
+                Player.Shutdown();
+                Server.Dispose();
+                WWW.TrustedCertificatePath = trusted;
+                Application.persistentDataPath = dataPath;
+                Resources.RootPath = resources;
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        private static TutorialManager Tutorial
+        {
+            get { return MonoSingleton<TutorialManager>.Instance; }
+        }
+
+        private static DataManager Data
+        {
+            get { return MonoSingleton<DataManager>.Instance; }
+        }
+
+        /// <summary>The starter deck the server stored matches the deck, cards and trainer the client rebuilt.</summary>
+        private static void AssertStarterDeck(PlayerState account, EFaction faction)
+        {
+            Assert.Equal((int)faction, account.Player.initialFactionSelected);
+            DeckState stored = Assert.Single(account.Decks);
+            Assert.NotEmpty(stored.CardList);
+            TrainerState trainer = account.Trainers.Single(t => t.Id == stored.TrainerId);
+
+            var deck = Assert.Single(Data.GetAllDecks());
+            Assert.Equal(stored.Id, deck.GetId().ToString());
+            Assert.Equal(faction, Data.GetDeckFaction(deck));
+            Assert.Equal(trainer.Id, deck.TrainerId.ToString());
+            Assert.Equal(stored.CardList, deck.CardList.Select(id => id.ToString()).ToList());
+            Assert.Equal(stored.CardList.Count, Data.GetCardListFromDeck(deck).Count);
+            Assert.Equal(account.Cards.Select(c => c.TemplateId).OrderBy(t => t), Data.GetAllCards().Select(c => c.TCard.Id).OrderBy(t => t));
+            Assert.Equal(faction, Data.GetPlayerFaction());
+        }
+
+        [Fact]
+        public void NewPlayerChoosesNatureOwnsTheStarterDeckAndARestartResumesAtTheFirstBattle()
+        {
+            using var run = new Run();
+            run.BootToFactionSelection();
+            Assert.Empty(run.Account().Decks);
+            Assert.Empty(Data.GetAllDecks());
+
+            run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
+            // SelectFaction comes back with the deck; the tutorial enters the first battle's step and saves it.
+            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_ESSENCE && run.Account().TutorialStep == 1, 20),
+                "the tutorial did not move on: step " + Tutorial.Step + "\n" + run.Player.Show());
+            AssertStarterDeck(run.Account(), EFaction.Nature);
+            Assert.Equal(EFaction.Nature, Tutorial.Faction);
+            Assert.True(Tutorial.IsInTutorial);
+            // The scripted battle of the chosen faction starts loading.
+            Assert.True(run.Player.RunUntil(() => GameController.CurrentState == GameController.EGameState.Loading, 10));
+            Assert.Equal(Data.GetAllDecks()[0].GetId(), GetSelectedDeck());
+
+            // A restart resumes at the saved step, the faction restored from the account: no faction selection.
+            run.Player.Shutdown();
+            run.Errors.Clear();
+            run.Player.Boot();
+            Assert.True(run.Player.RunUntil(() => HostLoop.CurrentSceneName == "Tutorial" && Tutorial.Step == Step.STEP_STAGE_01_ESSENCE
+                && GameController.CurrentState == GameController.EGameState.Loading, 60), "no resume at the first battle:\n" + run.Player.Show());
+            Assert.False(run.Player.IsShown("POPUP_FactionSelection"));
+            Assert.Equal(EFaction.Nature, Tutorial.Faction);
+            Assert.True(Tutorial.IsInTutorial);
+            AssertStarterDeck(run.Account(), EFaction.Nature);
+            Assert.Equal(1, run.Account().TutorialStep);
+        }
+
+        [Fact]
+        public void NewPlayerWhoSkipsGetsTheUndeadDeckAndLandsOnTheMainMenuAlsoAfterARestart()
+        {
+            using var run = new Run();
+            run.BootToFactionSelection();
+
+            run.Player.Press("PopupFactionSelection.OnSkipTutorial");
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 30), "no main menu:\n" + run.Player.Show());
+            Assert.Equal("Menu", HostLoop.CurrentSceneName);
+            Assert.False(run.Player.IsShown("POPUP_FactionSelection"));
+            Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == (int)Step.STEP_DONE, 10));
+            Assert.Equal((int)Step.STEP_DONE, run.Account().Player.tutorialProgression);
+            Assert.Equal((int)Step.STEP_DONE, Data.GetTutorialStep());
+            Assert.Equal(Step.STEP_DONE, Tutorial.Step);
+            Assert.False(Tutorial.IsInTutorial);
+            AssertStarterDeck(run.Account(), EFaction.Undead);
+            Assert.Empty(run.Errors);
+
+            // The tutorial stays done: a restart goes straight to the main menu.
+            run.Player.Shutdown();
+            run.Player.Boot();
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 60), "no main menu after the restart:\n" + run.Player.Show());
+            Assert.Equal("Menu", HostLoop.CurrentSceneName);
+            Assert.False(Tutorial.IsInTutorial);
+            Assert.Single(run.Account().Decks);
+            Assert.Empty(run.Errors);
+        }
+
+        private static com.garrarel.entitysystem.entity.EntityId GetSelectedDeck()
+        {
+            var controller = UnityEngine.Object.FindObjectsOfType<TutorialGameController>().Single();
+            return (com.garrarel.entitysystem.entity.EntityId)typeof(GameController)
+                .GetField("mSelectedDeck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(controller);
+        }
+    }
+}
