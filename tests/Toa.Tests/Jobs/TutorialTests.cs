@@ -181,6 +181,50 @@ namespace Toa.Tests.Jobs
             Assert.Empty(run.Errors);
         }
 
+        /// <summary>
+        /// The menu checkpoints (saved after the first battle's win, after the deck edit, after the upgrade): a restart
+        /// lands on the main menu with the step's blocker over it and the tap finger on the one button to press, and
+        /// pressing it moves the tutorial on.
+        /// </summary>
+        [Theory]
+        [InlineData(Step.STEP_INVENTORY, "InventoryTutorialBlocker", "InventoryButton", "ScreenMainMenu.OnInventoryPressed", Step.STEP_INVENTORY_SELECT_DECK)]
+        [InlineData(Step.STEP_PVE, "PveTutorialBlocker", "SoloButton", "ScreenMainMenu.OnSoloModePressed", Step.STEP_PVE_PLAY)]
+        [InlineData(Step.STEP_GACHA, "GachaTutorialBlocker", "GachaButton", "ScreenMainMenu.OnGachaPressed", Step.STEP_GACHA_DRAW)]
+        public void ARestartAtAMenuCheckpointGuidesToItsButton(Step saved, string blocker, string button, string press, Step next)
+        {
+            using var run = new Run();
+            run.BootToFactionSelection();
+            run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
+            Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == 1, 20));
+            PlayerState account = run.Account();
+            run.Player.Shutdown();
+            // The checkpoint the earlier steps save (the battles and the inventory are other jobs).
+            lock (run.Server.Game.Lock)
+            {
+                account.TutorialStep = (int)saved;
+                account.Player.tutorialProgression = (int)saved;
+            }
+
+            run.Errors.Clear();
+            run.Player.Boot();
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 60), "no main menu at " + saved + ":\n" + run.Player.Show());
+            Assert.True(run.Player.RunUntil(() => GameObject.Find("TutorialTap(Clone)") != null, 5), "no tap finger:\n" + run.Player.Show());
+            Assert.Equal("Menu", HostLoop.CurrentSceneName);
+            Assert.Equal(saved, Tutorial.Step);
+            Assert.True(Tutorial.IsInTutorial);
+            Assert.Equal(EFaction.Nature, Tutorial.Faction);
+            Assert.True(Tutorial.IsTapFingerEnabled);
+            GameObject menu = run.Player.FindScreen("SCREEN_MainMenu").gameObject;
+            Assert.True(menu.transform.Find(blocker + "/Blocker").gameObject.activeInHierarchy);
+            // The button is lifted above the blocker, the finger on it.
+            GameObject lifted = menu.transform.Find(blocker + "/DisplayParent/" + button).gameObject;
+            Assert.Equal(lifted.transform, GameObject.Find("TutorialTap(Clone)").transform.parent);
+            Assert.Empty(run.Errors);
+
+            run.Player.Press(press);
+            Assert.Equal(next, Tutorial.Step);
+        }
+
         private static com.garrarel.entitysystem.entity.EntityId GetSelectedDeck()
         {
             var controller = UnityEngine.Object.FindObjectsOfType<TutorialGameController>().Single();
