@@ -12,6 +12,13 @@ public class TutorialBubbleManager : MonoBehaviour
 	[SerializeField]
 	private BubbleButton[] m_Bubbles;
 
+	/// <summary>
+	/// Bubbles whose press also moves the tutorial to its next step (the first battle's essence
+	/// hint: its step ends when the player has read it).
+	/// </summary>
+	[SerializeField]
+	private ETutorialBubble[] m_NextStepBubbles;
+
 	private BubbleButton mCurrentBubble;
 
 	public bool IsInitialized { get; private set; }
@@ -34,7 +41,12 @@ public class TutorialBubbleManager : MonoBehaviour
 	{
 		if (mCurrentBubble != null && mCurrentBubble.IsReady())
 		{
+			int lIndex = System.Array.IndexOf(m_Bubbles, mCurrentBubble);
 			NextBubble();
+			if (m_NextStepBubbles != null && System.Array.IndexOf(m_NextStepBubbles, (ETutorialBubble)lIndex) >= 0)
+			{
+				MonoSingleton<toa.TutorialManager>.Instance.NextStep();
+			}
 		}
 	}
 

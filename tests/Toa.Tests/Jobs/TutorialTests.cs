@@ -140,6 +140,22 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => GameController.CurrentState == GameController.EGameState.Loading, 10));
             Assert.Equal(Data.GetAllDecks()[0].GetId(), GetSelectedDeck());
 
+            // The scripted first battle: once the hand is dealt the battle pauses on the essence bubble; reading it
+            // moves on to playing a card, and the card played resumes the battle against the AI.
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TutorialBattle"), 30), "no tutorial bubble:\n" + run.Player.Show());
+            Assert.True(run.Player.IsShown("SCREEN_BattleHud"));
+            Assert.Equal(Step.STEP_STAGE_01_ESSENCE, Tutorial.Step);
+            Assert.True(GameController.mGamePaused);
+            run.Player.Wait(1);
+            run.Player.Press("TutorialBubbleManager.OnBubblePressed");
+            Assert.Equal(Step.STEP_STAGE_01_PLAY_CARD, Tutorial.Step);
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle"), 2));
+            Assert.True(GameController.mGamePaused);
+            run.Player.Drag(run.Player.FindObject("Card(Clone)"), 640, 50, 640, 500);
+            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, 2), "the card was not played: " + Tutorial.Step);
+            Assert.True(run.Player.RunUntil(() => !GameController.mGamePaused, 2), "the battle did not resume");
+            Assert.Equal(1, run.Account().TutorialStep);
+
             // A restart resumes at the saved step, the faction restored from the account: no faction selection.
             run.Player.Shutdown();
             run.Errors.Clear();
