@@ -45,6 +45,17 @@ namespace ToaPlayer
             {
                 (adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(adaptor) as IDictionary)?.Clear();
             }
+            // The battle's statics (state, pause, managers, the current player) start unset in a new process.
+            foreach (Type type in new[] { typeof(toa.GameController), typeof(global::Player) })
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                    {
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                    }
+                }
+            }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;

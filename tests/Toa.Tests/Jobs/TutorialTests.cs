@@ -122,7 +122,7 @@ namespace Toa.Tests.Jobs
         }
 
         [Fact]
-        public void NewPlayerChoosesNatureOwnsTheStarterDeckAndARestartResumesAtTheFirstBattle()
+        public void NewPlayerChoosesNatureOwnsTheStarterDeckAndPlaysTheScriptedFirstBattleResumedAfterARestart()
         {
             using var run = new Run();
             run.BootToFactionSelection();
@@ -140,33 +140,44 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => GameController.CurrentState == GameController.EGameState.Loading, 10));
             Assert.Equal(Data.GetAllDecks()[0].GetId(), GetSelectedDeck());
 
-            // The scripted first battle: once the hand is dealt the battle pauses on the essence bubble; reading it
-            // moves on to playing a card, and the card played resumes the battle against the AI.
+            // Once the hand is dealt the battle pauses on the essence bubble.
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TutorialBattle"), 30), "no tutorial bubble:\n" + run.Player.Show());
             Assert.True(run.Player.IsShown("SCREEN_BattleHud"));
             Assert.Equal(Step.STEP_STAGE_01_ESSENCE, Tutorial.Step);
             Assert.True(GameController.mGamePaused);
-            run.Player.Wait(1);
-            run.Player.Press("TutorialBubbleManager.OnBubblePressed");
-            Assert.Equal(Step.STEP_STAGE_01_PLAY_CARD, Tutorial.Step);
-            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle"), 2));
-            Assert.True(GameController.mGamePaused);
-            run.Player.Drag(run.Player.FindObject("Card(Clone)"), 640, 50, 640, 500);
-            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, 2), "the card was not played: " + Tutorial.Step);
-            Assert.True(run.Player.RunUntil(() => !GameController.mGamePaused, 2), "the battle did not resume");
-            Assert.Equal(1, run.Account().TutorialStep);
 
             // A restart resumes at the saved step, the faction restored from the account: no faction selection.
             run.Player.Shutdown();
             run.Errors.Clear();
             run.Player.Boot();
-            Assert.True(run.Player.RunUntil(() => HostLoop.CurrentSceneName == "Tutorial" && Tutorial.Step == Step.STEP_STAGE_01_ESSENCE
-                && GameController.CurrentState == GameController.EGameState.Loading, 60), "no resume at the first battle:\n" + run.Player.Show());
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TutorialBattle"), 60), "no resume at the first battle:\n" + run.Player.Show());
+            Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
             Assert.False(run.Player.IsShown("POPUP_FactionSelection"));
+            Assert.Equal(Step.STEP_STAGE_01_ESSENCE, Tutorial.Step);
             Assert.Equal(EFaction.Nature, Tutorial.Faction);
             Assert.True(Tutorial.IsInTutorial);
             AssertStarterDeck(run.Account(), EFaction.Nature);
+
+            // The scripted first battle: reading the bubble moves on to playing a card; the card played resumes the
+            // battle against the AI.
+            run.Player.Wait(1);
+            run.Player.Press("TutorialBubbleManager.OnBubblePressed");
+            Assert.Equal(Step.STEP_STAGE_01_PLAY_CARD, Tutorial.Step);
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle"), 2));
+            Assert.True(GameController.mGamePaused);
+            run.Player.Drag(HandCards().First(c => (ECardType)c.Info.cardType == ECardType.Creature).gameObject, 640, 60, 640, 520);
+            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, 2), "the card was not played: " + Tutorial.Step);
+            Assert.True(run.Player.RunUntil(() => !GameController.mGamePaused, 2), "the battle did not resume");
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Minion>());
+            Assert.Equal(3, HandCards().Count);
             Assert.Equal(1, run.Account().TutorialStep);
+        }
+
+        /// <summary>The cards of the player's hand.</summary>
+        private static List<Card> HandCards()
+        {
+            var hand = global::Player.CurrentPlayer != null ? global::Player.CurrentPlayer.GetComponent<Hand>() : null;
+            return hand != null ? hand.Cards.Where(c => c != null).ToList() : new List<Card>();
         }
 
         [Fact]
