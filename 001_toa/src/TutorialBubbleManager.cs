@@ -71,7 +71,7 @@ public class TutorialBubbleManager : MonoBehaviour
 		}
 
 		BubbleButton lBubble = mCurrentBubble;
-		lBubble.CloseBubble();
+		Close(lBubble);
 		mCurrentBubble = null;
 
 		if (!lBubble.IsClosedOnClick())
@@ -90,10 +90,18 @@ public class TutorialBubbleManager : MonoBehaviour
 
 		if (mCurrentBubble != null && mCurrentBubble != m_Bubbles[lIndex])
 		{
-			mCurrentBubble.CloseBubble();
+			Close(mCurrentBubble);
 		}
 
 		mCurrentBubble = m_Bubbles[lIndex];
+		// Bubbles not shown are inactive (their hidden animation state).
+		mCurrentBubble.gameObject.SetActive(true);
 		mCurrentBubble.DisplayBubble();
+	}
+
+	private void Close(BubbleButton aBubble)
+	{
+		aBubble.CloseBubble();
+		aBubble.gameObject.SetActive(false);
 	}
 }

@@ -161,6 +161,8 @@ namespace Toa.Tests.Jobs
             // The scripted first battle: reading the bubble moves on to playing a card; the card played resumes the
             // battle against the AI.
             run.Player.Wait(1);
+            Assert.NotNull(run.Player.FindObject("POPUP_TutorialBattle/Bubbles/CARD_COST_ESSENCE"));
+            Assert.Null(run.Player.FindObject("POPUP_TutorialBattle/Bubbles/USE_YOUR_ESSENCE"));
             run.Player.Press("TutorialBubbleManager.OnBubblePressed");
             Assert.Equal(Step.STEP_STAGE_01_PLAY_CARD, Tutorial.Step);
             Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle"), 2));
