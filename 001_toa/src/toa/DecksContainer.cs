@@ -151,7 +151,7 @@ namespace toa
                 }
                 else
                 {
-                    tDeck.Load(lSavedDecksCData[iDeck]);
+                    tDeck.Load(lSavedDecksCData[iDeck], true);
                 }
 
                 // Entries are stacked downward by their centres. With a height of 100, slot 0 sits

@@ -39,6 +39,14 @@ namespace ToaPlayer
                 templates.Clear();
             }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The prefab adaptor outlives a run (SnowstormEngine starts once per process); its entity containers do not.
+            var adaptors = typeof(com.garrarel.entitysystem.prefab.PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(Singleton<com.garrarel.entitysystem.prefab.PrefabManager>.Instance) as IEnumerable;
+            foreach (object adaptor in adaptors.Cast<object>().ToList())
+            {
+                var containers = adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic);
+                (containers != null ? containers.GetValue(adaptor) as IDictionary : null)?.Clear();
+            }
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;
         }

@@ -125,10 +125,18 @@ namespace ToaPlayer
 
         // ---- what the screen shows ---------------------------------------------------------
 
-        /// <summary>The shown screens and popups, lowest layer first (none before ScreenManager exists).</summary>
+        /// <summary>
+        /// The shown screens and popups, lowest layer first: the screens a scene holds itself (the inventory's, the
+        /// sell screen's...), then those ScreenManager shows (none before it exists).
+        /// </summary>
         public List<UIScreen> Screens
         {
-            get { return ScreenManager.IsInstantiated ? ScreenManager.Instance.Screens.Where(s => s != null).ToList() : new List<UIScreen>(); }
+            get
+            {
+                List<UIScreen> shown = ScreenManager.IsInstantiated ? ScreenManager.Instance.Screens.Where(s => s != null).ToList() : new List<UIScreen>();
+                List<UIScreen> inScene = Object.FindObjectsOfType<UIScreen>().Where(s => s != null && s.transform.parent == null && !shown.Contains(s)).ToList();
+                return inScene.Concat(shown).ToList();
+            }
         }
 
         /// <summary>The shown, active screen or popup named so (e.g. "POPUP_FactionSelection"), or null.</summary>
@@ -367,7 +375,7 @@ namespace ToaPlayer
             return null;
         }
 
-        /// <summary>A click on the object: the mouse at (x, y), OnMouseDown, a frame, OnMouseUp and OnMouseUpAsButton.</summary>
+        /// <summary>A click on the object: the mouse at (x, y), OnMouseDown, a frame, OnMouseUp, OnMouseUpAsButton and the UI pointer click.</summary>
         public void Click(GameObject target, float x, float y)
         {
             Input.SetMousePosition(x, y);
@@ -376,6 +384,7 @@ namespace ToaPlayer
             Step();
             HostLoop.SendMouseMessage(target, "OnMouseUp");
             HostLoop.SendMouseMessage(target, "OnMouseUpAsButton");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
             Step();
         }
 
