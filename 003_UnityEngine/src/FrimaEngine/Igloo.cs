@@ -28,11 +28,28 @@ public class ButtonIgloo : Button
 {
 }
 
-/// <summary>Toggle of the Igloo UI kit: an on/off state.</summary>
-public class ToggleIgloo : Selectable
+/// <summary>Toggle of the Igloo UI kit: an on/off state that a click flips, then its handlers run.</summary>
+public class ToggleIgloo : Selectable, UnityEngine.EventSystems.IPointerClickHandler
 {
     [SerializeField]
     private bool m_IsOn;
+
+    [SerializeField]
+    private UnityEngine.Events.UnityEvent m_OnValueChanged = new UnityEngine.Events.UnityEvent();
+
+    public UnityEngine.Events.UnityEvent onValueChanged
+    {
+        get { return m_OnValueChanged; }
+    }
+
+    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData aEventData)
+    {
+        if (IsInteractable())
+        {
+            m_IsOn = !m_IsOn;
+            m_OnValueChanged.Invoke();
+        }
+    }
 
     public bool isOn
     {

@@ -197,6 +197,11 @@ namespace ToaPlayer
                 {
                     text.AppendLine(indent + "slider " + go.name + ": " + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
                 }
+                var toggle = component as ToggleIgloo;
+                if (toggle != null)
+                {
+                    text.AppendLine(indent + "toggle " + go.name + (toggle.isOn ? " (on)" : " (off)") + " -> " + Handlers(toggle.onValueChanged));
+                }
                 var button = component as Button;
                 if (button != null)
                 {

@@ -64,6 +64,13 @@ namespace UnityEngine.Events
                         HostLoop.Invoke(c, m, new object[] { argument });
                         return;
                     }
+                    if (ps.Length == 1 && argument != null && (ps[0].ParameterType.IsPrimitive || ps[0].ParameterType.IsEnum))
+                    {
+                        // Unity's int, float and bool arguments of a persistent call.
+                        Type t = ps[0].ParameterType;
+                        HostLoop.Invoke(c, m, new object[] { t.IsEnum ? Enum.Parse(t, argument) : Convert.ChangeType(argument, t, System.Globalization.CultureInfo.InvariantCulture) });
+                        return;
+                    }
                 }
             }
             Debug.LogWarning("UnityEvent: no method '" + methodName + "' on " + target.name);

@@ -265,11 +265,24 @@ namespace Toa.Tests.Jobs
         // ---- the rules ----------------------------------------------------------------------------
 
         [Fact]
-        public void AFullDeckTakesNoMoreCardsAndLeavingAnIncompleteOneAsksFirst()
+        public void TheFilterNarrowsTheCollectionAFullDeckTakesNoMoreCardsAndLeavingAnIncompleteOneAsksFirst()
         {
             StartNewPlayer();
             OpenInventory();
             Until(() => DeckButtons().Count == 1, "no starter deck");
+
+            // The spell filter keeps 2 of the 6 starter cards; switched off, all are shown again.
+            Func<List<string>> shown = () => UnityEngine.Object.FindObjectsOfType<CardStack>().Where(st => st.Card != null).Select(st => st.Card.TCard.Id).OrderBy(id => id).ToList();
+            Assert.Equal(6, shown().Count);
+            mPlayer.Press("ScreenInventory.OnFilterPressed");
+            Until(() => mPlayer.IsShown("POPUP_Filters"), "no filters");
+            mPlayer.Click(mPlayer.FindObject("Type/Spell"), 0, 0);
+            Assert.Equal(new[] { "TCard_Undead_Spell_Curse", "TCard_Undead_Spell_SoulCrush" }, shown());
+            mPlayer.Click(mPlayer.FindObject("Type/Spell"), 0, 0);
+            mPlayer.Press("PopupHandler.Close");
+            Until(() => !mPlayer.IsShown("POPUP_Filters"), "the filters stay");
+            Assert.Equal(6, shown().Count);
+
             Tap(DeckButtons()[0]);
             Until(() => Builder.IsInEditingMode(), "the deck not opened");
             DeckUI deck = Builder.SelectedDeck;
