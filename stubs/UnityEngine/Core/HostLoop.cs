@@ -12,7 +12,7 @@ namespace UnityEngine
     /// <list type="bullet">
     /// <item><see cref="Step"/> runs one frame: Start (components not yet started), FixedUpdate,
     /// Update, coroutines (yield null / WaitForSeconds / nested / custom), LateUpdate,
-    /// WaitForEndOfFrame coroutines, then pending Destroys.</item>
+    /// pending Destroys, WaitForEndOfFrame coroutines, then the Destroys they asked for.</item>
     /// <item>Awake/OnEnable run when a component is added to (or instantiated on) an object active
     /// in the hierarchy; Awake is deferred until first activation otherwise.</item>
     /// <item>Messages are found by name through reflection on the class and its bases (any
@@ -103,6 +103,8 @@ namespace UnityEngine
                 CallOnStarted("Update");
                 Coroutines.ResumeAfterUpdate();
                 CallOnStarted("LateUpdate");
+                // Unity destroys before rendering; end-of-frame coroutines run after it.
+                ProcessDestroys();
                 Coroutines.ResumeEndOfFrame();
                 ProcessDestroys();
                 Input.EndFrame();

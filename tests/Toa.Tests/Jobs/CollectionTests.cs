@@ -201,8 +201,9 @@ namespace Toa.Tests.Jobs
             DragFromStack(2);
             Assert.Equal(3, deck.NumberOfCardsInDeck);
             Assert.Equal("3/20", mPlayer.FindObject("CardsContainer/Count").GetComponent<TMPro.TextMeshProUGUI>().text);
-            string name = mPlayer.FindObject("CardsContainer/DeckName").GetComponent<UnityEngine.UI.InputField>().text;
-            Assert.False(string.IsNullOrEmpty(name));
+            Assert.Equal("TRAINER/UNDEAD_01/NAME 1", mPlayer.FindObject("CardsContainer/DeckName").GetComponent<UnityEngine.UI.InputField>().text);
+            const string name = "Three undead";
+            mPlayer.Type("DeckName", name);
 
             // Leaving an incomplete deck asks first; Quit saves it (CreateDeck).
             mPlayer.Press("ScreenInventory.OnBackPressed");
@@ -220,6 +221,14 @@ namespace Toa.Tests.Jobs
             DeckUI readBack = DeckButtons().Single(d => d.DeckName == name);
             Assert.Equal(3, readBack.NumberOfCardsInDeck);
             Assert.Equal(stored.CardList.OrderBy(id => id), readBack.CardList.Select(c => c.GetId().ToString()).OrderBy(id => id));
+
+            // Deleted (confirmed), it leaves the server and its cards' deck lists.
+            mPlayer.Click(readBack.transform.Find("DeleteHolder/DeleteButton").gameObject, 0, 0);
+            WaitForPrompt("no delete confirmation");
+            mPlayer.Press("PopupTextPrompt.OnClickConfirm");
+            Until(() => Stored(p => p.Decks.Count) == 1, "the deck not deleted on the server");
+            Assert.DoesNotContain(Stored(p => p.Cards.SelectMany(c => c.DeckList).ToList()), id => id == stored.Id);
+            Until(() => DeckButtons().Count(d => !d.IsCreateADeck) == 1 && DeckButtons().Count(d => d.IsCreateADeck) == 1, "the deck still listed");
             Assert.True(mErrors.Count == 0, string.Join("\n", mErrors));
         }
 
