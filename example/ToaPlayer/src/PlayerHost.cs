@@ -126,10 +126,18 @@ namespace ToaPlayer
 
         // ---- what the screen shows ---------------------------------------------------------
 
-        /// <summary>The shown screens and popups, lowest layer first (none before ScreenManager exists).</summary>
+        /// <summary>
+        /// The shown screens and popups, lowest layer first: the screens a scene holds itself (the inventory's, the
+        /// sell screen's...), then those ScreenManager shows (none before it exists).
+        /// </summary>
         public List<UIScreen> Screens
         {
-            get { return ScreenManager.IsInstantiated ? ScreenManager.Instance.Screens.Where(s => s != null).ToList() : new List<UIScreen>(); }
+            get
+            {
+                List<UIScreen> shown = ScreenManager.IsInstantiated ? ScreenManager.Instance.Screens.Where(s => s != null).ToList() : new List<UIScreen>();
+                List<UIScreen> inScene = Object.FindObjectsOfType<UIScreen>().Where(s => s != null && s.transform.parent == null && !shown.Contains(s)).ToList();
+                return inScene.Concat(shown).ToList();
+            }
         }
 
         /// <summary>The shown, active screen or popup named so (e.g. "POPUP_FactionSelection"), or null.</summary>
@@ -189,6 +197,11 @@ namespace ToaPlayer
                 if (slider != null)
                 {
                     text.AppendLine(indent + "slider " + go.name + ": " + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
+                }
+                var toggle = component as ToggleIgloo;
+                if (toggle != null)
+                {
+                    text.AppendLine(indent + "toggle " + go.name + (toggle.isOn ? " (on)" : " (off)") + " -> " + Handlers(toggle.onValueChanged));
                 }
                 var button = component as Button;
                 if (button != null)
