@@ -282,8 +282,6 @@ namespace UnityEngine.Snowstorm
 				// END: Ensure SnowstormViewCollection-<className> container exists.
 			}
 
-			// Returns the cached container even if it was destroyed elsewhere; Unity then reports
-			// it as null.
 			return transform;
 		}
 
