@@ -1,0 +1,163 @@
+// Tests of the PvP job, run from the start: a new player reaches level 3 through the cheat module's AddLevel, opens
+// the PvP screen, picks a deck and searches; the server stand-in finds the AI. Cancelling the search returns to the
+// PvP screen; a match left unfinished is settled as a loss when the player comes back (CheckExistingGame).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    [Collection("MainDriver")]
+    public class PvpTests : IDisposable
+    {
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-pvp-" + Guid.NewGuid().ToString("N"));
+        private readonly string mTrusted = WWW.TrustedCertificatePath;
+        private readonly string mDataPath = Application.persistentDataPath;
+        private readonly string mResources = Resources.RootPath;
+        private readonly List<string> mErrors = new List<string>();
+        private readonly Application.LogCallback mOnLog;
+        private ToaServer.Server mServer;
+        private PlayerHost mPlayer;
+
+        public PvpTests()
+        {
+            mOnLog = (message, stack, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    mErrors.Add(message + "\n" + stack);
+                }
+            };
+            Application.logMessageReceived += mOnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= mOnLog;
+            if (mPlayer != null)
+            {
+                mPlayer.Shutdown();
+            }
+            if (mServer != null)
+            {
+                mServer.Dispose();
+            }
+            WWW.TrustedCertificatePath = mTrusted;
+            Application.persistentDataPath = mDataPath;
+            Resources.RootPath = mResources;
+            if (Directory.Exists(mFolder))
+            {
+                Directory.Delete(mFolder, true);
+            }
+        }
+
+        /// <summary>Server (AI found after that delay), a new player skipping the tutorial, two AddLevel cheats: level 3.</summary>
+        private void StartAtLevel3(int matchmakingDelayMs)
+        {
+            mServer = new ToaServer.Server(new ServerSettings
+            {
+                HttpPort = 0, TcpPort = 0, MatchmakingDelayMs = matchmakingDelayMs,
+                CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players")
+            });
+            mServer.Start();
+            mPlayer = new PlayerHost(new PlayerSettings
+            {
+                DataPath = Path.Combine(mFolder, "data"),
+                TrustedCertificatePath = mServer.CertificatePath,
+                RoutingUrl = "https://localhost:" + mServer.HttpPort + "/",
+                Log = "errors"
+            });
+            mPlayer.Boot();
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + mPlayer.Show());
+            mPlayer.Press("PopupFactionSelection.OnSkipTutorial");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_MainMenu") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no main menu:\n" + mPlayer.Show());
+            Assert.Equal("1", Text("SCREEN_MainMenu", "Player/Level"));
+
+            mPlayer.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(mPlayer.RunUntil(() => !string.IsNullOrEmpty(Text("POPUP_Cheat", "Cheat1/Label")), 5), "no cheat popup:\n" + mPlayer.Show());
+            mPlayer.Press("CheatPaging.OnNextPressed");
+            Assert.Equal("Add one level", Text("POPUP_Cheat", "Cheat3/Label"));
+            mPlayer.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "2", 10), "no level 2:\n" + mPlayer.Show());
+            mPlayer.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "3", 10), "no level 3:\n" + mPlayer.Show());
+            mPlayer.Press("PopupCheat.OnBackPressed");
+            Assert.True(mPlayer.RunUntil(() => !mPlayer.IsShown("POPUP_Cheat"), 5));
+            Assert.Equal(3, Account().Level.level);
+        }
+
+        /// <summary>Main menu -> ScreenPvp -> Play -> the first deck -> the matchmaking popup.</summary>
+        private void SearchFromTheMenu()
+        {
+            mPlayer.Press("ScreenMainMenu.OnMultiplayerModePressed");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + mPlayer.Show());
+            Assert.Equal("GamePVP", HostLoop.CurrentSceneName);
+            mPlayer.Press("ScreenPvp.OnPlayPressed");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.FindObject("DeckButton(Clone)") != null, 10), "no deck to pick:\n" + mPlayer.Show());
+            mPlayer.Click(mPlayer.FindObject("DeckButton(Clone)"), 0, 0);
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_Matchmaking"), 10), "no matchmaking popup:\n" + mPlayer.Show());
+        }
+
+        private PlayerState Account()
+        {
+            lock (mServer.Game.Lock)
+            {
+                return mServer.Game.Players.Single();
+            }
+        }
+
+        private string Text(string screen, string path)
+        {
+            FrimaEngine.UIScreen shown = mPlayer.FindScreen(screen);
+            Transform child = shown != null ? shown.transform.Find(path) : null;
+            return child != null ? child.GetComponent<TMP_Text>().text : null;
+        }
+
+        [Fact]
+        public void ACancelledSearchLeavesMatchmakingAndReturnsToThePvpScreen()
+        {
+            StartAtLevel3(60000);
+            SearchFromTheMenu();
+            Assert.True(mPlayer.RunUntil(() => Account().Match != null && Account().Match.Queued, 20), "no search on the server");
+
+            mPlayer.Press("PopupMatchmaking.OnCancelPressed");
+            Assert.True(mPlayer.RunUntil(() => !mPlayer.IsShown("POPUP_Matchmaking"), 10), "the search was not cancelled:\n" + mPlayer.Show());
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 20), "not back on the PvP screen:\n" + mPlayer.Show());
+            Assert.Equal("GamePVP", HostLoop.CurrentSceneName);
+            Assert.Null(Account().Match);
+            Assert.Equal(0, Account().PvpStats.numberOfGamesPlayed);
+            Assert.Equal(1000.0, Account().PvpStats.eloRating);
+            Assert.Equal("1000", Text("SCREEN_Pvp", "VictoryPoints"));
+        }
+
+        [Fact]
+        public void AMatchLeftUnfinishedIsSettledAsALossWhenThePlayerComesBack()
+        {
+            StartAtLevel3(500);
+            SearchFromTheMenu();
+            // The server finds the AI (NoOpponentFound): the match is on; the player quits before its end.
+            Assert.True(mPlayer.RunUntil(() => Account().Match != null && !Account().Match.Queued, 20), "no match on the server");
+            Assert.True(mPlayer.RunUntil(() => Text("POPUP_Matchmaking", "Opponent/Name") == Account().Match.OpponentName, 10), "no opponent shown:\n" + mPlayer.Show());
+            mPlayer.Shutdown();
+
+            mPlayer.Boot();
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_MainMenu") && !mPlayer.IsShown("SCREEN_Loading"), 60), "no main menu after the restart:\n" + mPlayer.Show());
+            PlayerState account = Account();
+            Assert.Null(account.Match);
+            Assert.Equal(1, account.PvpStats.numberOfGamesPlayed);
+            Assert.Equal(1, account.PvpStats.allTimeLossCount);
+            Assert.True(account.PvpStats.eloRating < 1000, "rating " + account.PvpStats.eloRating);
+            string rating = account.PvpStats.eloRating.ToString("0");
+            mPlayer.Press("ScreenMainMenu.OnMultiplayerModePressed");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            Assert.Equal(rating, Text("SCREEN_Pvp", "VictoryPoints"));
+        }
+    }
+}
