@@ -89,7 +89,7 @@ namespace toa
                 }
                 else if (i < tAvailableDecks.Count)
                 {
-                    tButtonScript.Load(tAvailableDecks[i]);
+                    tButtonScript.Load(tAvailableDecks[i], false);
                     if (MonoSingleton<TutorialManager>.Instance.IsInTutorial)
                     {
                         com.garrarel.snowstorm.toa.module.trainer.component.CTrainer tTrainer = MonoSingleton<DataManager>.Instance.GetTrainerByEntityId(tAvailableDecks[i].TrainerId);

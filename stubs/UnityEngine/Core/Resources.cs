@@ -273,6 +273,7 @@ namespace UnityEngine
             public object Target;
             public JsonElement Fields;
             public GameObject Root;
+            public bool FillBlanks;
         }
 
         internal static JsonDocument Parse(string json, string source)
@@ -374,13 +375,14 @@ namespace UnityEngine
                     {
                         b.enabled = enabled.GetBoolean();
                     }
+                    bool fill = c.TryGetProperty("fillBlanks", out JsonElement fillBlanks) && fillBlanks.GetBoolean();
                     if (c.TryGetProperty("fields", out JsonElement fields))
                     {
-                        pending.Add(new Pending { Target = component, Fields = fields.Clone(), Root = root });
+                        pending.Add(new Pending { Target = component, Fields = fields.Clone(), Root = root, FillBlanks = fill });
                     }
                     else if (!(component is Transform))
                     {
-                        pending.Add(new Pending { Target = component, Root = root });
+                        pending.Add(new Pending { Target = component, Root = root, FillBlanks = fill });
                     }
                 }
             }
@@ -414,6 +416,10 @@ namespace UnityEngine
                 if (p.Fields.ValueKind == JsonValueKind.Object)
                 {
                     ApplyFields(p.Target, p.Fields, p.Root);
+                }
+                if (p.FillBlanks && p.Target is MonoBehaviour mb)
+                {
+                    Cloner.FillBlanks(mb);
                 }
                 Cloner.Normalize(p.Target);
             }
