@@ -121,6 +121,54 @@ namespace Toa.Tests.Jobs
         }
 
         [Fact]
+        public void APlayerAtLevel3PlaysAMatchAgainstTheAiToItsEndAndItsRatingChanges()
+        {
+            StartAtLevel3(500);
+            SearchFromTheMenu();
+            // NoOpponentFound: the match starts against the Selrofen AI with the deck the server named.
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_StartingHand"), 40), "no starting hand:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            MatchState match = Account().Match;
+            Assert.NotNull(match);
+            Assert.False(match.Queued);
+            var selrofen = UnityEngine.Object.FindObjectOfType<toa.SelrofenPlayer>();
+            Assert.NotNull(selrofen);
+            Assert.Equal(match.IaDeckId, selrofen.DeckId);
+            Assert.Equal(match.OpponentName, toa.GameController.GetOpponentData().mName);
+
+            mPlayer.Press("PopupStartingHand.OnConfirmPressed");
+            Assert.True(mPlayer.RunUntil(() => toa.GameController.CurrentState == toa.GameController.EGameState.Playing, 20), "not playing:\n" + mPlayer.Show());
+            Assert.True(toa.GameController.IsPvp && toa.GameController.IsPlayingVersusIA);
+            mPlayer.Wait(3);
+            // The match ends: the player concedes (POPUP_Pause), a loss sent as CompletePvpFight(LOOSER).
+            mPlayer.Press("ScreenBattleHud.OnPausePressed");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_Pause"), 5), "no pause popup:\n" + mPlayer.Show());
+            mPlayer.Press("PopupPause.OnConcedePressed");
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_PvpDefeat"), 20), "no defeat popup:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+
+            PlayerState account = Account();
+            Assert.Null(account.Match);
+            Assert.Equal(1, account.PvpStats.numberOfGamesPlayed);
+            Assert.Equal(1, account.PvpStats.allTimeLossCount);
+            // Elo against the AI deck (EloRank_1: kFactor 40, the AI at 950 unless the data names its own rating).
+            double expected = 1.0 / (1.0 + Math.Pow(10, (match.OpponentElo - 1000.0) / 400.0));
+            Assert.Equal(1000.0 - 40 * expected, account.PvpStats.eloRating, 6);
+            string change = ((int)(account.PvpStats.eloRating - 1000.0)).ToString();
+            Assert.Equal(change, Text("POPUP_PvpDefeat", "VictoryPointsPanel/Value"));
+
+            // Taps: the rating change and the rank bar (taps before the bar settles are ignored), then back to the
+            // PvP screen with the new rating.
+            Assert.True(mPlayer.RunUntil(() => ((toa.PopupPvpReward)mPlayer.FindScreen("POPUP_PvpDefeat")).mIsPopupReady, 10));
+            for (int i = 0; i < 40 && mPlayer.IsShown("POPUP_PvpDefeat"); i++)
+            {
+                mPlayer.Click(mPlayer.FindObject("POPUP_PvpDefeat"), 0, 0);
+                mPlayer.Wait(0.5f);
+            }
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 30), "not back on the PvP screen:\n" + mPlayer.Show());
+            Assert.Equal(account.PvpStats.eloRating.ToString("0"), Text("SCREEN_Pvp", "VictoryPoints"));
+            Assert.Empty(mErrors);
+        }
+
+        [Fact]
         public void ACancelledSearchLeavesMatchmakingAndReturnsToThePvpScreen()
         {
             StartAtLevel3(60000);
