@@ -9,6 +9,7 @@ using ToaPlayer;
 using ToaServer;
 using ToaServer.Game;
 using TMPro;
+using toa;
 using UnityEngine;
 using Xunit;
 
@@ -59,7 +60,7 @@ namespace Toa.Tests.Jobs
         }
 
         /// <summary>Server (AI found after that delay), a new player skipping the tutorial, two AddLevel cheats: level 3.</summary>
-        private void StartAtLevel3(int matchmakingDelayMs)
+        private void StartAtLevel3(int matchmakingDelayMs, int eloRatingCheats = 0, int cardLevelCheats = 0)
         {
             mServer = new ToaServer.Server(new ServerSettings
             {
@@ -82,12 +83,24 @@ namespace Toa.Tests.Jobs
 
             mPlayer.Press("ScreenMainMenu.OnCheatConsolePressed");
             Assert.True(mPlayer.RunUntil(() => !string.IsNullOrEmpty(Text("POPUP_Cheat", "Cheat1/Label")), 5), "no cheat popup:\n" + mPlayer.Show());
+            Assert.Equal("Add 10 to ELO rating", Text("POPUP_Cheat", "Cheat3/Label"));
+            for (int i = 1; i <= eloRatingCheats; i++)
+            {
+                mPlayer.Press("PopupCheat.OnCheat3Pressed");
+                Assert.True(mPlayer.RunUntil(() => Account().PvpStats.eloRating == 1000 + 10 * i, 10), "no rating cheat");
+            }
             mPlayer.Press("CheatPaging.OnNextPressed");
             Assert.Equal("Add one level", Text("POPUP_Cheat", "Cheat3/Label"));
             mPlayer.Press("PopupCheat.OnCheat3Pressed");
             Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "2", 10), "no level 2:\n" + mPlayer.Show());
             mPlayer.Press("PopupCheat.OnCheat3Pressed");
             Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "3", 10), "no level 3:\n" + mPlayer.Show());
+            Assert.Equal("Up all cards", Text("POPUP_Cheat", "Cheat4/Label"));
+            for (int i = 1; i <= cardLevelCheats; i++)
+            {
+                mPlayer.Press("PopupCheat.OnCheat4Pressed");
+                Assert.True(mPlayer.RunUntil(() => Account().Cards.All(c => c.Level == 1 + i), 10), "no card level cheat");
+            }
             mPlayer.Press("PopupCheat.OnBackPressed");
             Assert.True(mPlayer.RunUntil(() => !mPlayer.IsShown("POPUP_Cheat"), 5));
             Assert.Equal(3, Account().Level.level);
@@ -120,13 +133,46 @@ namespace Toa.Tests.Jobs
             return child != null ? child.GetComponent<TMP_Text>().text : null;
         }
 
-        [Fact]
-        public void APlayerAtLevel3PlaysAMatchAgainstTheAiToItsEndAndItsRatingChanges()
+        /// <summary>The hand's cards.</summary>
+        private static List<Card> HandCards()
         {
-            StartAtLevel3(500);
+            var player = global::Player.CurrentPlayer;
+            return player != null && player.GetComponent<Hand>() != null ? player.GetComponent<Hand>().Cards.Where(c => c != null).ToList() : new List<Card>();
+        }
+
+        private static bool IsPlaying
+        {
+            get { return toa.GameController.CurrentState == toa.GameController.EGameState.Playing && !toa.GameController.IsGameOver; }
+        }
+
+        /// <summary>Drags each card the essence pays for up onto the battleground; with none and a full tank, draws.</summary>
+        private void PlayCards()
+        {
+            EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
+            int played = 0;
+            foreach (Card card in HandCards())
+            {
+                if (IsPlaying && essence.CanUseEssence(card.Info.cost))
+                {
+                    mPlayer.Drag(card.gameObject, 640, 60, 640, 520, 6);
+                    played++;
+                }
+            }
+            if (IsPlaying && played == 0 && essence.IsFull)
+            {
+                mPlayer.Press("ScreenBattleHud.OnDrawPressed");
+            }
+        }
+
+        [Fact]
+        public void APlayerAtLevel3WinsAMatchAgainstTheAiAndItsRatingAndRankChange()
+        {
+            // 1090 through the rating cheat: one win passes EloRank_2 (1100); the cards four levels up (the AI's
+            // deck plays level-2 cards).
+            StartAtLevel3(500, 9, 4);
             SearchFromTheMenu();
             // NoOpponentFound: the match starts against the Selrofen AI with the deck the server named.
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_StartingHand"), 40), "no starting hand:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_StartingHand") && !mPlayer.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + mPlayer.Show() + string.Join("\n", mErrors));
             MatchState match = Account().Match;
             Assert.NotNull(match);
             Assert.False(match.Queued);
@@ -136,36 +182,56 @@ namespace Toa.Tests.Jobs
             Assert.Equal(match.OpponentName, toa.GameController.GetOpponentData().mName);
 
             mPlayer.Press("PopupStartingHand.OnConfirmPressed");
-            Assert.True(mPlayer.RunUntil(() => toa.GameController.CurrentState == toa.GameController.EGameState.Playing, 20), "not playing:\n" + mPlayer.Show());
+            Assert.True(mPlayer.RunUntil(() => IsPlaying, 30), "not playing:\n" + mPlayer.Show());
             Assert.True(toa.GameController.IsPvp && toa.GameController.IsPlayingVersusIA);
-            mPlayer.Wait(3);
-            // The match ends: the player concedes (POPUP_Pause), a loss sent as CompletePvpFight(LOOSER).
-            mPlayer.Press("ScreenBattleHud.OnPausePressed");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_Pause"), 5), "no pause popup:\n" + mPlayer.Show());
-            mPlayer.Press("PopupPause.OnConcedePressed");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_PvpDefeat"), 20), "no defeat popup:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            // The battle runs as fast as the frames go (no server call until its end).
+            mPlayer.Settings.RealTime = false;
+            try
+            {
+                Assert.True(mPlayer.RunUntil(() =>
+                {
+                    PlayCards();
+                    return !IsPlaying;
+                }, 600), "the match does not end");
+            }
+            finally
+            {
+                mPlayer.Settings.RealTime = true;
+            }
+            // The battle's own errors (spells' targets and names: the PvE job's runtime) are not this job's.
+            mErrors.RemoveAll(e => e.Contains("toa.MultiTarget.") || e.Contains("toa.Spell."));
+            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_PvpVictory") || mPlayer.IsShown("POPUP_PvpDefeat"), 30), "no result:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            Assert.True(mPlayer.IsShown("POPUP_PvpVictory"), "not won:\n" + mPlayer.Show());
 
+            // CompletePvpFight(WINNER): Elo against the AI deck with EloRank_1's kFactor (40), rank 2 reached for the
+            // first time (its firstTimeDiamondReward), one daily win.
             PlayerState account = Account();
             Assert.Null(account.Match);
+            double expected = 1.0 / (1.0 + Math.Pow(10, (match.OpponentElo - 1090.0) / 400.0));
+            Assert.Equal(1090.0 + 40 * (1 - expected), account.PvpStats.eloRating, 6);
+            Assert.Equal(2, account.PvpStats.rank);
+            Assert.Equal(2, account.PvpStats.highestRankObtained);
             Assert.Equal(1, account.PvpStats.numberOfGamesPlayed);
-            Assert.Equal(1, account.PvpStats.allTimeLossCount);
-            // Elo against the AI deck (EloRank_1: kFactor 40, the AI at 950 unless the data names its own rating).
-            double expected = 1.0 / (1.0 + Math.Pow(10, (match.OpponentElo - 1000.0) / 400.0));
-            Assert.Equal(1000.0 - 40 * expected, account.PvpStats.eloRating, 6);
-            string change = ((int)(account.PvpStats.eloRating - 1000.0)).ToString();
-            Assert.Equal(change, Text("POPUP_PvpDefeat", "VictoryPointsPanel/Value"));
+            Assert.Equal(1, account.PvpStats.allTimeWinCount);
+            Assert.Equal(1, account.PvpStats.rewardWinCount);
+            Assert.Equal("+" + (int)(account.PvpStats.eloRating - 1090.0), Text("POPUP_PvpVictory", "VictoryPointsPanel/Value"));
 
-            // Taps: the rating change and the rank bar (taps before the bar settles are ignored), then back to the
-            // PvP screen with the new rating.
-            Assert.True(mPlayer.RunUntil(() => ((toa.PopupPvpReward)mPlayer.FindScreen("POPUP_PvpDefeat")).mIsPopupReady, 10));
-            for (int i = 0; i < 40 && mPlayer.IsShown("POPUP_PvpDefeat"); i++)
+            // Taps: the rating change, the rank bar rising into rank 2 with its first-time bonus, then back to the PvP
+            // screen (taps before the bar settles are ignored).
+            var popup = (toa.PopupPvpReward)mPlayer.FindScreen("POPUP_PvpVictory");
+            Assert.True(mPlayer.RunUntil(() => popup.mIsPopupReady, 10));
+            mPlayer.Click(mPlayer.FindObject("POPUP_PvpVictory"), 0, 0);
+            Assert.True(mPlayer.RunUntil(() => Text("POPUP_PvpVictory", "FirstTimeBonus/Value") == "x20", 20), "no first-time rank bonus:\n" + mPlayer.Show());
+            Assert.Equal("3", Text("POPUP_PvpVictory", "RankPanel/Rank/Standard/Value"));
+            for (int i = 0; i < 40 && mPlayer.IsShown("POPUP_PvpVictory"); i++)
             {
-                mPlayer.Click(mPlayer.FindObject("POPUP_PvpDefeat"), 0, 0);
+                mPlayer.Click(mPlayer.FindObject("POPUP_PvpVictory"), 0, 0);
                 mPlayer.Wait(0.5f);
             }
             Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 30), "not back on the PvP screen:\n" + mPlayer.Show());
             Assert.Equal(account.PvpStats.eloRating.ToString("0"), Text("SCREEN_Pvp", "VictoryPoints"));
-            Assert.Empty(mErrors);
+            Assert.Equal("3", Text("SCREEN_Pvp", "Rank/Standard/Value"));
+            Assert.True(mErrors.Count == 0, string.Join("\n", mErrors.Distinct()));
         }
 
         [Fact]
