@@ -426,7 +426,7 @@ namespace toa
             // longer reach this controller.
             MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnCloseGameMode, OnCloseGameMode);
             MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnDeckSelectionOpened, OnDeckSelectionOpened);
-            if (mDestinationScene != EScene.None)
+            if (mDestinationScene == EScene.None)
             {
                 mDestinationScene = (!IsPvp ? EScene.GamePVE : EScene.GamePVP);
             }

@@ -36,7 +36,7 @@ namespace Toa.Tests.Jobs
                 {
                     if (type == LogType.Error || type == LogType.Exception)
                     {
-                        Errors.Add(message);
+                        Errors.Add(message + "\n" + stack);
                     }
                 };
                 Application.logMessageReceived += mOnLog;
@@ -74,14 +74,36 @@ namespace Toa.Tests.Jobs
                 }
             }
 
+            /// <summary>A request of the cheat module, as its debug menu entry sends it; then a second for the reply.</summary>
+            public void Cheat(string handler)
+            {
+                var module = allalor.common.patterns.Singleton<com.garrarel.snowstorm.core.module.ModuleManager>.Instance.GetModule<com.garrarel.snowstorm.toa.module.cheat.CheatModule>();
+                typeof(com.garrarel.snowstorm.toa.module.cheat.CheatModule).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(module, null);
+                Player.Wait(1);
+            }
+
+            /// <summary>Quits and starts the game again (a returning player lands on the main menu, its data loaded anew).</summary>
+            public void Restart()
+            {
+                Player.Shutdown();
+                Player.Boot();
+                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu after the restart:\n" + Player.Show());
+            }
+
             /// <summary>Main menu -> solo -> the first pool -> play -> the first deck -> the starting hand shown.</summary>
             public void OpenBattle()
             {
                 Player.Press("ScreenMainMenu.OnSoloModePressed");
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pve") && !Player.IsShown("SCREEN_Loading"), 30), "no PvE screen:\n" + Player.Show());
+                StartFromPveScreen();
+            }
+
+            /// <summary>The PvE screen -> play -> the first deck -> the starting hand shown.</summary>
+            public void StartFromPveScreen()
+            {
+                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pve") && !Player.IsShown("SCREEN_Loading") && !Player.IsShown("SCREEN_Battleground"), 60), "no PvE screen:\n" + Player.Show());
                 Player.Wait(1.5f);
                 Player.Press("ScreenPve.OnPlayPressed");
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_DeckSelection") && Player.FindObject("DeckButton(Clone)") != null, 10), "no deck selection:\n" + Player.Show());
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_DeckSelection") && Player.FindObject("DeckButton(Clone)") != null, 10), "no deck selection: energy " + MonoSingleton<DataManager>.Instance.GetEnergyAmount() + " server " + Account.Energy.quantity + "\n" + Player.Show());
                 Player.Wait(1);
                 Player.Click(Player.FindObject("DeckButton(Clone)"), 640, 360);
                 Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_StartingHand") && !Player.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + Player.Show());
@@ -149,26 +171,69 @@ namespace Toa.Tests.Jobs
                 run.Player.Press("PopupStartingHand.OnConfirmPressed");
                 Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
                 Assert.True(run.Player.IsShown("SCREEN_BattleHud"));
-                Assert.True(energyBefore > run.Account.Energy.quantity, "no energy spent");
+                Assert.Equal(energyBefore - 1, run.Account.Energy.quantity);
 
                 int played = 0;
                 run.Fast(() => run.Player.RunUntil(() =>
                 {
                     played += run.PlayCards();
-                    if (Time.frameCount % 150 == 0 && Environment.GetEnvironmentVariable("PVE_DIAG") != null)
-                    {
-                        foreach (EPlayer side in new[] { EPlayer.Player_01, EPlayer.Player_02 })
-                        {
-                            Console.WriteLine(Time.time.ToString("0") + " " + side + ": " + string.Join(", ", MonoSingleton<Battleground>.Instance.GetActors(side, ETagFilter.ANY, Tags.Actor).Select(a => a.name + "@" + a.transform.position.x.ToString("0.0") + " hp " + a.Health.Value.ToString("0") + " " + (a.Brain != null ? a.Brain.State.ToString() + ">" + (typeof(Brain).GetField("mCurrentTarget", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(a.Brain) as Actor)?.name + " st " + typeof(Brain).GetField("mStateMachine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(a.Brain).GetType().GetMethod("GetTopCurrentState").Invoke(typeof(Brain).GetField("mStateMachine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(a.Brain), null) : "-"))));
-                        }
-                    }
                     return !run.IsPlaying;
                 }, 600));
                 Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveVictory") || run.Player.IsShown("POPUP_PveDefeat"), 30), "the battle does not end:\n" + run.Player.Show());
                 Assert.True(played > 0);
                 Assert.True(run.Player.IsShown("POPUP_PveVictory"), "not won:\n" + run.Player.Show());
                 Assert.True(run.Account.Currency((int)ECurrency.SOFT).Quantity > softBefore, "no soft currency won");
-                Assert.Empty(run.Errors);
+                Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
+            }
+        }
+
+        [Fact]
+        public void ConcedingEndsTheLevelAsADefeatWithItsPaidLootSpin()
+        {
+            using (var run = new Run())
+            {
+                run.OpenBattle();
+                run.Player.Press("PopupStartingHand.OnConfirmPressed");
+                Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
+
+                // Fight a while (until an enemy drops a loot, at most 30 s).
+                run.Fast(() => run.Player.RunUntil(() =>
+                {
+                    run.PlayCards();
+                    return MonoSingleton<Battleground>.Instance.LootSystem.GetDroppedLoot().Count > 0 || !run.IsPlaying;
+                }, 30));
+                bool looted = MonoSingleton<Battleground>.Instance.LootSystem.GetDroppedLoot().Count > 0;
+                Assert.True(run.IsPlaying, "the battle ended before the concession:\n" + run.Player.Show());
+
+                // Pause and resume, then pause and concede.
+                run.Player.Press("ScreenBattleHud.OnPausePressed");
+                Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Pause"), 5));
+                Assert.True(GameController.mGamePaused);
+                run.Player.Press("PopupPause.OnResumePressed");
+                Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_Pause"), 5));
+                Assert.False(GameController.mGamePaused);
+                run.Player.Press("ScreenBattleHud.OnPausePressed");
+                Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Pause"), 5));
+                run.Player.Press("PopupPause.OnConcedePressed");
+                Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveDefeat"), 30), "no defeat popup:\n" + run.Player.Show());
+                Assert.True(run.Account.Pve.Completed && !run.Account.Pve.Victory);
+
+                // A tap shows the dropped loot (if any) with the cost of its spin, paid in hard currency.
+                GameObject popup = run.Player.FindScreen("POPUP_PveDefeat").gameObject;
+                run.Player.Wait(3);
+                run.Player.Click(popup, 640, 360);
+                if (looted)
+                {
+                    var costText = popup.transform.Find("SpinButton/Cost").GetComponent<TMPro.TextMeshProUGUI>();
+                    Assert.True(run.Player.RunUntil(() => costText.text != "" && popup.transform.Find("SpinButton").GetComponent<UnityEngine.UI.Button>().interactable, 20), "no spin:\n" + run.Player.Show() + string.Join("\n", run.Errors));
+                    Assert.Equal("5", costText.text);
+                }
+                else
+                {
+                    Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_Pve") && !run.Player.IsShown("SCREEN_Battleground"), 30), "not back on the PvE screen:\n" + run.Player.Show());
+                }
+                Assert.Equal(0, run.Account.Pve.Spins);
+                Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
             }
         }
     }
