@@ -165,6 +165,10 @@ public class HudTrainerHealthBar : UnityBehaviour
 
     private void OnHealthChanged(EPlayer aPlayerSide, float aValue)
     {
+        if (Player.CurrentPlayer == null)
+        {
+            return;
+        }
         // Each HUD reacts only to its own trainer: the current player's bar to its side, the other
         // bar to every other side.
         if ((m_IsCurrentPlayer && aPlayerSide == Player.CurrentPlayer.PlayerSide) ||

@@ -103,7 +103,7 @@ namespace Toa.Tests.Jobs
                 Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pve") && !Player.IsShown("SCREEN_Loading") && !Player.IsShown("SCREEN_Battleground"), 60), "no PvE screen:\n" + Player.Show());
                 Player.Wait(1.5f);
                 Player.Press("ScreenPve.OnPlayPressed");
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_DeckSelection") && Player.FindObject("DeckButton(Clone)") != null, 10), "no deck selection: energy " + MonoSingleton<DataManager>.Instance.GetEnergyAmount() + " server " + Account.Energy.quantity + "\n" + Player.Show());
+                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_DeckSelection") && Player.FindObject("DeckButton(Clone)") != null, 10), "no deck selection: energy " + MonoSingleton<DataManager>.Instance.GetEnergyAmount() + "\n" + Player.Show());
                 Player.Wait(1);
                 Player.Click(Player.FindObject("DeckButton(Clone)"), 640, 360);
                 Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_StartingHand") && !Player.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + Player.Show());
@@ -167,6 +167,12 @@ namespace Toa.Tests.Jobs
             {
                 int energyBefore = run.Account.Energy.quantity;
                 long softBefore = run.Account.Currency((int)ECurrency.SOFT).Quantity;
+                // Stronger cards (the cheat menu's "Up all cards") make the win sure against the AI's random play.
+                for (int i = 0; i < 4; i++)
+                {
+                    run.Cheat("UpAllCards");
+                }
+                Assert.True(run.Account.Cards.All(c => c.Level == 5));
                 run.OpenBattle();
                 run.Player.Press("PopupStartingHand.OnConfirmPressed");
                 Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());

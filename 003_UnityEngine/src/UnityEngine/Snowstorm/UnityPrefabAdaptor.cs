@@ -267,7 +267,7 @@ namespace UnityEngine.Snowstorm
 			string collectionName = string.Format("{0} {{{1}}}", className, fullClassName);
 
 			// NOTE: Find parent via passed snowstormView arg class name.
-			if (!this.collectionTransforms.TryGetValue(fullClassName, out transform))
+			if (!this.collectionTransforms.TryGetValue(fullClassName, out transform) || transform == null)
 			{
 				// BEGIN: Ensure SnowstormViewCollection-<className> container exists:
 				transform = new GameObject (collectionName).transform;
@@ -278,12 +278,10 @@ namespace UnityEngine.Snowstorm
 				transform.parent = this.parentTransform;
 
 				// NOTE: Register first game object for this type of class in the collectionTransforms dictionary.
-				this.collectionTransforms.Add(fullClassName, transform);
+				this.collectionTransforms[fullClassName] = transform;
 				// END: Ensure SnowstormViewCollection-<className> container exists.
 			}
 
-			// Returns the cached container even if it was destroyed elsewhere; Unity then reports
-			// it as null.
 			return transform;
 		}
 
