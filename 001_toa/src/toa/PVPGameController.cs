@@ -463,12 +463,19 @@ namespace toa
 			MonoSingleton<DeltaDNAManager>.Instance.SendBattleEnd(battleInfo);
         }
 
+        protected override void OnStartPlaying()
+        {
+            base.OnStartPlaying();
+            // The match's end returns to the PVP scene.
+            mDestinationScene = EScene.GamePVP;
+        }
+
         private void OnMatchmakingCancelled()
         {
             MonoSingleton<SceneManager>.Instance.HideScreen(EScreen.POPUP_Matchmaking);
 
-            // Cancelling closes the controller and sends the player to the PVE scene.
-            mDestinationScene = EScene.GamePVE;
+            // Cancelling closes the controller and returns the player to the PVP scene.
+            mDestinationScene = EScene.GamePVP;
             ChangeState(EGameState.Closing);
         }
 

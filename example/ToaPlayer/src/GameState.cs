@@ -39,17 +39,6 @@ namespace ToaPlayer
                 templates.Clear();
             }
             typeof(UnityEngine.Snowstorm.SnowstormViewCensus).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            // The prefab adaptor (made once per process) keeps the entities' parent objects, destroyed with the scene.
-            foreach (object adaptor in (IEnumerable)typeof(com.garrarel.entitysystem.prefab.PrefabManager).GetField("adaptors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(com.garrarel.entitysystem.prefab.PrefabManager.Instance))
-            {
-                FieldInfo parent = adaptor.GetType().GetField("parentTransform", BindingFlags.Instance | BindingFlags.NonPublic);
-                FieldInfo collections = adaptor.GetType().GetField("collectionTransforms", BindingFlags.Instance | BindingFlags.NonPublic);
-                if (parent != null && collections != null)
-                {
-                    parent.SetValue(adaptor, null);
-                    ((IDictionary)collections.GetValue(adaptor)).Clear();
-                }
-            }
             com.garrarel.snowstorm.communication.Communication.MainChannel = null;
             UserSavedInfo.mCurrent = null;
         }
