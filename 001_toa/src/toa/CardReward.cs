@@ -182,18 +182,7 @@ namespace toa
                 return;
             }
 
-            switch (MonoSingleton<DataManager>.Instance.GetRarity(mCardTemplate))
-            {
-                case ERarity.LEGENDARY:
-                    MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_Gacha_Card_Legendary.ToString());
-                    break;
-                case ERarity.EPIC:
-                    MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_Gacha_Card_Epic.ToString());
-                    break;
-                case ERarity.RARE:
-                    MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_Gacha_Card_Rare.ToString());
-                    break;
-            }
+            PopupPveRewardDefeat.PlayCardRewardSound(MonoSingleton<DataManager>.Instance.GetRarity(mCardTemplate));
         }
 
         public void SetNormal()

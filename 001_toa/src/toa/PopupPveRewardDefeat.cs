@@ -585,7 +585,7 @@ namespace toa
 			mNeedUserInput = true;
 		}
 
-		private void PlayCardRewardSound(ERarity tRarity)
+		internal static void PlayCardRewardSound(ERarity tRarity)
 		{
 			switch (tRarity)
 			{

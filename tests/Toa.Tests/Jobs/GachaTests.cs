@@ -20,73 +20,8 @@ namespace Toa.Tests.Jobs
         private const int HARD = 1;
 
         /// <summary>A server stand-in and a new player booted against it, with the errors the game logs.</summary>
-        private sealed class Run : IDisposable
+        private sealed class Run : JobRun
         {
-            private readonly string folder = Path.Combine(Path.GetTempPath(), "toa-gacha-" + Guid.NewGuid().ToString("N"));
-            private readonly string trusted = WWW.TrustedCertificatePath;
-            private readonly string dataPath = Application.persistentDataPath;
-            private readonly string resources = Resources.RootPath;
-            private readonly Application.LogCallback onLog;
-            public readonly List<string> Errors = new List<string>();
-            public readonly ToaServer.Server Server;
-            public readonly PlayerHost Player;
-
-            public Run()
-            {
-                onLog = (message, stack, type) =>
-                {
-                    if (type == LogType.Error || type == LogType.Exception)
-                    {
-                        Errors.Add(message + "\n" + stack);
-                    }
-                };
-                Application.logMessageReceived += onLog;
-                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(folder, "localhost.pem"), PlayersPath = Path.Combine(folder, "players") });
-                Server.Start();
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(folder, "data"),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= onLog;
-                Player.Shutdown();
-                Server.Dispose();
-                WWW.TrustedCertificatePath = trusted;
-                Application.persistentDataPath = dataPath;
-                Resources.RootPath = resources;
-                if (Directory.Exists(folder))
-                {
-                    Directory.Delete(folder, true);
-                }
-            }
-
-            /// <summary>The one account on the server; read under the world's lock.</summary>
-            public T Stored<T>(Func<PlayerState, T> read)
-            {
-                lock (Server.Game.Lock)
-                {
-                    return read(Server.Game.Players.Single());
-                }
-            }
-
-            /// <summary>Boots, and a new player skips the tutorial to the main menu.</summary>
-            public void BootToMenu(bool newPlayer)
-            {
-                Player.Boot();
-                if (newPlayer)
-                {
-                    Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
-                    Player.Press("PopupFactionSelection.OnSkipTutorial");
-                }
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
-            }
-
             public void OpenGachaScene()
             {
                 Player.Press("ScreenMainMenu.OnGachaPressed");
@@ -154,25 +89,24 @@ namespace Toa.Tests.Jobs
         public void APlayerOpensAPremiumPackForHardCurrencyAndTheArenaPackForFreeOnItsTimer()
         {
             using var run = new Run();
-            run.BootToMenu(newPlayer: true);
+            run.BootToMenu();
             // The premium pack costs more than a new account holds; the hard currency a purchase would bring is
             // granted on the server (the store stand-in never pays), then the player comes back.
-            run.Stored(p => { p.AddCurrency(HARD, 300); return 0; });
-            run.Player.Shutdown();
-            run.BootToMenu(newPlayer: false);
+            run.OnServer(p => { p.AddCurrency(HARD, 300); return 0; });
+            run.Restart();
             run.OpenGachaScene();
 
-            long hardBefore = run.Stored(p => p.Currency(HARD).Quantity);
+            long hardBefore = run.OnServer(p => p.Currency(HARD).Quantity);
             Assert.Equal(hardBefore, MonoSingleton<DataManager>.Instance.GetCurrencyAmount(ECurrency.HARD));
-            var cardsBefore = run.Stored(OwnedCopies);
+            var cardsBefore = run.OnServer(OwnedCopies);
             run.Player.Press("ScreenGacha.OnPremiumGachaPressed");
             var premium = run.TapUntilClosed();
 
             // The cards that came out are the ones the server stored, the pack's price is spent, and the
             // client holds the same.
             Assert.NotEmpty(premium.Cards);
-            Assert.Equal(premium.Cards.Distinct().OrderBy(id => id), Gained(cardsBefore, run.Stored(OwnedCopies)).Keys.OrderBy(id => id));
-            long hardAfter = run.Stored(p => p.Currency(HARD).Quantity);
+            Assert.Equal(premium.Cards.Distinct().OrderBy(id => id), Gained(cardsBefore, run.OnServer(OwnedCopies)).Keys.OrderBy(id => id));
+            long hardAfter = run.OnServer(p => p.Currency(HARD).Quantity);
             Assert.Equal(hardBefore - 300, hardAfter);
             Assert.Equal(hardAfter, MonoSingleton<DataManager>.Instance.GetCurrencyAmount(ECurrency.HARD));
             var owned = MonoSingleton<DataManager>.Instance.GetCardsByTemplateId(premium.Cards.Distinct().ToList());
@@ -181,14 +115,14 @@ namespace Toa.Tests.Jobs
 
             // The arena pack is open to a new account's rank: free, and its opening restarts the timer.
             Assert.Contains("button OpenButton -> ScreenGacha.OnPvpGachaPressed", run.Player.Show());
-            cardsBefore = run.Stored(OwnedCopies);
+            cardsBefore = run.OnServer(OwnedCopies);
             long openedAfter = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             run.Player.Press("ScreenGacha.OnPvpGachaPressed");
             var arena = run.TapUntilClosed();
             Assert.NotEmpty(arena.Cards);
-            Assert.Equal(arena.Cards.Distinct().OrderBy(id => id), Gained(cardsBefore, run.Stored(OwnedCopies)).Keys.OrderBy(id => id));
-            Assert.Equal(hardAfter, run.Stored(p => p.Currency(HARD).Quantity));
-            Assert.True(run.Stored(p => p.PvpStats.pvpGachaLastOpening) >= openedAfter - 1000);
+            Assert.Equal(arena.Cards.Distinct().OrderBy(id => id), Gained(cardsBefore, run.OnServer(OwnedCopies)).Keys.OrderBy(id => id));
+            Assert.Equal(hardAfter, run.OnServer(p => p.Currency(HARD).Quantity));
+            Assert.True(run.OnServer(p => p.PvpStats.pvpGachaLastOpening) >= openedAfter - 1000);
             run.Player.Step();
             string screen = run.Player.Show();
             Assert.Contains("button OpenButton (disabled) -> ScreenGacha.OnPvpGachaPressed", screen);
@@ -201,11 +135,11 @@ namespace Toa.Tests.Jobs
         public void APackTheHardCurrencyCannotPayLeadsToTheStoreAndSpendsNothing()
         {
             using var run = new Run();
-            run.BootToMenu(newPlayer: true);
+            run.BootToMenu();
             run.OpenGachaScene();
-            long hardBefore = run.Stored(p => p.Currency(HARD).Quantity);
+            long hardBefore = run.OnServer(p => p.Currency(HARD).Quantity);
             Assert.True(hardBefore < 300);
-            int cardsBefore = run.Stored(p => p.Cards.Count);
+            int cardsBefore = run.OnServer(p => p.Cards.Count);
 
             run.Player.Press("ScreenGacha.OnPremiumGachaPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_NotEnoughHC"), 5), "no not-enough popup:\n" + run.Player.Show());
@@ -215,9 +149,9 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_NotEnoughHC"), 5));
 
             run.Player.Wait(1f);
-            Assert.Equal(hardBefore, run.Stored(p => p.Currency(HARD).Quantity));
+            Assert.Equal(hardBefore, run.OnServer(p => p.Currency(HARD).Quantity));
             Assert.Equal(hardBefore, MonoSingleton<DataManager>.Instance.GetCurrencyAmount(ECurrency.HARD));
-            Assert.Equal(cardsBefore, run.Stored(p => p.Cards.Count));
+            Assert.Equal(cardsBefore, run.OnServer(p => p.Cards.Count));
             Assert.Empty(run.Errors);
         }
     }

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using allalor.common.patterns;
 using com.garrarel.entitysystem.entity;
 using com.garrarel.entitysystem.entity.caching;
@@ -26,96 +24,27 @@ namespace Toa.Tests.Jobs
     [Collection("MainDriver")]
     public class PopupsTests
     {
-        /// <summary>A server stand-in on fixed ports (so a restart answers at the same address) and a player.</summary>
-        private sealed class Run : IDisposable
+        /// <summary>A server stand-in and a player; the server can stop and start again at the same address.</summary>
+        private sealed class Run : JobRun
         {
-            private readonly string mTrusted = WWW.TrustedCertificatePath;
-            private readonly string mDataPath = Application.persistentDataPath;
-            private readonly string mResources = Resources.RootPath;
-            private readonly Application.LogCallback mOnLog;
-
-            public readonly string Folder = Path.Combine(Path.GetTempPath(), "toa-popups-" + Guid.NewGuid().ToString("N"));
-            public readonly List<string> Errors = new List<string>();
-            public readonly ServerSettings Settings;
-            public ToaServer.Server Server;
-            public readonly PlayerHost Player;
-
             /// <param name="editData">Changes a copy of the server's game data set before it starts.</param>
-            public Run(Action<string> editData = null)
+            public Run(Action<string> editData = null) : base(settings =>
             {
-                mOnLog = (message, stack, type) =>
-                {
-                    if (type == LogType.Error || type == LogType.Exception)
-                    {
-                        Errors.Add(message);
-                    }
-                };
-                Application.logMessageReceived += mOnLog;
-                Settings = new ServerSettings { HttpPort = FreePort(), TcpPort = FreePort(), CertificatePath = Path.Combine(Folder, "localhost.pem"), PlayersPath = Path.Combine(Folder, "players") };
                 if (editData != null)
                 {
-                    Settings.DataPath = Path.Combine(Folder, "server-data");
-                    Copy(new ServerSettings().DataPath, Settings.DataPath);
-                    editData(Settings.DataPath);
+                    settings.DataPath = Path.Combine(Path.GetDirectoryName(settings.PlayersPath), "server-data");
+                    Copy(new ServerSettings().DataPath, settings.DataPath);
+                    editData(settings.DataPath);
                 }
-                StartServer();
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(Folder, "data"),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-            }
-
-            /// <summary>A new server process: same ports, same saved players, no sessions.</summary>
-            public void StartServer()
+            })
             {
-                Server = new ToaServer.Server(Settings);
-                Server.Start();
-            }
-
-            public void StopServer()
-            {
-                Server.Dispose();
             }
 
             /// <summary>A new player skips the tutorial and lands on the main menu, its display built.</summary>
             public void ToMainMenu()
             {
-                Player.Boot();
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
-                Player.Press("PopupFactionSelection.OnSkipTutorial");
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
+                BootToMenu();
                 Player.Wait(2);
-            }
-
-            public T OnServer<T>(Func<PlayerState, T> read)
-            {
-                lock (Server.Game.Lock)
-                {
-                    return read(Server.Game.Players.Single());
-                }
-            }
-
-            public string Text(string path)
-            {
-                GameObject go = Player.FindObject(path);
-                return go != null ? go.GetComponent<TMP_Text>().text : null;
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= mOnLog;
-                Player.Shutdown();
-                Server.Dispose();
-                WWW.TrustedCertificatePath = mTrusted;
-                Application.persistentDataPath = mDataPath;
-                Resources.RootPath = mResources;
-                if (Directory.Exists(Folder))
-                {
-                    Directory.Delete(Folder, true);
-                }
             }
         }
 
@@ -127,15 +56,6 @@ namespace Toa.Tests.Jobs
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         [Fact]
@@ -160,7 +80,7 @@ namespace Toa.Tests.Jobs
             Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
 
             // The server goes down: the connection is lost, the automatic retries fail.
-            run.StopServer();
+            run.Server.Stop();
             Assert.True(player.RunUntil(() => !MonoSingleton<ConnectionManager>.Instance.IsConnected, 30), "still connected");
 
             // A deck saved while offline is queued, and the prompt offers to try again.

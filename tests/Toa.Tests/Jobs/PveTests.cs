@@ -19,59 +19,11 @@ namespace Toa.Tests.Jobs
     public class PveTests
     {
         /// <summary>A started server and a player who skipped the tutorial and is on the main menu.</summary>
-        private sealed class Run : IDisposable
+        private sealed class Run : JobRun
         {
-            private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-pve-" + Guid.NewGuid().ToString("N"));
-            private readonly string mTrusted = WWW.TrustedCertificatePath;
-            private readonly string mDataPath = Application.persistentDataPath;
-            private readonly string mResources = Resources.RootPath;
-            private readonly Application.LogCallback mOnLog;
-            public readonly List<string> Errors = new List<string>();
-            public readonly ToaServer.Server Server;
-            public readonly PlayerHost Player;
-
             public Run()
             {
-                mOnLog = (message, stack, type) =>
-                {
-                    if (type == LogType.Error || type == LogType.Exception)
-                    {
-                        Errors.Add(message + "\n" + stack);
-                    }
-                };
-                Application.logMessageReceived += mOnLog;
-                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players") });
-                Server.Start();
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(mFolder, "data"),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-                Player.Boot();
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
-                Player.Press("PopupFactionSelection.OnSkipTutorial");
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
-            }
-
-            public PlayerState Account
-            {
-                get { return Server.Game.Players.Single(); }
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= mOnLog;
-                Player.Shutdown();
-                Server.Dispose();
-                WWW.TrustedCertificatePath = mTrusted;
-                Application.persistentDataPath = mDataPath;
-                Resources.RootPath = mResources;
-                if (Directory.Exists(mFolder))
-                {
-                    Directory.Delete(mFolder, true);
-                }
+                BootToMenu();
             }
 
             /// <summary>A request of the cheat module, as its debug menu entry sends it; then a second for the reply.</summary>
@@ -80,14 +32,6 @@ namespace Toa.Tests.Jobs
                 var module = allalor.common.patterns.Singleton<com.garrarel.snowstorm.core.module.ModuleManager>.Instance.GetModule<com.garrarel.snowstorm.toa.module.cheat.CheatModule>();
                 typeof(com.garrarel.snowstorm.toa.module.cheat.CheatModule).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(module, null);
                 Player.Wait(1);
-            }
-
-            /// <summary>Quits and starts the game again (a returning player lands on the main menu, its data loaded anew).</summary>
-            public void Restart()
-            {
-                Player.Shutdown();
-                Player.Boot();
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu after the restart:\n" + Player.Show());
             }
 
             /// <summary>Main menu -> solo -> the first pool -> play -> the first deck -> the starting hand shown.</summary>

@@ -16,119 +16,55 @@ using Xunit;
 namespace Toa.Tests.Jobs
 {
     [Collection("MainDriver")]
-    public class PvpTests : IDisposable
+    public class PvpTests : JobRun
     {
-        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-pvp-" + Guid.NewGuid().ToString("N"));
-        private readonly string mTrusted = WWW.TrustedCertificatePath;
-        private readonly string mDataPath = Application.persistentDataPath;
-        private readonly string mResources = Resources.RootPath;
-        private readonly List<string> mErrors = new List<string>();
-        private readonly Application.LogCallback mOnLog;
-        private ToaServer.Server mServer;
-        private PlayerHost mPlayer;
-
-        public PvpTests()
-        {
-            mOnLog = (message, stack, type) =>
-            {
-                if (type == LogType.Error || type == LogType.Exception)
-                {
-                    mErrors.Add(message + "\n" + stack);
-                }
-            };
-            Application.logMessageReceived += mOnLog;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= mOnLog;
-            if (mPlayer != null)
-            {
-                mPlayer.Shutdown();
-            }
-            if (mServer != null)
-            {
-                mServer.Dispose();
-            }
-            WWW.TrustedCertificatePath = mTrusted;
-            Application.persistentDataPath = mDataPath;
-            Resources.RootPath = mResources;
-            if (Directory.Exists(mFolder))
-            {
-                Directory.Delete(mFolder, true);
-            }
-        }
-
-        /// <summary>Server (AI found after that delay), a new player skipping the tutorial, two AddLevel cheats: level 3.</summary>
+        /// <summary>The AI opponent found after that delay, a new player skipping the tutorial, two AddLevel cheats: level 3.</summary>
         private void StartAtLevel3(int matchmakingDelayMs, int eloRatingCheats = 0, int cardLevelCheats = 0)
         {
-            mServer = new ToaServer.Server(new ServerSettings
-            {
-                HttpPort = 0, TcpPort = 0, MatchmakingDelayMs = matchmakingDelayMs,
-                CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players")
-            });
-            mServer.Start();
-            mPlayer = new PlayerHost(new PlayerSettings
-            {
-                DataPath = Path.Combine(mFolder, "data"),
-                TrustedCertificatePath = mServer.CertificatePath,
-                RoutingUrl = "https://localhost:" + mServer.HttpPort + "/",
-                Log = "errors"
-            });
-            mPlayer.Boot();
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + mPlayer.Show());
-            mPlayer.Press("PopupFactionSelection.OnSkipTutorial");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_MainMenu") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no main menu:\n" + mPlayer.Show());
+            Settings.MatchmakingDelayMs = matchmakingDelayMs;
+            BootToMenu();
             Assert.Equal("1", Text("SCREEN_MainMenu", "Player/Level"));
 
-            mPlayer.Press("ScreenMainMenu.OnCheatConsolePressed");
-            Assert.True(mPlayer.RunUntil(() => !string.IsNullOrEmpty(Text("POPUP_Cheat", "Panel/Cheat1/Label")), 5), "no cheat popup:\n" + mPlayer.Show());
+            Player.Press("ScreenMainMenu.OnCheatConsolePressed");
+            Assert.True(Player.RunUntil(() => !string.IsNullOrEmpty(Text("POPUP_Cheat", "Panel/Cheat1/Label")), 5), "no cheat popup:\n" + Player.Show());
             Assert.Equal("Add 10 to ELO rating", Text("POPUP_Cheat", "Panel/Cheat3/Label"));
             for (int i = 1; i <= eloRatingCheats; i++)
             {
-                mPlayer.Press("PopupCheat.OnCheat3Pressed");
-                Assert.True(mPlayer.RunUntil(() => Account().PvpStats.eloRating == 1000 + 10 * i, 10), "no rating cheat");
+                Player.Press("PopupCheat.OnCheat3Pressed");
+                Assert.True(Player.RunUntil(() => Account.PvpStats.eloRating == 1000 + 10 * i, 10), "no rating cheat");
             }
-            mPlayer.Press("CheatPaging.OnNextPressed");
+            Player.Press("CheatPaging.OnNextPressed");
             Assert.Equal("Add one level", Text("POPUP_Cheat", "Panel/Cheat3/Label"));
-            mPlayer.Press("PopupCheat.OnCheat3Pressed");
-            Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "2", 10), "no level 2:\n" + mPlayer.Show());
-            mPlayer.Press("PopupCheat.OnCheat3Pressed");
-            Assert.True(mPlayer.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "3", 10), "no level 3:\n" + mPlayer.Show());
+            Player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(Player.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "2", 10), "no level 2:\n" + Player.Show());
+            Player.Press("PopupCheat.OnCheat3Pressed");
+            Assert.True(Player.RunUntil(() => Text("SCREEN_MainMenu", "Player/Level") == "3", 10), "no level 3:\n" + Player.Show());
             Assert.Equal("Up all cards", Text("POPUP_Cheat", "Panel/Cheat4/Label"));
             for (int i = 1; i <= cardLevelCheats; i++)
             {
-                mPlayer.Press("PopupCheat.OnCheat4Pressed");
-                Assert.True(mPlayer.RunUntil(() => Account().Cards.All(c => c.Level == 1 + i), 10), "no card level cheat");
+                Player.Press("PopupCheat.OnCheat4Pressed");
+                Assert.True(Player.RunUntil(() => Account.Cards.All(c => c.Level == 1 + i), 10), "no card level cheat");
             }
-            mPlayer.Press("PopupCheat.OnBackPressed");
-            Assert.True(mPlayer.RunUntil(() => !mPlayer.IsShown("POPUP_Cheat"), 5));
-            Assert.Equal(3, Account().Level.level);
+            Player.Press("PopupCheat.OnBackPressed");
+            Assert.True(Player.RunUntil(() => !Player.IsShown("POPUP_Cheat"), 5));
+            Assert.Equal(3, Account.Level.level);
         }
 
         /// <summary>Main menu -> ScreenPvp -> Play -> the first deck -> the matchmaking popup.</summary>
         private void SearchFromTheMenu()
         {
-            mPlayer.Press("ScreenMainMenu.OnMultiplayerModePressed");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + mPlayer.Show());
+            Player.Press("ScreenMainMenu.OnMultiplayerModePressed");
+            Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pvp") && !Player.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + Player.Show());
             Assert.Equal("GamePVP", HostLoop.CurrentSceneName);
-            mPlayer.Press("ScreenPvp.OnPlayPressed");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.FindObject("DeckButton(Clone)") != null, 10), "no deck to pick:\n" + mPlayer.Show());
-            mPlayer.Click(mPlayer.FindObject("DeckButton(Clone)"), 0, 0);
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_Matchmaking"), 10), "no matchmaking popup:\n" + mPlayer.Show());
-        }
-
-        private PlayerState Account()
-        {
-            lock (mServer.Game.Lock)
-            {
-                return mServer.Game.Players.Single();
-            }
+            Player.Press("ScreenPvp.OnPlayPressed");
+            Assert.True(Player.RunUntil(() => Player.FindObject("DeckButton(Clone)") != null, 10), "no deck to pick:\n" + Player.Show());
+            Player.Click(Player.FindObject("DeckButton(Clone)"), 0, 0);
+            Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_Matchmaking"), 10), "no matchmaking popup:\n" + Player.Show());
         }
 
         private string Text(string screen, string path)
         {
-            FrimaEngine.UIScreen shown = mPlayer.FindScreen(screen);
+            FrimaEngine.UIScreen shown = Player.FindScreen(screen);
             Transform child = shown != null ? shown.transform.Find(path) : null;
             return child != null ? child.GetComponent<TMP_Text>().text : null;
         }
@@ -154,13 +90,13 @@ namespace Toa.Tests.Jobs
             {
                 if (IsPlaying && essence.CanUseEssence(card.Info.cost))
                 {
-                    mPlayer.Drag(card.gameObject, 640, 60, 640, 520, 6);
+                    Player.Drag(card.gameObject, 640, 60, 640, 520, 6);
                     played++;
                 }
             }
             if (IsPlaying && played == 0 && essence.IsFull)
             {
-                mPlayer.Press("ScreenBattleHud.OnDrawPressed");
+                Player.Press("ScreenBattleHud.OnDrawPressed");
             }
         }
 
@@ -172,8 +108,8 @@ namespace Toa.Tests.Jobs
             StartAtLevel3(500, 9, 4);
             SearchFromTheMenu();
             // NoOpponentFound: the match starts against the Selrofen AI with the deck the server named.
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_StartingHand") && !mPlayer.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + mPlayer.Show() + string.Join("\n", mErrors));
-            MatchState match = Account().Match;
+            Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_StartingHand") && !Player.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + Player.Show() + string.Join("\n", Errors));
+            MatchState match = Account.Match;
             Assert.NotNull(match);
             Assert.False(match.Queued);
             var selrofen = UnityEngine.Object.FindObjectOfType<toa.SelrofenPlayer>();
@@ -181,14 +117,14 @@ namespace Toa.Tests.Jobs
             Assert.Equal(match.IaDeckId, selrofen.DeckId);
             Assert.Equal(match.OpponentName, toa.GameController.GetOpponentData().mName);
 
-            mPlayer.Press("PopupStartingHand.OnConfirmPressed");
-            Assert.True(mPlayer.RunUntil(() => IsPlaying, 30), "not playing:\n" + mPlayer.Show());
+            Player.Press("PopupStartingHand.OnConfirmPressed");
+            Assert.True(Player.RunUntil(() => IsPlaying, 30), "not playing:\n" + Player.Show());
             Assert.True(toa.GameController.IsPvp && toa.GameController.IsPlayingVersusIA);
             // The battle runs as fast as the frames go (no server call until its end).
-            mPlayer.Settings.RealTime = false;
+            Player.Settings.RealTime = false;
             try
             {
-                Assert.True(mPlayer.RunUntil(() =>
+                Assert.True(Player.RunUntil(() =>
                 {
                     PlayCards();
                     return !IsPlaying;
@@ -196,16 +132,16 @@ namespace Toa.Tests.Jobs
             }
             finally
             {
-                mPlayer.Settings.RealTime = true;
+                Player.Settings.RealTime = true;
             }
             // The battle's own errors (spells' targets and names: the PvE job's runtime) are not this job's.
-            mErrors.RemoveAll(e => e.Contains("toa.MultiTarget.") || e.Contains("toa.Spell."));
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_PvpVictory") || mPlayer.IsShown("POPUP_PvpDefeat"), 30), "no result:\n" + mPlayer.Show() + string.Join("\n", mErrors));
-            Assert.True(mPlayer.IsShown("POPUP_PvpVictory"), "not won:\n" + mPlayer.Show());
+            Errors.RemoveAll(e => e.Contains("toa.MultiTarget.") || e.Contains("toa.Spell."));
+            Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_PvpVictory") || Player.IsShown("POPUP_PvpDefeat"), 30), "no result:\n" + Player.Show() + string.Join("\n", Errors));
+            Assert.True(Player.IsShown("POPUP_PvpVictory"), "not won:\n" + Player.Show());
 
             // CompletePvpFight(WINNER): Elo against the AI deck with EloRank_1's kFactor (40), rank 2 reached for the
             // first time (its firstTimeDiamondReward), one daily win.
-            PlayerState account = Account();
+            PlayerState account = Account;
             Assert.Null(account.Match);
             double expected = 1.0 / (1.0 + Math.Pow(10, (match.OpponentElo - 1090.0) / 400.0));
             Assert.Equal(1090.0 + 40 * (1 - expected), account.PvpStats.eloRating, 6);
@@ -218,20 +154,20 @@ namespace Toa.Tests.Jobs
 
             // Taps: the rating change, the rank bar rising into rank 2 with its first-time bonus, then back to the PvP
             // screen (taps before the bar settles are ignored).
-            var popup = (toa.PopupPvpReward)mPlayer.FindScreen("POPUP_PvpVictory");
-            Assert.True(mPlayer.RunUntil(() => popup.mIsPopupReady, 10));
-            mPlayer.Click(mPlayer.FindObject("POPUP_PvpVictory"), 0, 0);
-            Assert.True(mPlayer.RunUntil(() => Text("POPUP_PvpVictory", "FirstTimeBonus/Value") == "x20", 20), "no first-time rank bonus:\n" + mPlayer.Show());
+            var popup = (toa.PopupPvpReward)Player.FindScreen("POPUP_PvpVictory");
+            Assert.True(Player.RunUntil(() => popup.mIsPopupReady, 10));
+            Player.Click(Player.FindObject("POPUP_PvpVictory"), 0, 0);
+            Assert.True(Player.RunUntil(() => Text("POPUP_PvpVictory", "FirstTimeBonus/Value") == "x20", 20), "no first-time rank bonus:\n" + Player.Show());
             Assert.Equal("3", Text("POPUP_PvpVictory", "RankPanel/Rank/Standard/Value"));
-            for (int i = 0; i < 40 && mPlayer.IsShown("POPUP_PvpVictory"); i++)
+            for (int i = 0; i < 40 && Player.IsShown("POPUP_PvpVictory"); i++)
             {
-                mPlayer.Click(mPlayer.FindObject("POPUP_PvpVictory"), 0, 0);
-                mPlayer.Wait(0.5f);
+                Player.Click(Player.FindObject("POPUP_PvpVictory"), 0, 0);
+                Player.Wait(0.5f);
             }
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 30), "not back on the PvP screen:\n" + mPlayer.Show());
+            Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pvp") && !Player.IsShown("SCREEN_Loading") && !Player.IsShown("SCREEN_Battleground"), 30), "not back on the PvP screen:\n" + Player.Show());
             Assert.Equal(account.PvpStats.eloRating.ToString("0"), Text("SCREEN_Pvp", "VictoryPoints"));
             Assert.Equal("3", Text("SCREEN_Pvp", "Rank/Standard/Value"));
-            Assert.True(mErrors.Count == 0, string.Join("\n", mErrors.Distinct()));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors.Distinct()));
         }
 
         [Fact]
@@ -239,15 +175,15 @@ namespace Toa.Tests.Jobs
         {
             StartAtLevel3(60000);
             SearchFromTheMenu();
-            Assert.True(mPlayer.RunUntil(() => Account().Match != null && Account().Match.Queued, 20), "no search on the server");
+            Assert.True(Player.RunUntil(() => Account.Match != null && Account.Match.Queued, 20), "no search on the server");
 
-            mPlayer.Press("PopupMatchmaking.OnCancelPressed");
-            Assert.True(mPlayer.RunUntil(() => !mPlayer.IsShown("POPUP_Matchmaking"), 10), "the search was not cancelled:\n" + mPlayer.Show());
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 20), "not back on the PvP screen:\n" + mPlayer.Show());
+            Player.Press("PopupMatchmaking.OnCancelPressed");
+            Assert.True(Player.RunUntil(() => !Player.IsShown("POPUP_Matchmaking"), 10), "the search was not cancelled:\n" + Player.Show());
+            Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pvp") && !Player.IsShown("SCREEN_Loading") && !Player.IsShown("SCREEN_Battleground"), 20), "not back on the PvP screen:\n" + Player.Show());
             Assert.Equal("GamePVP", HostLoop.CurrentSceneName);
-            Assert.Null(Account().Match);
-            Assert.Equal(0, Account().PvpStats.numberOfGamesPlayed);
-            Assert.Equal(1000.0, Account().PvpStats.eloRating);
+            Assert.Null(Account.Match);
+            Assert.Equal(0, Account.PvpStats.numberOfGamesPlayed);
+            Assert.Equal(1000.0, Account.PvpStats.eloRating);
             Assert.Equal("1000", Text("SCREEN_Pvp", "VictoryPoints"));
         }
 
@@ -257,20 +193,20 @@ namespace Toa.Tests.Jobs
             StartAtLevel3(500);
             SearchFromTheMenu();
             // The server finds the AI (NoOpponentFound): the match is on; the player quits before its end.
-            Assert.True(mPlayer.RunUntil(() => Account().Match != null && !Account().Match.Queued, 20), "no match on the server");
-            Assert.True(mPlayer.RunUntil(() => Text("POPUP_Matchmaking", "Opponent/Name") == Account().Match.OpponentName, 10), "no opponent shown:\n" + mPlayer.Show());
-            mPlayer.Shutdown();
+            Assert.True(Player.RunUntil(() => Account.Match != null && !Account.Match.Queued, 20), "no match on the server");
+            Assert.True(Player.RunUntil(() => Text("POPUP_Matchmaking", "Opponent/Name") == Account.Match.OpponentName, 10), "no opponent shown:\n" + Player.Show());
+            Player.Shutdown();
 
-            mPlayer.Boot();
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_MainMenu") && !mPlayer.IsShown("SCREEN_Loading"), 60), "no main menu after the restart:\n" + mPlayer.Show());
-            PlayerState account = Account();
+            Player.Boot();
+            Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu after the restart:\n" + Player.Show());
+            PlayerState account = Account;
             Assert.Null(account.Match);
             Assert.Equal(1, account.PvpStats.numberOfGamesPlayed);
             Assert.Equal(1, account.PvpStats.allTimeLossCount);
             Assert.True(account.PvpStats.eloRating < 1000, "rating " + account.PvpStats.eloRating);
             string rating = account.PvpStats.eloRating.ToString("0");
-            mPlayer.Press("ScreenMainMenu.OnMultiplayerModePressed");
-            Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + mPlayer.Show() + string.Join("\n", mErrors));
+            Player.Press("ScreenMainMenu.OnMultiplayerModePressed");
+            Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_Pvp") && !Player.IsShown("SCREEN_Loading"), 30), "no PvP screen:\n" + Player.Show() + string.Join("\n", Errors));
             Assert.Equal(rating, Text("SCREEN_Pvp", "VictoryPoints"));
         }
     }

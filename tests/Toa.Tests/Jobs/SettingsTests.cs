@@ -22,53 +22,19 @@ namespace Toa.Tests.Jobs
         private const string TermsUrl = "https://toa.example/terms-of-service";
 
         /// <summary>The server stand-in and one player device (its own data folder), booted as a user starts the game.</summary>
-        private sealed class Run : IDisposable
+        private sealed class Run : JobRun
         {
-            private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-settings-" + Guid.NewGuid().ToString("N"));
-            private readonly string mTrusted = WWW.TrustedCertificatePath;
-            private readonly string mDataPath = Application.persistentDataPath;
-            private readonly string mResources = Resources.RootPath;
-            private readonly Application.LogCallback mOnLog;
-            public readonly List<string> Errors = new List<string>();
-            public readonly ToaServer.Server Server;
-            public PlayerHost Player;
-
             public Run()
             {
-                mOnLog = (message, stack, type) =>
-                {
-                    if (type == LogType.Error || type == LogType.Exception)
-                    {
-                        Errors.Add(message);
-                    }
-                };
-                Application.logMessageReceived += mOnLog;
                 PlayGamesPlatform.SignInForTests(null, null);
-                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players") });
-                Server.Start();
             }
 
             /// <summary>Starts the game on the named device; a new player skips the tutorial. Ends on the main menu.</summary>
             public void StartToMainMenu(string device = "data")
             {
-                if (Player != null)
-                {
-                    Player.Shutdown();
-                }
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(mFolder, device),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-                Player.Boot();
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection") || Player.IsShown("SCREEN_MainMenu"), 60), "no start:\n" + Player.Show());
-                if (Player.IsShown("POPUP_FactionSelection"))
-                {
-                    Player.Press("PopupFactionSelection.OnSkipTutorial");
-                }
-                Assert.True(Player.RunUntil(() => MainMenuReady(), 60), "no main menu:\n" + Player.Show());
+                UseDevice(device);
+                BootToMenu();
+                Until(MainMenuReady, "no main menu");
             }
 
             /// <summary>The main menu alone, its name filled in.</summary>
@@ -80,12 +46,6 @@ namespace Toa.Tests.Jobs
             public void Click(string name)
             {
                 Player.Click(Player.FindObject(name), 0, 0);
-            }
-
-            public string Text(string path)
-            {
-                GameObject go = Player.FindObject(path);
-                return go != null ? go.GetComponent<TMP_Text>().text : null;
             }
 
             public void OpenSettings()
@@ -115,22 +75,10 @@ namespace Toa.Tests.Jobs
                 }
             }
 
-            public void Dispose()
+            public override void Dispose()
             {
-                Application.logMessageReceived -= mOnLog;
-                if (Player != null)
-                {
-                    Player.Shutdown();
-                }
+                base.Dispose();
                 PlayGamesPlatform.SignInForTests(null, null);
-                Server.Dispose();
-                WWW.TrustedCertificatePath = mTrusted;
-                Application.persistentDataPath = mDataPath;
-                Resources.RootPath = mResources;
-                if (Directory.Exists(mFolder))
-                {
-                    Directory.Delete(mFolder, true);
-                }
             }
         }
 

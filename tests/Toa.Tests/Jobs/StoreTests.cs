@@ -23,86 +23,13 @@ namespace Toa.Tests.Jobs
     public class StoreTests
     {
         /// <summary>A server stand-in and a player booted through PlayerHost, both under one temporary folder.</summary>
-        private sealed class Run : IDisposable
+        private sealed class Run : JobRun
         {
-            private readonly string mFolder = Path.Combine(Path.GetTempPath(), "toa-store-" + Guid.NewGuid().ToString("N"));
-            private readonly string mTrusted = WWW.TrustedCertificatePath;
-            private readonly string mDataPath = Application.persistentDataPath;
-            private readonly string mResources = Resources.RootPath;
-            public readonly List<string> Errors = new List<string>();
-            public readonly ToaServer.Server Server;
-            public readonly PlayerHost Player;
-
-            public Run()
+            /// <summary>Boots (a new player skips the tutorial) up to the main menu, which builds itself over a few frames (the store service is launched there).</summary>
+            public void ToMenu(Action afterBoot = null)
             {
-                Application.logMessageReceived += OnLog;
-                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(mFolder, "localhost.pem"), PlayersPath = Path.Combine(mFolder, "players") });
-                Server.Start();
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(mFolder, "data"),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-            }
-
-            private void OnLog(string message, string stack, LogType type)
-            {
-                if (type == LogType.Error || type == LogType.Exception)
-                {
-                    Errors.Add(message);
-                }
-            }
-
-            /// <summary>A new player skips the tutorial and reaches the main menu.</summary>
-            public void NewPlayerToMenu()
-            {
-                Player.Boot();
-                Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + Player.Show());
-                Player.Press("PopupFactionSelection.OnSkipTutorial");
-                ReachMenu();
-            }
-
-            /// <summary>Boots again with the same saved files (the same account) up to the main menu.</summary>
-            public void RestartToMenu(Action beforeTheMenu = null)
-            {
-                Player.Boot();
-                if (beforeTheMenu != null)
-                {
-                    beforeTheMenu();
-                }
-                ReachMenu();
-            }
-
-            private void ReachMenu()
-            {
-                Assert.True(Player.RunUntil(() => Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading"), 60), "no main menu:\n" + Player.Show());
-                // The menu builds itself over a few frames (the store service is launched there).
+                BootToMenu(afterBoot);
                 Player.Wait(1.5f);
-            }
-
-            /// <summary>Reads or changes the account the server keeps (there is one).</summary>
-            public T OnServer<T>(Func<PlayerState, T> read)
-            {
-                lock (Server.Game.Lock)
-                {
-                    return read(Server.Game.Players.Single());
-                }
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= OnLog;
-                Player.Shutdown();
-                Server.Dispose();
-                WWW.TrustedCertificatePath = mTrusted;
-                Application.persistentDataPath = mDataPath;
-                Resources.RootPath = mResources;
-                if (Directory.Exists(mFolder))
-                {
-                    Directory.Delete(mFolder, true);
-                }
             }
         }
 
@@ -138,7 +65,7 @@ namespace Toa.Tests.Jobs
         public void SoftCurrencyPackBoughtWithHardCurrencyFromTheStart()
         {
             using var run = new Run();
-            run.NewPlayerToMenu();
+            run.ToMenu();
             long soft = Local(ECurrency.SOFT), hard = Local(ECurrency.HARD);
             Assert.Equal(500, soft);
             Assert.Equal(150, hard);
@@ -162,7 +89,7 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.IsShown("SCREEN_MainMenu"));
 
             // A restart reads the balances the server kept.
-            run.RestartToMenu();
+            run.ToMenu();
             Assert.Equal(soft + 500, Local(ECurrency.SOFT));
             Assert.Equal(hard - 20, Local(ECurrency.HARD));
             Assert.Empty(run.Errors);
@@ -172,7 +99,7 @@ namespace Toa.Tests.Jobs
         public void ARealMoneyPurchaseTheStoreRefusesLeavesThePlayerUnpaid()
         {
             using var run = new Run();
-            run.NewPlayerToMenu();
+            run.ToMenu();
             long hard = Local(ECurrency.HARD);
             Func<bool> unpaid = () => Local(ECurrency.HARD) == hard && run.OnServer(p => Stored(p, ECurrency.HARD) == hard && p.Currency((int)ECurrency.HARD).PremiumQuantity == 0);
 
@@ -189,7 +116,7 @@ namespace Toa.Tests.Jobs
 
             // A store that answers (this test's own call): a declined payment, then a purchase reported made whose
             // receipt the validator refuses. Neither gives anything.
-            run.RestartToMenu(UnityPurchasing.OpenForTests);
+            run.ToMenu(UnityPurchasing.OpenForTests);
             Assert.True(MonoSingleton<InAppPurchase.InAppStore>.Instance.IsReady);
             run.Player.Press("ScreenMainMenu.OnStoreHardCurrencyPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
@@ -224,7 +151,7 @@ namespace Toa.Tests.Jobs
         public void EnergyRefillsOnItsTimerAndIsBoughtWithHardCurrency()
         {
             using var run = new Run();
-            run.NewPlayerToMenu();
+            run.ToMenu();
             Assert.Equal("10/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
             Assert.Equal("", Text(run.Player, "Buttons/EnergyButton/Timer"));
             long hard = Local(ECurrency.HARD);
@@ -233,7 +160,7 @@ namespace Toa.Tests.Jobs
             run.Player.Shutdown();
             long lastRefill = GameWorld.Now() - 590000;
             run.OnServer(p => { p.Energy.quantity = 4; p.Energy.lastRefillTime = lastRefill; return 0; });
-            run.RestartToMenu();
+            run.ToMenu();
             Assert.Equal("4/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
             Assert.NotEqual("", Text(run.Player, "Buttons/EnergyButton/Timer"));
             Assert.True(run.Player.RunUntil(() => Text(run.Player, "Buttons/EnergyButton/Amount") == "5/10", 15), run.Player.Show());
@@ -254,7 +181,7 @@ namespace Toa.Tests.Jobs
             // Without the hard currency to pay, nothing is bought and the store opens on its hard currency tab.
             run.Player.Shutdown();
             run.OnServer(p => { p.Energy.quantity = 0; p.Energy.lastRefillTime = GameWorld.Now(); p.Currency((int)ECurrency.HARD).Quantity = 10; return 0; });
-            run.RestartToMenu();
+            run.ToMenu();
             Assert.Equal("0/10", Text(run.Player, "Buttons/EnergyButton/Amount"));
             run.Player.Press("ScreenMainMenu.OnBtnEnergyPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Energy"), 5), run.Player.Show());

@@ -23,38 +23,8 @@ namespace Toa.Tests.Jobs
     public class TutorialTests
     {
         /// <summary>A server stand-in and a player booted against it, with the errors the game logs.</summary>
-        private sealed class Run : IDisposable
+        private sealed class Run : JobRun
         {
-            private readonly string folder = Path.Combine(Path.GetTempPath(), "toa-tutorial-" + Guid.NewGuid().ToString("N"));
-            private readonly string trusted = WWW.TrustedCertificatePath;
-            private readonly string dataPath = Application.persistentDataPath;
-            private readonly string resources = Resources.RootPath;
-            public readonly List<string> Errors = new List<string>();
-            public readonly ToaServer.Server Server;
-            public readonly PlayerHost Player;
-
-            public Run()
-            {
-                Application.logMessageReceived += OnLog;
-                Server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(folder, "localhost.pem"), PlayersPath = Path.Combine(folder, "players") });
-                Server.Start();
-                Player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(folder, "data"),
-                    TrustedCertificatePath = Server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
-                    Log = "errors"
-                });
-            }
-
-            private void OnLog(string message, string stack, LogType type)
-            {
-                if (type == LogType.Error || type == LogType.Exception)
-                {
-                    Errors.Add(message);
-                }
-            }
-
             /// <summary>Boots the player and waits for the faction selection of a new player.</summary>
             public void BootToFactionSelection()
             {
@@ -67,7 +37,7 @@ namespace Toa.Tests.Jobs
             }
 
             /// <summary>The server's state of the logged account.</summary>
-            public PlayerState Account()
+            public PlayerState LoggedAccount()
             {
                 var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
                 Assert.True(authentication != null && authentication.IsLoggedIn);
@@ -75,20 +45,6 @@ namespace Toa.Tests.Jobs
                 lock (Server.Game.Lock)
                 {
                     return Server.Game.Players.Single(p => p.AccountId == id);
-                }
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= OnLog;
-                Player.Shutdown();
-                Server.Dispose();
-                WWW.TrustedCertificatePath = trusted;
-                Application.persistentDataPath = dataPath;
-                Resources.RootPath = resources;
-                if (Directory.Exists(folder))
-                {
-                    Directory.Delete(folder, true);
                 }
             }
         }
@@ -126,14 +82,14 @@ namespace Toa.Tests.Jobs
         {
             using var run = new Run();
             run.BootToFactionSelection();
-            Assert.Empty(run.Account().Decks);
+            Assert.Empty(run.LoggedAccount().Decks);
             Assert.Empty(Data.GetAllDecks());
 
             run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
             // SelectFaction comes back with the deck; the tutorial enters the first battle's step and saves it.
-            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_ESSENCE && run.Account().TutorialStep == 1, 20),
+            Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_ESSENCE && run.LoggedAccount().TutorialStep == 1, 20),
                 "the tutorial did not move on: step " + Tutorial.Step + "\n" + run.Player.Show());
-            AssertStarterDeck(run.Account(), EFaction.Nature);
+            AssertStarterDeck(run.LoggedAccount(), EFaction.Nature);
             Assert.Equal(EFaction.Nature, Tutorial.Faction);
             Assert.True(Tutorial.IsInTutorial);
             // The scripted battle of the chosen faction starts loading.
@@ -156,7 +112,7 @@ namespace Toa.Tests.Jobs
             Assert.Equal(Step.STEP_STAGE_01_ESSENCE, Tutorial.Step);
             Assert.Equal(EFaction.Nature, Tutorial.Faction);
             Assert.True(Tutorial.IsInTutorial);
-            AssertStarterDeck(run.Account(), EFaction.Nature);
+            AssertStarterDeck(run.LoggedAccount(), EFaction.Nature);
 
             // The scripted first battle: reading the bubble moves on to playing a card; the card played resumes the
             // battle against the AI.
@@ -172,7 +128,7 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => !GameController.mGamePaused, 2), "the battle did not resume");
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Minion>());
             Assert.Equal(3, HandCards().Count);
-            Assert.Equal(1, run.Account().TutorialStep);
+            Assert.Equal(1, run.LoggedAccount().TutorialStep);
         }
 
         /// <summary>The cards of the player's hand.</summary>
@@ -192,12 +148,12 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 30), "no main menu:\n" + run.Player.Show());
             Assert.Equal("Menu", HostLoop.CurrentSceneName);
             Assert.False(run.Player.IsShown("POPUP_FactionSelection"));
-            Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == (int)Step.STEP_DONE, 10));
-            Assert.Equal((int)Step.STEP_DONE, run.Account().Player.tutorialProgression);
+            Assert.True(run.Player.RunUntil(() => run.LoggedAccount().TutorialStep == (int)Step.STEP_DONE, 10));
+            Assert.Equal((int)Step.STEP_DONE, run.LoggedAccount().Player.tutorialProgression);
             Assert.Equal((int)Step.STEP_DONE, Data.GetTutorialStep());
             Assert.Equal(Step.STEP_DONE, Tutorial.Step);
             Assert.False(Tutorial.IsInTutorial);
-            AssertStarterDeck(run.Account(), EFaction.Undead);
+            AssertStarterDeck(run.LoggedAccount(), EFaction.Undead);
             Assert.Empty(run.Errors);
 
             // The tutorial stays done: a restart goes straight to the main menu.
@@ -206,7 +162,7 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 60), "no main menu after the restart:\n" + run.Player.Show());
             Assert.Equal("Menu", HostLoop.CurrentSceneName);
             Assert.False(Tutorial.IsInTutorial);
-            Assert.Single(run.Account().Decks);
+            Assert.Single(run.LoggedAccount().Decks);
             Assert.Empty(run.Errors);
         }
 
@@ -224,8 +180,8 @@ namespace Toa.Tests.Jobs
             using var run = new Run();
             run.BootToFactionSelection();
             run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
-            Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == 1, 20));
-            PlayerState account = run.Account();
+            Assert.True(run.Player.RunUntil(() => run.LoggedAccount().TutorialStep == 1, 20));
+            PlayerState account = run.LoggedAccount();
             run.Player.Shutdown();
             // The checkpoint the earlier steps save (the battles and the inventory are other jobs).
             lock (run.Server.Game.Lock)

@@ -6,7 +6,7 @@ using allalor.common.patterns;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.toa.module.authentication;
 using ToaPlayer;
-using ToaServer;
+using Toa.Tests.Jobs;
 using UnityEngine;
 using Xunit;
 
@@ -24,68 +24,30 @@ namespace Toa.Tests.Start
         [Fact]
         public void NewPlayerReachesTheFactionSelectionAndARestartLogsIntoTheSameAccount()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "toa-start-" + Guid.NewGuid().ToString("N"));
-            var trusted = WWW.TrustedCertificatePath;
-            var dataPath = Application.persistentDataPath;
-            var resources = Resources.RootPath;
-            PlayerHost player = null;
-            var errors = new List<string>();
-            Application.LogCallback onLog = (message, stack, type) =>
-            {
-                if (type == LogType.Error || type == LogType.Exception)
-                {
-                    errors.Add(message);
-                }
-            };
-            Application.logMessageReceived += onLog;
-            try
-            {
-                using var server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(folder, "localhost.pem"), PlayersPath = Path.Combine(folder, "players") });
-                server.Start();
-                Assert.Equal("https", server.HttpScheme);
-                player = new PlayerHost(new PlayerSettings
-                {
-                    DataPath = Path.Combine(folder, "data"),
-                    TrustedCertificatePath = server.CertificatePath,
-                    RoutingUrl = "https://localhost:" + server.HttpPort + "/",
-                    Log = "errors"
-                });
+            using var run = new JobRun();
+            Assert.Equal("https", run.Server.HttpScheme);
+            PlayerHost player = run.Player;
+            List<string> errors = run.Errors;
 
-                player.Boot();
-                Assert.True(player.RunUntil(() => player.IsShown("SCREEN_TitleLoading"), 10), "no title loading screen:\n" + player.Show());
-                Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + player.Show());
-                Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
-                Assert.Empty(errors);
-                string account = LoggedAccountId();
-                Assert.False(string.IsNullOrEmpty(account));
-                string userId = UserSavedInfo.mCurrent.UserId;
-                Assert.False(string.IsNullOrEmpty(userId));
-                Assert.True(File.Exists(Path.Combine(folder, "data", "userinfo.sav")));
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_TitleLoading"), 10), "no title loading screen:\n" + player.Show());
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + player.Show());
+            Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
+            Assert.Empty(errors);
+            string account = LoggedAccountId();
+            Assert.False(string.IsNullOrEmpty(account));
+            string userId = UserSavedInfo.mCurrent.UserId;
+            Assert.False(string.IsNullOrEmpty(userId));
+            Assert.True(File.Exists(Path.Combine(run.Folder, "data", "userinfo.sav")));
 
-                // A second start with the same saved files logs into the same account (Login, not CreateAccountAndLogin).
-                player.Shutdown();
-                Assert.Null(LoggedAccountId());
-                player.Boot();
-                Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection after the restart:\n" + player.Show());
-                Assert.Equal(account, LoggedAccountId());
-                Assert.Equal(userId, UserSavedInfo.mCurrent.UserId);
-                Assert.Empty(errors);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                if (player != null)
-                {
-                    player.Shutdown();
-                }
-                WWW.TrustedCertificatePath = trusted;
-                Application.persistentDataPath = dataPath;
-                Resources.RootPath = resources;
-                if (Directory.Exists(folder))
-                {
-                    Directory.Delete(folder, true);
-                }
-            }
+            // A second start with the same saved files logs into the same account (Login, not CreateAccountAndLogin).
+            player.Shutdown();
+            Assert.Null(LoggedAccountId());
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection after the restart:\n" + player.Show());
+            Assert.Equal(account, LoggedAccountId());
+            Assert.Equal(userId, UserSavedInfo.mCurrent.UserId);
+            Assert.Empty(errors);
         }
     }
 }

@@ -1,0 +1,143 @@
+// The job tests' harness: the server stand-in started in-process (free ports, its own certificate, the players saved
+// under a temporary folder) and a player booted against it through ToaPlayer.PlayerHost, as the start joins them, with
+// the errors the game logs. Disposing stops both, restores the host's globals and deletes the folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TMPro;
+using ToaPlayer;
+using ToaServer;
+using ToaServer.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Toa.Tests.Jobs
+{
+    public class JobRun : IDisposable
+    {
+        private readonly string mTrusted = WWW.TrustedCertificatePath;
+        private readonly string mDataPath = Application.persistentDataPath;
+        private readonly string mResources = Resources.RootPath;
+
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "toa-job-" + Guid.NewGuid().ToString("N"));
+        public readonly List<string> Errors = new List<string>();
+        public readonly ServerSettings Settings;
+        public ToaServer.Server Server;
+        public PlayerHost Player;
+
+        /// <param name="configure">Changes the server's settings before it starts.</param>
+        public JobRun(Action<ServerSettings> configure = null)
+        {
+            Application.logMessageReceived += OnLog;
+            Settings = new ServerSettings { HttpPort = 0, TcpPort = 0, CertificatePath = Path.Combine(Folder, "localhost.pem"), PlayersPath = Path.Combine(Folder, "players") };
+            if (configure != null)
+            {
+                configure(Settings);
+            }
+            StartServer();
+            UseDevice("data");
+        }
+
+        private void OnLog(string message, string stack, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+            {
+                Errors.Add(message + "\n" + stack);
+            }
+        }
+
+        /// <summary>Starts the server; a server started again answers on the same ports, with the same saved players.</summary>
+        public void StartServer()
+        {
+            Server = new ToaServer.Server(Settings);
+            Server.Start();
+            Settings.HttpPort = Server.HttpPort;
+            Settings.TcpPort = Server.TcpPort;
+        }
+
+        /// <summary>The player on another device (its own data folder under the run's folder); the last one is shut down.</summary>
+        public void UseDevice(string device)
+        {
+            if (Player != null)
+            {
+                Player.Shutdown();
+            }
+            Player = new PlayerHost(new PlayerSettings
+            {
+                DataPath = Path.Combine(Folder, device),
+                TrustedCertificatePath = Server.CertificatePath,
+                RoutingUrl = "https://localhost:" + Server.HttpPort + "/",
+                Log = "errors"
+            });
+        }
+
+        public void Until(Func<bool> condition, string what, float seconds = 60)
+        {
+            Assert.True(Player.RunUntil(condition, seconds), what + ":\n" + Player.Show() + string.Join("\n", Errors));
+        }
+
+        public bool MainMenuShown()
+        {
+            return Player.IsShown("SCREEN_MainMenu") && !Player.IsShown("SCREEN_Loading");
+        }
+
+        /// <summary>Boots (then runs afterBoot); a new player skips the tutorial; ends on the main menu.</summary>
+        public void BootToMenu(Action afterBoot = null)
+        {
+            Player.Boot();
+            if (afterBoot != null)
+            {
+                afterBoot();
+            }
+            Until(() => Player.IsShown("POPUP_FactionSelection") || MainMenuShown(), "no start");
+            if (Player.IsShown("POPUP_FactionSelection"))
+            {
+                Player.Press("PopupFactionSelection.OnSkipTutorial");
+            }
+            Until(MainMenuShown, "no main menu");
+        }
+
+        /// <summary>Quits and starts the game again with the same saved files.</summary>
+        public void Restart()
+        {
+            Player.Shutdown();
+            BootToMenu();
+        }
+
+        /// <summary>Reads or changes the account the server keeps (there is one), under the world's lock.</summary>
+        public T OnServer<T>(Func<PlayerState, T> read)
+        {
+            lock (Server.Game.Lock)
+            {
+                return read(Server.Game.Players.Single());
+            }
+        }
+
+        public PlayerState Account
+        {
+            get { return OnServer(p => p); }
+        }
+
+        /// <summary>The text shown at that path, or null when nothing is shown there.</summary>
+        public string Text(string path)
+        {
+            GameObject go = Player.FindObject(path);
+            return go != null ? go.GetComponent<TMP_Text>().text : null;
+        }
+
+        public virtual void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            Player.Shutdown();
+            Server.Dispose();
+            WWW.TrustedCertificatePath = mTrusted;
+            Application.persistentDataPath = mDataPath;
+            Resources.RootPath = mResources;
+            if (Directory.Exists(Folder))
+            {
+                Directory.Delete(Folder, true);
+            }
+        }
+    }
+}
