@@ -240,6 +240,7 @@ namespace toa
         {
             aCardList.Sort((CCard aCardA, CCard aCardB) =>
             {
+                if (aCardA.TCard.Id == aCardB.TCard.Id) return 0;
                 if (aCardA.TCard.Id.CompareTo("570e62ce002e1f0e000005b7") == 0) return -1;
                 if (aCardB.TCard.Id.CompareTo("570e62ce002e1f0e000005b7") == 0) return 1;
 
@@ -271,6 +272,7 @@ namespace toa
         {
             aCardList.Sort((CardItem aCardA, CardItem aCardB) =>
             {
+                if (aCardA.Card.TCard.Id == aCardB.Card.TCard.Id) return 0;
                 if (aCardA.Card.TCard.Id.CompareTo("570e62ce002e1f0e000005b7") == 0) return -1;
                 if (aCardB.Card.TCard.Id.CompareTo("570e62ce002e1f0e000005b7") == 0) return 1;
 

@@ -8,7 +8,7 @@ namespace toa
 	/// Makes a ScrollRect stop on whole positions of a grid of equal pages (columns by rows): once
 	/// the player lets go, the content glides to the nearest position; SelectPosition glides to a
 	/// given one. OnPositionChanged receives the new column and row each time the position changes,
-	/// not when Initialize sets it.
+	/// and the starting ones when Initialize sets them (the tutorial's carousel reads its pool so).
 	/// </summary>
 	public class ScrollRectSnap : MonoBehaviour
 	{
@@ -54,6 +54,10 @@ namespace toa
 
 			mLastPosition = GetNormalizedPosition(mHorizontalPosition, mVerticalPosition);
 			m_ScrollRect.normalizedPosition = mLastPosition;
+			if (OnPositionChanged != null)
+			{
+				OnPositionChanged(mHorizontalPosition, mVerticalPosition);
+			}
 		}
 
 		/// <summary>

@@ -8,6 +8,8 @@ using System.Linq;
 using allalor.common.patterns;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.toa.module.authentication;
+using com.garrarel.snowstorm.toa.module.card.component;
+using com.garrarel.snowstorm.toa.module.pve.component.data;
 using FrimaEngine;
 using toa;
 using ToaPlayer;
@@ -225,19 +227,7 @@ namespace Toa.Tests.Jobs
             run.BootToFactionSelection();
             run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
             Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == 1, 20));
-            PlayerState account = run.Account();
-            run.Player.Shutdown();
-            // The checkpoint the earlier steps save (the battles and the inventory are other jobs).
-            lock (run.Server.Game.Lock)
-            {
-                account.TutorialStep = (int)saved;
-                account.Player.tutorialProgression = (int)saved;
-            }
-
-            run.Errors.Clear();
-            run.Player.Boot();
-            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu"), 60), "no main menu at " + saved + ":\n" + run.Player.Show());
-            Assert.True(run.Player.RunUntil(() => GameObject.Find("TutorialTap(Clone)") != null, 5), "no tap finger:\n" + run.Player.Show());
+            RestartAt(run, saved, 0);
             Assert.Equal("Menu", HostLoop.CurrentSceneName);
             Assert.Equal(saved, Tutorial.Step);
             Assert.True(Tutorial.IsInTutorial);
@@ -252,6 +242,132 @@ namespace Toa.Tests.Jobs
 
             run.Player.Press(press);
             Assert.Equal(next, Tutorial.Step);
+        }
+
+        /// <summary>
+        /// A restart at a checkpoint a battle's win saves (the battles are not played here): the server keeps that step
+        /// and the xp the wins gave; the player lands on the main menu with the step's tap finger shown.
+        /// </summary>
+        private static void RestartAt(Run run, Step saved, long xp)
+        {
+            PlayerState account = run.Account();
+            // Before the shutdown: the in-process server reads its level table from the templates the player loaded.
+            lock (run.Server.Game.Lock)
+            {
+                account.TutorialStep = (int)saved;
+                account.Player.tutorialProgression = (int)saved;
+                Rules.AddXp(account, xp);
+            }
+            run.Player.Shutdown();
+            run.Errors.Clear();
+            run.Player.Boot();
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu") && Finger("TutorialTap") != null, 60), "no main menu with its finger at " + saved + ":\n" + run.Player.Show());
+        }
+
+        /// <summary>The shown finger of that prefab (tap, card or thumb drag), or null.</summary>
+        private static GameObject Finger(string prefab)
+        {
+            GameObject finger = GameObject.Find(prefab + "(Clone)");
+            return finger != null && finger.activeInHierarchy ? finger : null;
+        }
+
+        /// <summary>A tap where the tap finger points (on the object it is put on), once it shows.</summary>
+        private static void TapFinger(Run run, float x, float y)
+        {
+            Assert.True(run.Player.RunUntil(() => Finger("TutorialTap") != null, 10), "no tap finger at " + Tutorial.Step + ":\n" + run.Player.Show());
+            run.Player.Click(Finger("TutorialTap").transform.parent.gameObject, x, y);
+        }
+
+        /// <summary>The screen shown (its loading over) at that step.</summary>
+        private static void AwaitScreen(Run run, string screen, Step step)
+        {
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown(screen) && !run.Player.IsShown("SCREEN_Loading") && Tutorial.Step == step, 30),
+                "no " + screen + " at " + step + " (" + Tutorial.Step + "):\n" + run.Player.Show() + string.Join("\n", run.Errors));
+            run.Player.Wait(1);
+        }
+
+        private static void AssertStep(Run run, Step step, int saved)
+        {
+            Assert.True(run.Player.RunUntil(() => Tutorial.Step == step && run.Account().TutorialStep == saved, 10),
+                "step " + Tutorial.Step + " (saved " + run.Account().TutorialStep + "), not " + step + " (saved " + saved + "):\n" + run.Player.Show() + string.Join("\n", run.Errors));
+        }
+
+        [Fact]
+        public void TheMenuStepsFromTheFirstBattlesCheckpointGuideTheDeckEditSecondStageUpgradeAndGachaToTheEnd()
+        {
+            using var run = new Run();
+            run.BootToFactionSelection();
+            run.Player.Press("PopupFactionSelection.OnNatureFactionSelected");
+            Assert.True(run.Player.RunUntil(() => run.Account().TutorialStep == 1, 20));
+            // The first battle's win saves STEP_INVENTORY and gives its xp.
+            RestartAt(run, Step.STEP_INVENTORY, GameData.Get<PveCombat>("PveCombat_Tutorial_Nature_1").experience);
+
+            // The deck edit: the deck, a card of it dragged out, a card of the collection dragged in, confirmed, back.
+            TapFinger(run, 640, 360);
+            AwaitScreen(run, "SCREEN_Inventory", Step.STEP_INVENTORY_SELECT_DECK);
+            Assert.True(run.Player.IsShown("POPUP_TutorialBattle"));
+            TapFinger(run, 600, 600);
+            AssertStep(run, Step.STEP_INVENTORY_DRAG_THUMB, 4);
+            Assert.True(run.Player.RunUntil(() => Finger("TutorialDragThumb") != null, 5), "no thumb finger");
+            run.Player.Drag(Finger("TutorialDragThumb").transform.parent.gameObject, 1100, 330, 600, 330);
+            AssertStep(run, Step.STEP_INVENTORY_DRAG_CARD, 4);
+            Assert.Equal(19, Data.GetAllDecks()[0].CardList.Count);
+            run.Player.Drag(Finger("TutorialDragCard").transform.parent.gameObject, 150, 500, 1100, 360);
+            AssertStep(run, Step.STEP_INVENTORY_CONFIRM, 4);
+            Assert.Equal(20, Data.GetAllDecks()[0].CardList.Count);
+            TapFinger(run, 40, 680);
+            AssertStep(run, Step.STEP_INVENTORY_BACK, (int)Step.STEP_PVE);
+            Assert.Equal(Data.GetAllDecks()[0].CardList.Select(id => id.ToString()), run.Account().Decks[0].CardList);
+            TapFinger(run, 40, 680);
+
+            // The second stage: the solo mode, the tutorial pool, the deck; its battle starts on the starting hand.
+            AwaitScreen(run, "SCREEN_MainMenu", Step.STEP_PVE);
+            TapFinger(run, 640, 360);
+            AwaitScreen(run, "SCREEN_Pve", Step.STEP_PVE_PLAY);
+            Assert.NotNull(Finger("TutorialTap").transform.parent.GetComponent<DifficultyButton>());
+            TapFinger(run, 640, 360);
+            run.Player.Press("ScreenPve.OnPlayPressed");
+            AssertStep(run, Step.STEP_PVE_CHOOSE_DECK, (int)Step.STEP_PVE);
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_DeckSelection") && Finger("TutorialTap") != null && Finger("TutorialTap").transform.parent.GetComponent<DeckUI>() != null, 10), "no deck to tap:\n" + run.Player.Show());
+            TapFinger(run, 640, 360);
+            AssertStep(run, Step.STEP_STAGE_02_REPLACE, (int)Step.STEP_PVE);
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_StartingHand") && run.Player.IsShown("POPUP_TutorialBattle"), 30), "no starting hand:\n" + run.Player.Show());
+            Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
+            Assert.Empty(run.Errors);
+
+            // The second stage's win saves STEP_UPGRADE_INVENTORY; with its xp the player is level 2.
+            RestartAt(run, Step.STEP_UPGRADE_INVENTORY, GameData.Get<PveCombat>("PveCombat_Tutorial_Nature_2").experience);
+            Assert.Equal(2, Data.GetPlayerLevel().Level);
+            TapFinger(run, 640, 360);
+            AwaitScreen(run, "SCREEN_Inventory", Step.STEP_UPGRADE_CARD);
+            TapFinger(run, 150, 500);
+            AssertStep(run, Step.STEP_UPGRADE_TRAIN, (int)Step.STEP_UPGRADE_INVENTORY);
+            CCard card = run.Player.FindScreen("POPUP_CardTrain").GetComponent<PopupCardTrain>().CardInfo.mCCard;
+            Assert.True(run.Player.RunUntil(() => run.Player.FindObject("ActionButton").GetComponent<ButtonIgloo>().interactable, 10), "no train button");
+            TapFinger(run, 640, 100);
+            AssertStep(run, Step.STEP_UPGRADE_BACK, (int)Step.STEP_GACHA);
+            Assert.Equal(2, card.Level);
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_CardTrain"), 10), "the train popup stays");
+            TapFinger(run, 40, 680);
+
+            // The gacha: the free trainer pack, its rewards to the last; the tutorial ends.
+            AwaitScreen(run, "SCREEN_MainMenu", Step.STEP_GACHA);
+            TapFinger(run, 640, 360);
+            AwaitScreen(run, "SCREEN_Gacha", Step.STEP_GACHA_DRAW);
+            Assert.Equal("TutorialAnchorHand", Finger("TutorialTap").transform.parent.name);
+            run.Player.Click(run.Player.FindObject("TrainerPack/FreeButton"), 640, 360);
+            AssertStep(run, Step.STEP_GACHA_DRAW, (int)Step.STEP_GACHA_DRAW);
+            for (int taps = 0; taps < 40 && Tutorial.Step != Step.STEP_DONE; taps++)
+            {
+                Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_DONE || UnityEngine.Object.FindObjectsOfType<GachaRewardBox>().Any(b => b.isActiveAndEnabled && b.IsReady), 20), "the box never got ready:\n" + run.Player.Show());
+                if (Tutorial.Step != Step.STEP_DONE)
+                {
+                    run.Player.Press("PopupGachaReward.OnPressRewardBox");
+                }
+            }
+            AssertStep(run, Step.STEP_DONE, (int)Step.STEP_DONE);
+            Assert.False(Tutorial.IsInTutorial);
+            Assert.Empty(run.Errors);
         }
 
         private static com.garrarel.entitysystem.entity.EntityId GetSelectedDeck()
