@@ -1,6 +1,7 @@
 // Tests of the tutorial job, from the start: a new player chooses a faction (the server builds the starter deck, the
 // client rebuilds its entities, the tutorial moves on and saves its checkpoint, a restart resumes there), and a new
-// player who skips the tutorial lands on the main menu with the tutorial marked done.
+// player who skips the tutorial lands on the main menu with the tutorial marked done; from the checkpoint after the first
+// battle, the menu steps guided by the blockers and fingers (deck edit, second stage, upgrade, gacha) to the end.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -213,12 +214,11 @@ namespace Toa.Tests.Jobs
         }
 
         /// <summary>
-        /// The menu checkpoints (saved after the first battle's win, after the deck edit, after the upgrade): a restart
+        /// The menu checkpoints saved after the deck edit and after the upgrade: a restart
         /// lands on the main menu with the step's blocker over it and the tap finger on the one button to press, and
         /// pressing it moves the tutorial on.
         /// </summary>
         [Theory]
-        [InlineData(Step.STEP_INVENTORY, "InventoryTutorialBlocker", "InventoryButton", "ScreenMainMenu.OnInventoryPressed", Step.STEP_INVENTORY_SELECT_DECK)]
         [InlineData(Step.STEP_PVE, "PveTutorialBlocker", "SoloButton", "ScreenMainMenu.OnSoloModePressed", Step.STEP_PVE_PLAY)]
         [InlineData(Step.STEP_GACHA, "GachaTutorialBlocker", "GachaButton", "ScreenMainMenu.OnGachaPressed", Step.STEP_GACHA_DRAW)]
         public void ARestartAtAMenuCheckpointGuidesToItsButton(Step saved, string blocker, string button, string press, Step next)
@@ -292,6 +292,11 @@ namespace Toa.Tests.Jobs
                 "step " + Tutorial.Step + " (saved " + run.Account().TutorialStep + "), not " + step + " (saved " + saved + "):\n" + run.Player.Show() + string.Join("\n", run.Errors));
         }
 
+        /// <summary>
+        /// From the checkpoint the first battle's win saves, each step done where its finger points: the deck edit (saves
+        /// STEP_PVE), the second stage up to its essence bubble; from the checkpoint that stage's win saves, the upgrade
+        /// (saves STEP_GACHA) and the free trainer pack (STEP_GACHA_DRAW, then STEP_DONE).
+        /// </summary>
         [Fact]
         public void TheMenuStepsFromTheFirstBattlesCheckpointGuideTheDeckEditSecondStageUpgradeAndGachaToTheEnd()
         {
@@ -333,6 +338,18 @@ namespace Toa.Tests.Jobs
             AssertStep(run, Step.STEP_STAGE_02_REPLACE, (int)Step.STEP_PVE);
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_StartingHand") && run.Player.IsShown("POPUP_TutorialBattle"), 30), "no starting hand:\n" + run.Player.Show());
             Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
+            Assert.Empty(run.Errors);
+
+            // A card of the starting hand marked for replacement, the hand confirmed: the battle waits on the essence bubble.
+            Assert.True(run.Player.RunUntil(() => run.Player.FindObject("POPUP_StartingHand/ConfirmButton") != null && UnityEngine.Object.FindObjectsOfType<Card>().Count(c => c.isActiveAndEnabled) == 4, 10), "no starting hand");
+            run.Player.Wait(1.5f);
+            Card replaced = UnityEngine.Object.FindObjectsOfType<Card>().First(c => c.isActiveAndEnabled);
+            HostLoop.SendMouseMessage(replaced.gameObject, "OnMouseEnter");
+            run.Player.Click(replaced.gameObject, 640, 360);
+            AssertStep(run, Step.STEP_STAGE_02_CONFIRM, (int)Step.STEP_PVE);
+            run.Player.Press("PopupStartingHand.OnConfirmPressed");
+            AssertStep(run, Step.STEP_STAGE_02_ESSENCE, (int)Step.STEP_PVE);
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_BattleHud") && run.Player.FindObject("POPUP_TutorialBattle/Bubbles/USE_YOUR_ESSENCE") != null, 10), "no essence bubble:\n" + run.Player.Show());
             Assert.Empty(run.Errors);
 
             // The second stage's win saves STEP_UPGRADE_INVENTORY; with its xp the player is level 2.
