@@ -5,8 +5,7 @@ namespace toa
     /// <summary>
     /// Joins the Photon room matchmaking gave, brings in this client's PunNetworkPlayer, and
     /// reports players joining or leaving through two static events (aIsYou tells this client from
-    /// the opponent). Photon here is the stand-in loopback: there is no server to reach and this
-    /// client is alone and master in every room, so joining succeeds at once.
+    /// the opponent).
     /// </summary>
     public class PunNetworkManager : Photon.MonoBehaviour
     {
@@ -26,8 +25,8 @@ namespace toa
         private GameObject mNetworkPlayer = null;
 
         /// <summary>
-        /// Joins aRoomName; a client already in a room leaves it first. On the loopback every room
-        /// is joined at once, whatever its name.
+        /// Joins aRoomName; a client already in a room leaves it first. Photon calls OnJoinedRoom
+        /// once in.
         /// </summary>
         public void Connect(string aRoomName)
         {
@@ -36,7 +35,7 @@ namespace toa
                 Disconnect();
             }
 
-            OnJoinedRoom();
+            PhotonNetwork.JoinOrCreateRoom(aRoomName);
         }
 
         /// <summary>
@@ -55,6 +54,7 @@ namespace toa
             }
             mNetworkPlayer = null;
             mIsInRoom = false;
+            PhotonNetwork.LeaveRoom();
 
             Raise(OnPunPlayerDisconnected, mLocalPlayer, true);
         }
@@ -65,14 +65,15 @@ namespace toa
         }
 
         /// <summary>
-        /// Once in the room, this client's network player is instantiated; its Start makes it
-        /// PunNetworkPlayer.Current and creates the local Player.
+        /// Photon callback: once in the room, this client's own network player is instantiated (the
+        /// opponent's copy comes through Photon); its Start makes it PunNetworkPlayer.Current and
+        /// creates the local Player.
         /// </summary>
         private void OnJoinedRoom()
         {
             mIsInRoom = true;
             Raise(OnPunPlayerConnected, mLocalPlayer, true);
-            mNetworkPlayer = PhotonNetwork.InstantiateSceneObject(m_NetworkPlayerPrefab, Vector3.zero, Quaternion.identity, 0, null);
+            mNetworkPlayer = PhotonNetwork.Instantiate(m_NetworkPlayerPrefab, Vector3.zero, Quaternion.identity, 0, null);
         }
 
         /// <summary>

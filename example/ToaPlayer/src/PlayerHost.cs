@@ -47,6 +47,8 @@ namespace ToaPlayer
             // The save file's path is read once per process from persistentDataPath (as the game does it).
             UserSavedInfo.mSavePath = Application.persistentDataPath + "/userinfo.sav";
             WWW.TrustedCertificatePath = Settings.TrustedCertificatePath;
+            PhotonNetwork.RelayHost = Settings.PhotonHost;
+            PhotonNetwork.RelayPort = Settings.PhotonPort;
             SetOffline(Settings.Offline);
             SetLog(Settings.Log);
             string scene = File.ReadAllText(Path.Combine(Settings.ResourcesPath, "Scenes", Settings.FirstScene + ".json"));

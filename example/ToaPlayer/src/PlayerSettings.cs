@@ -11,7 +11,8 @@ namespace ToaPlayer
     /// TOA_DATA_PATH / --data PATH (persistentDataPath; default: the "data" folder beside the program),
     /// TOA_TRUSTED_CERT / --trust PEM (the server stand-in's certificate, trusted by WWW),
     /// TOA_ROUTING_URL / --routing URL (default https://localhost:&lt;TOA_SERVER_HTTP_PORT or 8080&gt;/),
-    /// TOA_OFFLINE=true / --offline (the network is marked unreachable), TOA_LOG=all|warnings|errors|none.
+    /// TOA_OFFLINE=true / --offline (the network is marked unreachable), TOA_LOG=all|warnings|errors|none,
+    /// TOA_PHOTON_HOST (127.0.0.1) and TOA_PHOTON_PORT (default TOA_SERVER_PHOTON_PORT or 9001): the Photon relay.
     /// </summary>
     public class PlayerSettings
     {
@@ -28,6 +29,9 @@ namespace ToaPlayer
         /// <summary>Frames keep pace with the clock (the network answers in real time).</summary>
         public bool RealTime = true;
         public bool Offline;
+        /// <summary>The Photon relay (PvP between players); a port of 0 means none: a room is this player's alone.</summary>
+        public string PhotonHost = "127.0.0.1";
+        public int PhotonPort;
         /// <summary>all, warnings, errors or none (to stderr).</summary>
         public string Log = "errors";
 
@@ -51,6 +55,8 @@ namespace ToaPlayer
             settings.RoutingUrl = Setting("TOA_ROUTING_URL") ?? "https://localhost:" + port + "/";
             settings.Offline = Setting("TOA_OFFLINE") == "true";
             settings.Log = Setting("TOA_LOG") ?? settings.Log;
+            settings.PhotonHost = Setting("TOA_PHOTON_HOST") ?? settings.PhotonHost;
+            settings.PhotonPort = int.Parse(Setting("TOA_PHOTON_PORT") ?? Setting("TOA_SERVER_PHOTON_PORT") ?? "9001");
             for (int i = 0; args != null && i < args.Length; i++)
             {
                 switch (args[i])

@@ -1,4 +1,4 @@
-// Stand-in for the Photon PUN networking plugin's view and behaviour types (not their code): a local loopback.
+// Stand-in for the Photon PUN networking plugin's view and behaviour types (not their code).
 using System.Collections.Generic;
 
 namespace Photon
@@ -22,13 +22,18 @@ namespace Photon
     }
 }
 
-/// <summary>Network identity of a GameObject; here every view belongs to this client.</summary>
+/// <summary>Network identity of a GameObject (viewID 0: a view of this client only).</summary>
 public class PhotonView : UnityEngine.MonoBehaviour
 {
-    /// <summary>Always true: this client owns everything.</summary>
+    public int viewID { get; set; }
+
+    /// <summary>The owner's actor number; 0 for an object of the room (the master client's).</summary>
+    public int ownerId { get; set; }
+
+    /// <summary>Whether this client controls the view: always on the loopback (see PhotonNetwork).</summary>
     public bool isMine
     {
-        get { return true; }
+        get { return PhotonNetwork.IsMine(this); }
     }
 
     /// <summary>The data passed to PhotonNetwork.InstantiateSceneObject; null for other views.</summary>

@@ -22,7 +22,7 @@ namespace ToaServer
             using (var server = new Server(settings))
             {
                 server.Start();
-                Console.WriteLine("ToaServer: {0} port {1}, tcp port {2}. Ctrl+C stops.", server.HttpScheme, server.HttpPort, server.TcpPort);
+                Console.WriteLine("ToaServer: {0} port {1}, tcp port {2}, photon relay port {3}. Ctrl+C stops.", server.HttpScheme, server.HttpPort, server.TcpPort, server.PhotonPort);
                 if (server.CertificatePath != null)
                 {
                     Console.WriteLine("ToaServer: certificate '{0}'.", server.CertificatePath);

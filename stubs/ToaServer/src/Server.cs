@@ -35,6 +35,7 @@ namespace ToaServer
         private readonly ConcurrentDictionary<string, Session> sessions = new ConcurrentDictionary<string, Session>();
         private readonly HttpFront http;
         private readonly TcpFront tcp;
+        private readonly PhotonRelay photon;
 
         /// <summary>Procedures by name: (session, parameters) to the result, or an AppException to answer with.</summary>
         public readonly Dictionary<string, Func<Session, List<object>, object>> Handlers = new Dictionary<string, Func<Session, List<object>, object>>();
@@ -44,6 +45,7 @@ namespace ToaServer
             Settings = settings;
             http = new HttpFront(this);
             tcp = new TcpFront(this);
+            photon = new PhotonRelay(this);
             Game = new ToaServer.Game.GameWorld(this);
             Procedures.Register(this);
         }
@@ -78,6 +80,12 @@ namespace ToaServer
             get { return tcp.Port; }
         }
 
+        /// <summary>The Photon relay's port (the players' TOA_PHOTON_PORT).</summary>
+        public int PhotonPort
+        {
+            get { return photon.Port; }
+        }
+
         /// <summary>Base address of the CDN files, as GetVersion announces it.</summary>
         public string CdnPath
         {
@@ -99,7 +107,8 @@ namespace ToaServer
             SetUpCertificate();
             tcp.Start(Settings.TcpPort);
             http.Start(Settings.HttpPort);
-            Log("Listening: {0}://127.0.0.1:{1}, tcp 127.0.0.1:{2}, data '{3}'", HttpScheme, HttpPort, TcpPort, Settings.DataPath);
+            photon.Start(Settings.PhotonPort);
+            Log("Listening: {0}://127.0.0.1:{1}, tcp 127.0.0.1:{2}, photon relay 127.0.0.1:{3}, data '{4}'", HttpScheme, HttpPort, TcpPort, PhotonPort, Settings.DataPath);
             if (CertificatePath != null)
             {
                 Log("Certificate: '{0}' (trust it with TOA_TRUSTED_CERT or SSL_CERT_FILE)", CertificatePath);
@@ -133,6 +142,7 @@ namespace ToaServer
         {
             http.Stop();
             tcp.Stop();
+            photon.Stop();
             foreach (var session in sessions.Values)
             {
                 session.Disconnect();

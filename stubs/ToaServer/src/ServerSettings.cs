@@ -9,14 +9,16 @@ namespace ToaServer
     /// <summary>
     /// Settings of the server stand-in. Ports of 0 pick a free port. Read from environment variables
     /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE,
-    /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH, TOA_SERVER_PLAYERS, TOA_SERVER_MATCHMAKING_DELAY_MS) and
-    /// command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated, --maintenance, --http,
-    /// --cert-path PATH, --players PATH, --matchmaking-delay MS).
+    /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH, TOA_SERVER_PLAYERS, TOA_SERVER_MATCHMAKING_DELAY_MS,
+    /// TOA_SERVER_PHOTON_PORT) and command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated,
+    /// --maintenance, --http, --cert-path PATH, --players PATH, --matchmaking-delay MS, --photon-port N).
     /// </summary>
     public class ServerSettings
     {
         public int HttpPort = 8080;
         public int TcpPort = 9000;
+        /// <summary>Port of the Photon relay (PhotonRelay); 0 picks a free one (in-process), the console start uses 9001.</summary>
+        public int PhotonPort;
         /// <summary>Folder holding settings.json and cdn/.</summary>
         public string DataPath = Path.Combine(AppContext.BaseDirectory, "Data");
         /// <summary>
@@ -59,6 +61,7 @@ namespace ToaServer
             settings.CertificatePath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_CERT_PATH"));
             settings.PlayersPath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_PLAYERS"));
             settings.MatchmakingDelayMs = IntSetting("TOA_SERVER_MATCHMAKING_DELAY_MS", settings.MatchmakingDelayMs);
+            settings.PhotonPort = IntSetting("TOA_SERVER_PHOTON_PORT", 9001);
             for (int i = 0; args != null && i < args.Length; i++)
             {
                 switch (args[i])
@@ -72,6 +75,7 @@ namespace ToaServer
                     case "--cert-path": settings.CertificatePath = args[++i]; break;
                     case "--players": settings.PlayersPath = args[++i]; break;
                     case "--matchmaking-delay": settings.MatchmakingDelayMs = int.Parse(args[++i]); break;
+                    case "--photon-port": settings.PhotonPort = int.Parse(args[++i]); break;
                     default: throw new ArgumentException("Unknown argument '" + args[i] + "'.");
                 }
             }

@@ -56,17 +56,22 @@ namespace ToaServer.Game
         public int Spins;
     }
 
-    /// <summary>The player's current PvP search or match (always against the AI in the stand-in).</summary>
+    /// <summary>The player's current PvP search or match (against the AI, or another player when RoomName is set).</summary>
     public class MatchState
     {
         public string MatchId;
         public string DeckId;
-        /// <summary>True while searching (before NoOpponentFound).</summary>
+        /// <summary>True while searching (before NoOpponentFound or OpponentFound).</summary>
         public bool Queued;
         public string IaDeckId;
         public string OpponentName;
         public string Behavior;
         public double OpponentElo;
+        /// <summary>Against another player: the Photon room, the opponent's rank, trainer image and deck id.</summary>
+        public string RoomName;
+        public int OpponentRank;
+        public string OpponentTrainerImage;
+        public string OpponentDeckId;
     }
 
     /// <summary>

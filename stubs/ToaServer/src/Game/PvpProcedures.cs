@@ -1,4 +1,4 @@
-// Stand-in for the game's server: matchmaking (always against the AI) and PvP results.
+// Stand-in for the game's server: matchmaking (two searching players meet, else the AI) and PvP results.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +8,7 @@ using com.garrarel.snowstorm.toa.module.deck.component.data;
 using com.garrarel.snowstorm.toa.module.matchmaking.messaging;
 using com.garrarel.snowstorm.toa.module.pvp.component.data;
 using com.garrarel.snowstorm.toa.module.pvp.messaging;
+using com.garrarel.snowstorm.toa.module.trainer.component.data;
 
 namespace ToaServer.Game
 {
@@ -36,17 +37,18 @@ namespace ToaServer.Game
                 {
                     return new PvpMatchAndOpponent { matchFound = false, matchId = string.Empty, roomName = string.Empty, opponentName = string.Empty, opponentTrainerImage = string.Empty, opponentDeckId = string.Empty, opponentBehavior = string.Empty };
                 }
+                bool versusAi = match.RoomName == null;
                 return new PvpMatchAndOpponent
                 {
                     matchFound = true,
                     matchId = match.MatchId,
-                    roomName = string.Empty,
+                    roomName = match.RoomName ?? string.Empty,
                     opponentName = match.OpponentName,
-                    isVersusAi = true,
-                    opponentRank = player.PvpStats.rank,
-                    opponentTrainerImage = string.Empty,
-                    opponentDeckId = match.IaDeckId,
-                    opponentBehavior = match.Behavior
+                    isVersusAi = versusAi,
+                    opponentRank = versusAi ? player.PvpStats.rank : match.OpponentRank,
+                    opponentTrainerImage = match.OpponentTrainerImage ?? string.Empty,
+                    opponentDeckId = versusAi ? match.IaDeckId : match.OpponentDeckId,
+                    opponentBehavior = match.Behavior ?? string.Empty
                 };
             }, false);
             world.Register("CompletePvpFight", (session, player, p) => Complete(player, GameWorld.Arg<int>(p, 0)));
@@ -80,8 +82,8 @@ namespace ToaServer.Game
         }
 
         /// <summary>
-        /// The deck must be the player's and full (numberOfCardsInDeck cards, a trainer). The search always ends
-        /// with the AI: after ServerSettings.MatchmakingDelayMs the NoOpponentFound notification names an IADeck of
+        /// The deck must be the player's and full (numberOfCardsInDeck cards, a trainer). Another player still
+        /// searching (and connected) is paired with this one at once (see Pair). Otherwise the search ends with the AI: after ServerSettings.MatchmakingDelayMs the NoOpponentFound notification names an IADeck of
         /// the player's EloRank.iaDeckList (an id there may also name a TIAPvpDeck: its iaDeckId, playerNames and
         /// iaBehavior are used), an opponent name (the TIAPvpDeck's, else the IADeck's deckName) and an AI behaviour
         /// (the TIAPvpDeck's, else the first AiTemplate).
@@ -95,8 +97,17 @@ namespace ToaServer.Game
                 throw GameWorld.Refuse("DeckNotReady", "The deck " + deckId + " is not a full deck of the player.");
             }
             var match = new MatchState { MatchId = Ids.New(), DeckId = deckId, Queued = true };
-            ChooseOpponent(player, match);
             player.Match = match;
+            foreach (var other in world.Players.Where(o => o != player && o.Match != null && o.Match.Queued))
+            {
+                var otherSession = world.Server.Sessions.FirstOrDefault(s => s.Connected && GameWorld.PlayerOf(s) == other);
+                if (otherSession != null)
+                {
+                    Pair(world, match, player, session, other.Match, other, otherSession);
+                    return;
+                }
+            }
+            ChooseOpponent(player, match);
             int delay = Math.Max(0, world.Server.Settings.MatchmakingDelayMs);
             Task.Delay(delay).ContinueWith(t =>
             {
@@ -111,6 +122,37 @@ namespace ToaServer.Game
                 }
                 session.Notify("NoOpponentFound", match.MatchId, match.IaDeckId, match.OpponentName, match.Behavior);
             });
+        }
+
+        /// <summary>
+        /// Two searching players meet in a new Photon room (the relay beside the server carries the match): each gets
+        /// OpponentFound(match id, room, the other's name, rank, deck trainer's matchImg, deck id) and is rated
+        /// against the other's current Elo.
+        /// </summary>
+        private static void Pair(GameWorld world, MatchState a, PlayerState playerA, Session sessionA, MatchState b, PlayerState playerB, Session sessionB)
+        {
+            string room = "toa-" + a.MatchId;
+            Meet(a, playerB, b.DeckId, room);
+            Meet(b, playerA, a.DeckId, room);
+            b.MatchId = a.MatchId;
+            world.Save(playerB);
+            foreach (var (session, match) in new[] { (sessionA, a), (sessionB, b) })
+            {
+                session.Notify("OpponentFound", match.MatchId, match.RoomName, match.OpponentName, match.OpponentRank, match.OpponentTrainerImage, match.OpponentDeckId);
+            }
+        }
+
+        private static void Meet(MatchState match, PlayerState opponent, string opponentDeckId, string room)
+        {
+            var trainer = opponent.TrainerById(opponent.DeckById(opponentDeckId).TrainerId);
+            var template = trainer != null ? GameData.Get<TTrainer>(trainer.TemplateId) : null;
+            match.Queued = false;
+            match.RoomName = room;
+            match.OpponentName = string.IsNullOrEmpty(opponent.Player.playerName) ? opponent.Player.userName : opponent.Player.playerName;
+            match.OpponentRank = opponent.PvpStats.rank;
+            match.OpponentTrainerImage = template != null ? template.matchImg : string.Empty;
+            match.OpponentDeckId = opponentDeckId;
+            match.OpponentElo = opponent.PvpStats.eloRating;
         }
 
         private static void ChooseOpponent(PlayerState player, MatchState match)
@@ -149,8 +191,8 @@ namespace ToaServer.Game
         }
 
         /// <summary>
-        /// Settles the match: Elo with the current EloRank's kFactor (32 when 0) against the AI deck's Elo, which moves
-        /// the other way (kept per player); rank = highest EloRank reached. A new best rank pays its
+        /// Settles the match: Elo with the current EloRank's kFactor (32 when 0) against the opponent's Elo (the other
+        /// player's when paired, else the AI deck's, which moves the other way, kept per player); rank = highest EloRank reached. A new best rank pays its
         /// firstTimeDiamondReward once. numberOfGamesPlayed reaching numberOfGamesForBeginnerReward pays
         /// hardCurrencyBeginnerReward. A win after the daily timer (lastTimerStart) counts toward the daily reward:
         /// at victoryRequiredForDailyReward wins, dailyDiamondReward HC and the timer restarts for
