@@ -103,9 +103,10 @@ public class EssenceTank : MonoBehaviour
 	public void UpdateFillRatio()
 	{
 		// The ratio grows by each frame's gain rather than being recomputed, and filling stops
-		// once it reaches 1. The last step can leave mEssence slightly above the cap. Example: 2
-		// per second over 0.5 s with cap 10 adds 1 essence and 0.1 ratio.
-		if (mFillRatio < 1)
+		// once the essence reaches the cap (the ratio's rounding can reach 1 first). The last step
+		// can leave mEssence slightly above the cap. Example: 2 per second over 0.5 s with cap 10
+		// adds 1 essence and 0.1 ratio.
+		if (mEssence < mEssenceCap)
 		{
 			float lEssenceGain = mEssencePerSec * Time.deltaTime;
 			float lFillRatio = lEssenceGain / mEssenceCap;

@@ -206,7 +206,10 @@ namespace FrimaEngine
             return instance;
         }
 
-        /// <summary>Takes an instance back; ignored when it is not this pool's or already stored.</summary>
+        /// <summary>
+        /// Takes an instance back under the pool (an effect parented to an actor must not die with it while stored);
+        /// ignored when it is not this pool's or already stored.
+        /// </summary>
         public void ReleaseInstance(GameObject aInstance)
         {
             if (aInstance == null || !mHasStorage || !IsOwner(aInstance) || IsAvailable(aInstance))
@@ -217,6 +220,7 @@ namespace FrimaEngine
             {
                 poolable.OnEnterPool();
             }
+            aInstance.transform.SetParent(transform, true);
             Park(aInstance);
             Store(aInstance);
         }

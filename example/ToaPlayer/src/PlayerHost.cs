@@ -84,7 +84,7 @@ namespace ToaPlayer
             Application.internetReachability = offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
-        /// <summary>One frame; in real time, waits for the frame's time first.</summary>
+        /// <summary>One frame; in real time, waits for the frame's time first (frames run fast keep no lead on the clock).</summary>
         public void Step()
         {
             if (Settings.RealTime)
@@ -94,6 +94,10 @@ namespace ToaPlayer
                 {
                     Thread.Sleep(TimeSpan.FromSeconds(ahead));
                 }
+            }
+            else
+            {
+                mGameSeconds = mClock.Elapsed.TotalSeconds;
             }
             mGameSeconds += Settings.FrameTime;
             HostLoop.Step(Settings.FrameTime);
