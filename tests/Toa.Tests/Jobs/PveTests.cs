@@ -160,7 +160,7 @@ namespace Toa.Tests.Jobs
             }
         }
 
-        [Fact(Skip = "Intermittent: mid-battle the FX anim pool can hand back no instance (FxManager.GetFromFxAnimPool) and the AI seeds from the clock; the battle runtime is still open (issues 10, 11).")]
+        [Fact]
         public void APveLevelIsWonFromTheMainMenuWithItsRewards()
         {
             using (var run = new Run())
@@ -193,23 +193,53 @@ namespace Toa.Tests.Jobs
             }
         }
 
-        [Fact(Skip = "Intermittent: mid-battle the FX anim pool can hand back no instance (FxManager.GetFromFxAnimPool) and the AI seeds from the clock; the battle runtime is still open (issues 10, 11).")]
+        [Fact]
         public void ConcedingEndsTheLevelAsADefeatWithItsPaidLootSpin()
         {
             using (var run = new Run())
             {
+                run.Cheat("Add1000HardCurrency");
+                Assert.True(run.Player.RunUntil(() => MonoSingleton<DataManager>.Instance.GetCurrencyAmount(ECurrency.HARD) >= 1000, 10));
+                long hardBefore = run.Account.Currency((int)ECurrency.HARD).Quantity;
+                Func<bool> looted = () => MonoSingleton<Battleground>.Instance.LootSystem.GetDroppedLoot().Count > 0;
                 run.OpenBattle();
-                run.Player.Press("PopupStartingHand.OnConfirmPressed");
-                Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
-
-                // Fight a while (until an enemy drops a loot, at most 30 s).
-                run.Fast(() => run.Player.RunUntil(() =>
+                // Fight until an enemy drops a loot: whether one can drop rests on the level's rolled loot and on the
+                // minions the AI plays, so a level ended or still on at 50 s (then conceded) without one is played again.
+                for (int level = 1; ; level++)
                 {
-                    run.PlayCards();
-                    return MonoSingleton<Battleground>.Instance.LootSystem.GetDroppedLoot().Count > 0 || !run.IsPlaying;
-                }, 30));
-                bool looted = MonoSingleton<Battleground>.Instance.LootSystem.GetDroppedLoot().Count > 0;
-                Assert.True(run.IsPlaying, "the battle ended before the concession:\n" + run.Player.Show());
+                    run.Player.Press("PopupStartingHand.OnConfirmPressed");
+                    Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
+                    run.Fast(() => run.Player.RunUntil(() =>
+                    {
+                        run.PlayCards();
+                        return looted() || !run.IsPlaying;
+                    }, 50));
+                    if (looted() && run.IsPlaying)
+                    {
+                        break;
+                    }
+                    Assert.True(level < 10, "no loot dropped in " + level + " levels");
+                    if (run.IsPlaying)
+                    {
+                        run.Player.Press("ScreenBattleHud.OnPausePressed");
+                        Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Pause"), 5));
+                        run.Player.Press("PopupPause.OnConcedePressed");
+                    }
+                    // The result (a level won first, or lost) tapped away, back on the PvE screen.
+                    string[] results = { "POPUP_PveDefeat", "POPUP_PveVictory", "POPUP_LevelUp" };
+                    Assert.True(run.Player.RunUntil(() => results.Any(run.Player.IsShown), 30), "no result:\n" + run.Player.Show());
+                    for (int tap = 0; tap < 60 && results.Any(run.Player.IsShown); tap++)
+                    {
+                        run.Player.Wait(0.5f);
+                        string shown = results.FirstOrDefault(run.Player.IsShown);
+                        if (shown != null)
+                        {
+                            run.Player.Click(run.Player.FindObject(shown), 640, 360);
+                        }
+                    }
+                    run.Cheat("RefillEnergyToMax");
+                    run.StartFromPveScreen();
+                }
 
                 // Pause and resume, then pause and concede.
                 run.Player.Press("ScreenBattleHud.OnPausePressed");
@@ -224,21 +254,24 @@ namespace Toa.Tests.Jobs
                 Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveDefeat"), 30), "no defeat popup:\n" + run.Player.Show());
                 Assert.True(run.Account.Pve.Completed && !run.Account.Pve.Victory);
 
-                // A tap shows the dropped loot (if any) with the cost of its spin, paid in hard currency.
+                // A tap shows the dropped loot with the cost of its spin, paid in hard currency (BuyLoot).
                 GameObject popup = run.Player.FindScreen("POPUP_PveDefeat").gameObject;
                 run.Player.Wait(3);
                 run.Player.Click(popup, 640, 360);
-                if (looted)
-                {
-                    var costText = popup.transform.Find("SpinButton/Cost").GetComponent<TMPro.TextMeshProUGUI>();
-                    Assert.True(run.Player.RunUntil(() => costText.text != "" && popup.transform.Find("SpinButton").GetComponent<UnityEngine.UI.Button>().interactable, 20), "no spin:\n" + run.Player.Show() + string.Join("\n", run.Errors));
-                    Assert.Equal("5", costText.text);
-                }
-                else
-                {
-                    Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_Pve") && !run.Player.IsShown("SCREEN_Battleground"), 30), "not back on the PvE screen:\n" + run.Player.Show());
-                }
+                GameObject spin = popup.transform.Find("SpinButton").gameObject;
+                var costText = spin.transform.Find("Cost").GetComponent<TMPro.TextMeshProUGUI>();
+                Assert.True(run.Player.RunUntil(() => costText.text != "" && spin.GetComponent<UnityEngine.UI.Button>().interactable, 20), "no spin:\n" + run.Player.Show() + string.Join("\n", run.Errors));
+                Assert.Equal("5", costText.text);
                 Assert.Equal(0, run.Account.Pve.Spins);
+                List<string> loots = run.Account.Pve.Loots.ToList();
+                run.Player.Click(spin, 640, 360);
+                Assert.True(run.Player.RunUntil(() => run.Account.Pve.Spins == 1, 20), "no loot bought:\n" + run.Player.Show());
+                // The spin's loot is granted (a hard currency loot gives its quantity back).
+                List<string> left = run.Account.Pve.Loots.ToList();
+                var bought = ToaServer.Game.GameData.Get<com.garrarel.snowstorm.toa.module.pve.component.data.Loot>(loots.First(l => !left.Remove(l)));
+                long hard = hardBefore - 5 + (bought.lootType == (int)EItemType.HARD_CURRENCY ? bought.quantity : 0);
+                Assert.Equal(hard, run.Account.Currency((int)ECurrency.HARD).Quantity);
+                Assert.True(run.Player.RunUntil(() => MonoSingleton<DataManager>.Instance.GetCurrencyAmount(ECurrency.HARD) == hard, 5));
                 Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
             }
         }

@@ -164,7 +164,7 @@ namespace Toa.Tests.Jobs
             }
         }
 
-        [Fact(Skip = "Intermittent: mid-battle the FX anim pool can hand back no instance (FxManager.GetFromFxAnimPool) and the AI seeds from the clock; the battle runtime is still open (issues 10, 11).")]
+        [Fact]
         public void APlayerAtLevel3WinsAMatchAgainstTheAiAndItsRatingAndRankChange()
         {
             // 1090 through the rating cheat: one win passes EloRank_2 (1100); the cards four levels up (the AI's
@@ -181,6 +181,7 @@ namespace Toa.Tests.Jobs
             Assert.Equal(match.IaDeckId, selrofen.DeckId);
             Assert.Equal(match.OpponentName, toa.GameController.GetOpponentData().mName);
 
+            long hardBefore = Account().Currency((int)ECurrency.HARD).Quantity;
             mPlayer.Press("PopupStartingHand.OnConfirmPressed");
             Assert.True(mPlayer.RunUntil(() => IsPlaying, 30), "not playing:\n" + mPlayer.Show());
             Assert.True(toa.GameController.IsPvp && toa.GameController.IsPlayingVersusIA);
@@ -198,13 +199,11 @@ namespace Toa.Tests.Jobs
             {
                 mPlayer.Settings.RealTime = true;
             }
-            // The battle's own errors (spells' targets and names: the PvE job's runtime) are not this job's.
-            mErrors.RemoveAll(e => e.Contains("toa.MultiTarget.") || e.Contains("toa.Spell."));
             Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("POPUP_PvpVictory") || mPlayer.IsShown("POPUP_PvpDefeat"), 30), "no result:\n" + mPlayer.Show() + string.Join("\n", mErrors));
             Assert.True(mPlayer.IsShown("POPUP_PvpVictory"), "not won:\n" + mPlayer.Show());
 
             // CompletePvpFight(WINNER): Elo against the AI deck with EloRank_1's kFactor (40), rank 2 reached for the
-            // first time (its firstTimeDiamondReward), one daily win.
+            // first time (its firstTimeDiamondReward, 20), one daily win of 3, one game of the newcomer's 5.
             PlayerState account = Account();
             Assert.Null(account.Match);
             double expected = 1.0 / (1.0 + Math.Pow(10, (match.OpponentElo - 1090.0) / 400.0));
@@ -214,6 +213,7 @@ namespace Toa.Tests.Jobs
             Assert.Equal(1, account.PvpStats.numberOfGamesPlayed);
             Assert.Equal(1, account.PvpStats.allTimeWinCount);
             Assert.Equal(1, account.PvpStats.rewardWinCount);
+            Assert.Equal(hardBefore + 20, account.Currency((int)ECurrency.HARD).Quantity);
             Assert.Equal("+" + (int)(account.PvpStats.eloRating - 1090.0), Text("POPUP_PvpVictory", "VictoryPointsPanel/Value"));
 
             // Taps: the rating change, the rank bar rising into rank 2 with its first-time bonus, then back to the PvP
@@ -231,6 +231,12 @@ namespace Toa.Tests.Jobs
             Assert.True(mPlayer.RunUntil(() => mPlayer.IsShown("SCREEN_Pvp") && !mPlayer.IsShown("SCREEN_Loading") && !mPlayer.IsShown("SCREEN_Battleground"), 30), "not back on the PvP screen:\n" + mPlayer.Show());
             Assert.Equal(account.PvpStats.eloRating.ToString("0"), Text("SCREEN_Pvp", "VictoryPoints"));
             Assert.Equal("3", Text("SCREEN_Pvp", "Rank/Standard/Value"));
+            // The daily reward's first slot filled, the newcomer bonus still shown.
+            Transform pvp = mPlayer.FindScreen("SCREEN_Pvp").transform;
+            Assert.True(pvp.Find("DailyReward/Slot1").GetComponent<Animator>().GetBool("Filled"));
+            Assert.True(pvp.Find("DailyReward/Slot2").GetComponent<Animator>().GetBool("Hole"));
+            Assert.True(pvp.Find("FirstBattleReward").gameObject.activeSelf);
+            Assert.Equal("x20", Text("SCREEN_Pvp", "FirstBattleReward/Reward"));
             Assert.True(mErrors.Count == 0, string.Join("\n", mErrors.Distinct()));
         }
 
