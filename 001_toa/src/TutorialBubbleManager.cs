@@ -5,7 +5,8 @@ using FrimaEngine;
 /// Hint bubbles of the tutorial popup, one BubbleButton per ETutorialBubble (m_Bubbles is
 /// indexed by the bubble's value). Init shows the first bubble; a press on the shown bubble, or
 /// OnNextTutoBubble, closes it and shows the bubble it names as next, unless it is set to
-/// close on click, in which case it only closes.
+/// close on click, in which case it only closes. A press on USE_YOUR_ESSENCE opens the essence
+/// upgrade hint.
 /// </summary>
 public class TutorialBubbleManager : MonoBehaviour
 {
@@ -46,6 +47,12 @@ public class TutorialBubbleManager : MonoBehaviour
 			if (m_NextStepBubbles != null && System.Array.IndexOf(m_NextStepBubbles, (ETutorialBubble)lIndex) >= 0)
 			{
 				MonoSingleton<toa.TutorialManager>.Instance.NextStep();
+			}
+			else if ((ETutorialBubble)lIndex == ETutorialBubble.USE_YOUR_ESSENCE)
+			{
+				// The second battle's essence hint read: the HUD lifts the tank above its blocker
+				// with the tap finger on it; the upgrade then moves the tutorial on.
+				MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnUpgradeTutorial, true);
 			}
 		}
 	}

@@ -12,8 +12,8 @@ namespace toa
     {
         /// <summary>
         /// This is static, so it outlives any one HUD and destroying the screen never clears its
-        /// subscribers. It fires only from OnDrawPressed, and only once the tutorial is past
-        /// STEP_STAGE_02_ESSENCE.
+        /// subscribers. It fires only from OnDrawPressed, and in the tutorial only in the first
+        /// battle's play and once past STEP_STAGE_02_ESSENCE.
         /// </summary>
         public static Action OnDrawPressedEvent;
 
@@ -154,8 +154,9 @@ namespace toa
             else if (Player.CurrentPlayer.Deck.Count == 5)
                 this.m_CardsLeftTextAnimator.ShowText("5 " + I2.Loc.ScriptLocalization.Get("UI/SCREEN/SCREEN_BattleHud_CardCounter"));
 
-            // Draw presses are ignored until the tutorial passes the essence step.
-            if (OnDrawPressedEvent!=null && TutorialManager.Instance.Step > TutorialManager.ETutorialStep.STEP_STAGE_02_ESSENCE)
+            // Draw presses are ignored in the tutorial's scripted steps: allowed in the first
+            // battle's play (where Update shows the finger on this button) and past the essence step.
+            if (OnDrawPressedEvent!=null && (TutorialManager.Instance.Step > TutorialManager.ETutorialStep.STEP_STAGE_02_ESSENCE || TutorialManager.Instance.Step == TutorialManager.ETutorialStep.STEP_STAGE_01_IN_GAME))
             {
                 FrimaEngine.MonoSingleton<FrimaEngine.AudioManager>.Instance.PlaySound(ESfx.SFX_DrawSound.ToString(), 1f, 0f, 0f);
                 OnDrawPressedEvent();

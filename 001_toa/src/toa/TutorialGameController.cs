@@ -66,6 +66,16 @@ namespace toa
             GameController.IsPlaying = false;
         }
 
+        /// <summary>
+        /// The tutorial's listeners go with the controller (a scene change destroys it), so that a
+        /// later battle's events do not reach a destroyed controller.
+        /// </summary>
+        public new void OnDestroy()
+        {
+            base.OnDestroy();
+            UnRegisterEvents();
+        }
+
         protected override void Concede()
         {
             // A concede is reported as a loss: OnGameOver with false, then OnFinalDeathCompleted

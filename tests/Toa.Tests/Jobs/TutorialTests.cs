@@ -1,7 +1,8 @@
 // Tests of the tutorial job, from the start: a new player chooses a faction (the server builds the starter deck, the
-// client rebuilds its entities, the tutorial moves on and saves its checkpoint, a restart resumes there), and a new
-// player who skips the tutorial lands on the main menu with the tutorial marked done; from the checkpoint after the first
-// battle, the menu steps guided by the blockers and fingers (deck edit, second stage, upgrade, gacha) to the end.
+// client rebuilds its entities, the tutorial moves on and saves its checkpoint, a restart resumes there) and plays the
+// scripted first battle to its win, and a new player who skips the tutorial lands on the main menu with the tutorial
+// marked done; from the checkpoint after the first battle, the steps guided by the blockers and fingers (deck edit, the
+// second battle with its essence upgrade, card upgrade, gacha) to the end.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,6 +133,68 @@ namespace Toa.Tests.Jobs
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Minion>());
             Assert.Equal(3, HandCards().Count);
             Assert.Equal(1, run.LoggedAccount().TutorialStep);
+
+            // The battle to its win (a draw where the finger shows once the hand is empty), its reward tapped through:
+            // the checkpoint after the first battle is saved, with its xp; the main menu guides to the deck edit.
+            Assert.True(PlayBattle(run) > 0, "no card drawn");
+            Assert.False(TapThroughVictory(run));
+            AssertStep(run, Step.STEP_INVENTORY, (int)Step.STEP_INVENTORY);
+            Assert.Equal(GameData.Get<PveCombat>("PveCombat_Tutorial_Nature_1").experience, run.LoggedAccount().Level.xp);
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu") && Finger("TutorialTap") != null, 30), "no main menu with its finger:\n" + run.Player.Show());
+            Assert.Empty(run.Errors);
+        }
+
+        /// <summary>
+        /// Plays the battle to its end, the frames run as fast as they go: each card the essence pays for dragged from
+        /// the hand onto the battleground; with none and a full tank, a draw. Returns the draws.
+        /// </summary>
+        private static int PlayBattle(Run run)
+        {
+            int draws = 0;
+            run.Player.Settings.RealTime = false;
+            try
+            {
+                Assert.True(run.Player.RunUntil(() =>
+                {
+                    EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
+                    List<Card> payable = HandCards().Where(c => essence.CanUseEssence(c.Info.cost)).ToList();
+                    payable.ForEach(c => run.Player.Drag(c.gameObject, 640, 60, 640, 520, 6));
+                    if (payable.Count == 0 && essence.IsFull && !GameController.IsGameOver)
+                    {
+                        Assert.Equal(Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, Finger("TutorialTap") != null && Finger("TutorialTap").transform.parent.name == "DrawButton");
+                        run.Player.Click(run.Player.FindObject("SCREEN_BattleHud/DrawButton"), 1200, 60);
+                        draws++;
+                    }
+                    return GameController.IsGameOver;
+                }, 600), "the battle did not end:\n" + run.Player.Show());
+            }
+            finally
+            {
+                run.Player.Settings.RealTime = true;
+            }
+            return draws;
+        }
+
+        /// <summary>The victory popup (the battle won) tapped through to its end; true when a level-up popup over it was closed.</summary>
+        private static bool TapThroughVictory(Run run)
+        {
+            bool levelUp = false;
+            Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveVictory"), 10), "not won:\n" + run.Player.Show());
+            for (int taps = 0; taps < 40 && run.Player.IsShown("POPUP_PveVictory"); taps++)
+            {
+                run.Player.Wait(1);
+                if (run.Player.IsShown("POPUP_LevelUp"))
+                {
+                    run.Player.Press("PopupLevelUp.OnPopupClosed");
+                    levelUp = true;
+                }
+                else
+                {
+                    run.Player.Click(run.Player.FindScreen("POPUP_PveVictory").gameObject, 640, 360);
+                }
+            }
+            Assert.False(run.Player.IsShown("POPUP_PveVictory"), "the victory popup stays:\n" + run.Player.Show());
+            return levelUp;
         }
 
         /// <summary>The cards of the player's hand.</summary>
@@ -201,8 +264,8 @@ namespace Toa.Tests.Jobs
         }
 
         /// <summary>
-        /// A restart at a checkpoint a battle's win saves (the battles are not played here): the server keeps that step
-        /// and the xp the wins gave; the player lands on the main menu with the step's tap finger shown.
+        /// A restart at a checkpoint saved on the way (the first battle's is reached by the first test): the server keeps
+        /// that step and the xp the wins gave; the player lands on the main menu with the step's tap finger shown.
         /// </summary>
         private static void RestartAt(Run run, Step saved, long xp)
         {
@@ -250,11 +313,11 @@ namespace Toa.Tests.Jobs
 
         /// <summary>
         /// From the checkpoint the first battle's win saves, each step done where its finger points: the deck edit (saves
-        /// STEP_PVE), the second stage up to its essence bubble; from the checkpoint that stage's win saves, the upgrade
+        /// STEP_PVE), the second stage with its essence upgrade to its win (saves STEP_UPGRADE_INVENTORY), the card upgrade
         /// (saves STEP_GACHA) and the free trainer pack (STEP_GACHA_DRAW, then STEP_DONE).
         /// </summary>
         [Fact]
-        public void TheMenuStepsFromTheFirstBattlesCheckpointGuideTheDeckEditSecondStageUpgradeAndGachaToTheEnd()
+        public void FromTheFirstBattlesCheckpointTheDeckEditSecondBattleUpgradeAndGachaAreGuidedToTheEnd()
         {
             using var run = new Run();
             run.BootToFactionSelection();
@@ -308,9 +371,29 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_BattleHud") && run.Player.FindObject("POPUP_TutorialBattle/Bubbles/USE_YOUR_ESSENCE") != null, 10), "no essence bubble:\n" + run.Player.Show());
             Assert.Empty(run.Errors);
 
-            // The second stage's win saves STEP_UPGRADE_INVENTORY; with its xp the player is level 2.
-            RestartAt(run, Step.STEP_UPGRADE_INVENTORY, GameData.Get<PveCombat>("PveCombat_Tutorial_Nature_2").experience);
+            // The bubble read, the tank is lifted above the HUD's blocker with the finger on it; a tap upgrades it and
+            // the AI begins.
+            run.Player.Wait(1);
+            run.Player.Press("TutorialBubbleManager.OnBubblePressed");
+            GameObject hud = run.Player.FindScreen("SCREEN_BattleHud").gameObject;
+            Assert.True(hud.transform.Find("UpgradeEssenceTutorialBlocker/Blocker").gameObject.activeInHierarchy);
+            Assert.Equal(hud.transform.Find("UpgradeEssenceTutorialBlocker/DisplayParent/Tank"), Finger("TutorialTap").transform.parent);
+            TapFinger(run, 1180, 80);
+            AssertStep(run, Step.STEP_STAGE_02_IN_GAME, (int)Step.STEP_PVE);
+            Assert.Equal(2, global::Player.CurrentPlayer.EssenceTank.Level);
+            Assert.False(hud.transform.Find("UpgradeEssenceTutorialBlocker/Blocker").gameObject.activeInHierarchy);
+            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle") && Finger("TutorialTap") == null, 2), "the essence hint stays");
+
+            // The battle to its win and its reward (a level up): the checkpoint 18 saved; the PvE screen guides back.
+            PlayBattle(run);
+            Assert.True(TapThroughVictory(run), "no level-up popup");
+            AwaitScreen(run, "SCREEN_Pve", Step.STEP_STAGE_02_BACK);
+            Assert.Equal((int)Step.STEP_UPGRADE_INVENTORY, run.LoggedAccount().TutorialStep);
+            Assert.Equal(2, run.LoggedAccount().Level.level);
+            TapFinger(run, 40, 680);
+            AwaitScreen(run, "SCREEN_MainMenu", Step.STEP_UPGRADE_INVENTORY);
             Assert.Equal(2, Data.GetPlayerLevel().Level);
+            Assert.Empty(run.Errors);
             TapFinger(run, 640, 360);
             AwaitScreen(run, "SCREEN_Inventory", Step.STEP_UPGRADE_CARD);
             TapFinger(run, 150, 500);
