@@ -145,10 +145,17 @@ namespace Toa.Tests.Jobs
             get { return toa.GameController.CurrentState == toa.GameController.EGameState.Playing && !toa.GameController.IsGameOver; }
         }
 
-        /// <summary>Drags each card the essence pays for up onto the battleground; with none and a full tank, draws.</summary>
+        /// <summary>
+        /// Taps the tank when its upgrade is paid for (as the AI upgrades its own), then drags each card the essence pays
+        /// for up onto the battleground; with none and a full tank or an empty hand, draws.
+        /// </summary>
         private void PlayCards()
         {
             EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
+            if (IsPlaying && essence.CanUpgrade())
+            {
+                mPlayer.Click(mPlayer.FindObject("m_TankUi"), 0, 0);
+            }
             int played = 0;
             foreach (Card card in HandCards())
             {
@@ -158,7 +165,7 @@ namespace Toa.Tests.Jobs
                     played++;
                 }
             }
-            if (IsPlaying && played == 0 && essence.IsFull)
+            if (IsPlaying && played == 0 && (essence.IsFull || HandCards().Count == 0))
             {
                 mPlayer.Press("ScreenBattleHud.OnDrawPressed");
             }
