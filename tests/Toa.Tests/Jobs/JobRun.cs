@@ -9,6 +9,7 @@ using TMPro;
 using ToaPlayer;
 using ToaServer;
 using ToaServer.Game;
+using toa;
 using UnityEngine;
 using Xunit;
 
@@ -124,6 +125,59 @@ namespace Toa.Tests.Jobs
         {
             GameObject go = Player.FindObject(path);
             return go != null ? go.GetComponent<TMP_Text>().text : null;
+        }
+
+        /// <summary>The cards the hand shows.</summary>
+        public static List<Card> HandCards()
+        {
+            var hand = global::Player.CurrentPlayer != null ? global::Player.CurrentPlayer.GetComponent<Hand>() : null;
+            return hand != null ? hand.Cards.Where(c => c != null).ToList() : new List<Card>();
+        }
+
+        public static bool IsPlaying
+        {
+            get { return GameController.CurrentState == GameController.EGameState.Playing && !GameController.IsGameOver; }
+        }
+
+        /// <summary>
+        /// Taps the tank when its upgrade is paid for (as the AI upgrades its own), then drags each card the essence pays
+        /// for up onto the battleground; with none played and a full tank or an empty hand, draws. Returns the cards played.
+        /// </summary>
+        public int PlayCards()
+        {
+            EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
+            if (IsPlaying && essence.CanUpgrade())
+            {
+                Player.Click(Player.FindObject("SCREEN_BattleHud/Tank"), 0, 0);
+            }
+            int played = 0;
+            foreach (Card card in HandCards())
+            {
+                if (IsPlaying && essence.CanUseEssence(card.Info.cost))
+                {
+                    Player.Drag(card.gameObject, 640, 60, 640, 520, 6);
+                    played++;
+                }
+            }
+            if (IsPlaying && played == 0 && (essence.IsFull || HandCards().Count == 0))
+            {
+                Player.Press("ScreenBattleHud.OnDrawPressed");
+            }
+            return played;
+        }
+
+        /// <summary>Runs the frames as fast as they go (a battle needs no server until its end).</summary>
+        public void Fast(Action action)
+        {
+            Player.Settings.RealTime = false;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Player.Settings.RealTime = true;
+            }
         }
 
         public virtual void Dispose()

@@ -52,56 +52,6 @@ namespace Toa.Tests.Jobs
                 Player.Click(Player.FindObject("DeckButton(Clone)"), 640, 360);
                 Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_StartingHand") && !Player.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + Player.Show());
             }
-
-            /// <summary>Runs the frames as fast as they go (the battle needs no server until its end).</summary>
-            public void Fast(Action action)
-            {
-                Player.Settings.RealTime = false;
-                try
-                {
-                    action();
-                }
-                finally
-                {
-                    Player.Settings.RealTime = true;
-                }
-            }
-
-            /// <summary>The cards the hand shows.</summary>
-            public List<Card> HandCards()
-            {
-                var player = global::Player.CurrentPlayer;
-                return player != null && player.GetComponent<Hand>() != null ? player.GetComponent<Hand>().Cards.Where(c => c != null).ToList() : new List<Card>();
-            }
-
-            public bool IsPlaying
-            {
-                get { return GameController.CurrentState == GameController.EGameState.Playing && !GameController.IsGameOver; }
-            }
-
-            /// <summary>
-            /// Drags each card the essence pays for from the hand up onto the battleground; with none to pay for and
-            /// a full tank, draws a card.
-            /// </summary>
-            public int PlayCards()
-            {
-                int played = 0;
-                EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
-                foreach (Card card in HandCards())
-                {
-                    if (!IsPlaying || !essence.CanUseEssence(card.Info.cost))
-                    {
-                        continue;
-                    }
-                    Player.Drag(card.gameObject, 640, 60, 640, 520, 6);
-                    played++;
-                }
-                if (IsPlaying && played == 0 && essence.IsFull)
-                {
-                    Player.Press("ScreenBattleHud.OnDrawPressed");
-                }
-                return played;
-            }
         }
 
         [Fact]
@@ -119,7 +69,7 @@ namespace Toa.Tests.Jobs
                 Assert.True(run.Account.Cards.All(c => c.Level == 5));
                 run.OpenBattle();
                 run.Player.Press("PopupStartingHand.OnConfirmPressed");
-                Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
+                Assert.True(run.Player.RunUntil(() => JobRun.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
                 Assert.True(run.Player.IsShown("SCREEN_BattleHud"));
                 Assert.Equal(energyBefore - 1, run.Account.Energy.quantity);
 
@@ -127,7 +77,7 @@ namespace Toa.Tests.Jobs
                 run.Fast(() => run.Player.RunUntil(() =>
                 {
                     played += run.PlayCards();
-                    return !run.IsPlaying;
+                    return !JobRun.IsPlaying;
                 }, 600));
                 Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveVictory") || run.Player.IsShown("POPUP_PveDefeat"), 30), "the battle does not end:\n" + run.Player.Show());
                 Assert.True(played > 0);
@@ -152,18 +102,18 @@ namespace Toa.Tests.Jobs
                 for (int level = 1; ; level++)
                 {
                     run.Player.Press("PopupStartingHand.OnConfirmPressed");
-                    Assert.True(run.Player.RunUntil(() => run.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
+                    Assert.True(run.Player.RunUntil(() => JobRun.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
                     run.Fast(() => run.Player.RunUntil(() =>
                     {
                         run.PlayCards();
-                        return looted() || !run.IsPlaying;
+                        return looted() || !JobRun.IsPlaying;
                     }, 50));
-                    if (looted() && run.IsPlaying)
+                    if (looted() && JobRun.IsPlaying)
                     {
                         break;
                     }
                     Assert.True(level < 10, "no loot dropped in " + level + " levels");
-                    if (run.IsPlaying)
+                    if (JobRun.IsPlaying)
                     {
                         run.Player.Press("ScreenBattleHud.OnPausePressed");
                         Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Pause"), 5));

@@ -69,44 +69,6 @@ namespace Toa.Tests.Jobs
             return child != null ? child.GetComponent<TMP_Text>().text : null;
         }
 
-        /// <summary>The hand's cards.</summary>
-        private static List<Card> HandCards()
-        {
-            var player = global::Player.CurrentPlayer;
-            return player != null && player.GetComponent<Hand>() != null ? player.GetComponent<Hand>().Cards.Where(c => c != null).ToList() : new List<Card>();
-        }
-
-        private static bool IsPlaying
-        {
-            get { return toa.GameController.CurrentState == toa.GameController.EGameState.Playing && !toa.GameController.IsGameOver; }
-        }
-
-        /// <summary>
-        /// Taps the tank when its upgrade is paid for (as the AI upgrades its own), then drags each card the essence pays
-        /// for up onto the battleground; with none and a full tank or an empty hand, draws.
-        /// </summary>
-        private void PlayCards()
-        {
-            EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
-            if (IsPlaying && essence.CanUpgrade())
-            {
-                mPlayer.Click(mPlayer.FindObject("m_TankUi"), 0, 0);
-            }
-            int played = 0;
-            foreach (Card card in HandCards())
-            {
-                if (IsPlaying && essence.CanUseEssence(card.Info.cost))
-                {
-                    Player.Drag(card.gameObject, 640, 60, 640, 520, 6);
-                    played++;
-                }
-            }
-            if (IsPlaying && played == 0 && (essence.IsFull || HandCards().Count == 0))
-            {
-                Player.Press("ScreenBattleHud.OnDrawPressed");
-            }
-        }
-
         [Fact]
         public void APlayerAtLevel3WinsAMatchAgainstTheAiAndItsRatingAndRankChange()
         {
@@ -128,20 +90,11 @@ namespace Toa.Tests.Jobs
             Player.Press("PopupStartingHand.OnConfirmPressed");
             Assert.True(Player.RunUntil(() => IsPlaying, 30), "not playing:\n" + Player.Show());
             Assert.True(toa.GameController.IsPvp && toa.GameController.IsPlayingVersusIA);
-            // The battle runs as fast as the frames go (no server call until its end).
-            Player.Settings.RealTime = false;
-            try
+            Fast(() => Assert.True(Player.RunUntil(() =>
             {
-                Assert.True(Player.RunUntil(() =>
-                {
-                    PlayCards();
-                    return !IsPlaying;
-                }, 600), "the match does not end");
-            }
-            finally
-            {
-                Player.Settings.RealTime = true;
-            }
+                PlayCards();
+                return !IsPlaying;
+            }, 600), "the match does not end"));
             Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_PvpVictory") || Player.IsShown("POPUP_PvpDefeat"), 30), "no result:\n" + Player.Show() + string.Join("\n", Errors));
             Assert.True(Player.IsShown("POPUP_PvpVictory"), "not won:\n" + Player.Show());
 

@@ -127,11 +127,11 @@ namespace Toa.Tests.Jobs
             Assert.Equal(Step.STEP_STAGE_01_PLAY_CARD, Tutorial.Step);
             Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle"), 2));
             Assert.True(GameController.mGamePaused);
-            run.Player.Drag(HandCards().First(c => (ECardType)c.Info.cardType == ECardType.Creature).gameObject, 640, 60, 640, 520);
+            run.Player.Drag(JobRun.HandCards().First(c => (ECardType)c.Info.cardType == ECardType.Creature).gameObject, 640, 60, 640, 520);
             Assert.True(run.Player.RunUntil(() => Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, 2), "the card was not played: " + Tutorial.Step);
             Assert.True(run.Player.RunUntil(() => !GameController.mGamePaused, 2), "the battle did not resume");
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Minion>());
-            Assert.Equal(3, HandCards().Count);
+            Assert.Equal(3, JobRun.HandCards().Count);
             Assert.Equal(1, run.LoggedAccount().TutorialStep);
 
             // The battle to its win (a draw where the finger shows once the hand is empty), its reward tapped through:
@@ -151,27 +151,19 @@ namespace Toa.Tests.Jobs
         private static int PlayBattle(Run run)
         {
             int draws = 0;
-            run.Player.Settings.RealTime = false;
-            try
+            run.Fast(() => Assert.True(run.Player.RunUntil(() =>
             {
-                Assert.True(run.Player.RunUntil(() =>
+                EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
+                List<Card> payable = JobRun.HandCards().Where(c => essence.CanUseEssence(c.Info.cost)).ToList();
+                payable.ForEach(c => run.Player.Drag(c.gameObject, 640, 60, 640, 520, 6));
+                if (payable.Count == 0 && essence.IsFull && !GameController.IsGameOver)
                 {
-                    EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
-                    List<Card> payable = HandCards().Where(c => essence.CanUseEssence(c.Info.cost)).ToList();
-                    payable.ForEach(c => run.Player.Drag(c.gameObject, 640, 60, 640, 520, 6));
-                    if (payable.Count == 0 && essence.IsFull && !GameController.IsGameOver)
-                    {
-                        Assert.Equal(Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, Finger("TutorialTap") != null && Finger("TutorialTap").transform.parent.name == "DrawButton");
-                        run.Player.Click(run.Player.FindObject("SCREEN_BattleHud/DrawButton"), 1200, 60);
-                        draws++;
-                    }
-                    return GameController.IsGameOver;
-                }, 600), "the battle did not end:\n" + run.Player.Show());
-            }
-            finally
-            {
-                run.Player.Settings.RealTime = true;
-            }
+                    Assert.Equal(Tutorial.Step == Step.STEP_STAGE_01_IN_GAME, Finger("TutorialTap") != null && Finger("TutorialTap").transform.parent.name == "DrawButton");
+                    run.Player.Click(run.Player.FindObject("SCREEN_BattleHud/DrawButton"), 1200, 60);
+                    draws++;
+                }
+                return GameController.IsGameOver;
+            }, 600), "the battle did not end:\n" + run.Player.Show()));
             return draws;
         }
 
@@ -198,12 +190,6 @@ namespace Toa.Tests.Jobs
         }
 
         /// <summary>The cards of the player's hand.</summary>
-        private static List<Card> HandCards()
-        {
-            var hand = global::Player.CurrentPlayer != null ? global::Player.CurrentPlayer.GetComponent<Hand>() : null;
-            return hand != null ? hand.Cards.Where(c => c != null).ToList() : new List<Card>();
-        }
-
         [Fact]
         public void NewPlayerWhoSkipsGetsTheUndeadDeckAndLandsOnTheMainMenuAlsoAfterARestart()
         {
