@@ -148,7 +148,7 @@ namespace Toa.Tests.Jobs
             EssenceTank essence = global::Player.CurrentPlayer.EssenceTank;
             if (IsPlaying && essence.CanUpgrade())
             {
-                Player.Click(Player.FindObject("SCREEN_BattleHud/Tank"), 0, 0);
+                Player.Click(UnityEngine.Object.FindObjectOfType<EssenceTankUI>().gameObject, 0, 0);
             }
             int played = 0;
             foreach (Card card in HandCards())

@@ -371,7 +371,11 @@ namespace Toa.Tests.Jobs
             Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TutorialBattle") && Finger("TutorialTap") == null, 2), "the essence hint stays");
 
             // The battle to its win and its reward (a level up): the checkpoint 18 saved; the PvE screen guides back.
-            PlayBattle(run);
+            run.Fast(() => Assert.True(run.Player.RunUntil(() =>
+            {
+                run.PlayCards();
+                return GameController.IsGameOver;
+            }, 600), "the battle did not end"));
             Assert.True(TapThroughVictory(run), "no level-up popup");
             AwaitScreen(run, "SCREEN_Pve", Step.STEP_STAGE_02_BACK);
             Assert.Equal((int)Step.STEP_UPGRADE_INVENTORY, run.LoggedAccount().TutorialStep);
