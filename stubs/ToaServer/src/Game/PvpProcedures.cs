@@ -103,7 +103,7 @@ namespace ToaServer.Game
                 var otherSession = world.Server.Sessions.FirstOrDefault(s => s.Connected && GameWorld.PlayerOf(s) == other);
                 if (otherSession != null)
                 {
-                    Pair(world, match, player, session, other.Match, other, otherSession);
+                    Pair(world, player, session, other, otherSession);
                     return;
                 }
             }
@@ -129,8 +129,9 @@ namespace ToaServer.Game
         /// OpponentFound(match id, room, the other's name, rank, deck trainer's matchImg, deck id) and is rated
         /// against the other's current Elo.
         /// </summary>
-        private static void Pair(GameWorld world, MatchState a, PlayerState playerA, Session sessionA, MatchState b, PlayerState playerB, Session sessionB)
+        private static void Pair(GameWorld world, PlayerState playerA, Session sessionA, PlayerState playerB, Session sessionB)
         {
+            MatchState a = playerA.Match, b = playerB.Match;
             string room = "toa-" + a.MatchId;
             Meet(a, playerB, b.DeckId, room);
             Meet(b, playerA, a.DeckId, room);
