@@ -38,6 +38,7 @@ namespace Toa.Tests.Core
         public bool HasComponent(Type type, bool strictType) { return Components.Any(type.IsInstanceOfType); }
     }
 
+    [Collection("MainDriver")]
     public class EntityTests
     {
         [Fact]

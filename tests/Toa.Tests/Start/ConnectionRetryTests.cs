@@ -86,7 +86,8 @@ namespace Toa.Tests.Start
                 server.Stop();
                 var client = typeof(TcpChannel).GetField("tcpClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(channel);
                 var socket = (TcpClient)client.GetType().GetField("_tcpClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
-                Assert.True(Pump(driver, () => socket.Client == null), "the dropped connection's socket is still open");
+                Assert.True(Pump(driver, () => !channel.Connected), "the dropped connection is still connected");
+                Assert.Null(socket.Client);
             }
             finally
             {

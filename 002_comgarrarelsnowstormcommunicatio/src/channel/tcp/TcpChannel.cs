@@ -39,6 +39,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 
 		protected override void Dispose(bool disposing)
 		{
+			base.Dispose(disposing);
+
 			if (disposing)
 			{
 				tcpClient.OnConnectionLost -= tcpClient_OnConnectionLost;
@@ -46,8 +48,6 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 				tcpClient.Dispose();
 				tcpClient = null;
 			}
-
-			base.Dispose(disposing);
 		}
 
 		protected virtual void tcpClient_OnConnectionLost()
