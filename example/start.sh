@@ -5,7 +5,8 @@
 # only a player (its saved files in <TOA_START_PATH>/player2 unless TOA_DATA_PATH says otherwise).
 # Settings: TOA_SERVER_HTTP_PORT (8080), TOA_SERVER_TCP_PORT (9000), TOA_SERVER_PHOTON_PORT (9001, the Photon relay),
 # TOA_SERVER_MATCHMAKING_DELAY_MS (1500, the wait for another player before the AI), TOA_SERVER_MAINTENANCE=true,
-# TOA_SERVER_OUTDATED=true, TOA_DATA_PATH (the player's saved files; default: a "data" folder beside it),
+# TOA_SERVER_MIN_CLIENT_VERSION (a player of a lower version is outdated; default: the server's settings.json),
+# TOA_DATA_PATH (the player's saved files; default: a "data" folder beside it),
 # TOA_START_PATH (where the certificate and the server log go; default <temp>/toa-start).
 # Arguments go to the player (e.g. --offline). Type commands on stdin: show, press, click, drag, type, wait, quit.
 set -euo pipefail

@@ -116,10 +116,12 @@ namespace ToaServer
             }
             if (method == "GET" && segments.Length == 2)
             {
+                // The routing path is /<platform>/<client version>.
                 var settings = Server.Settings;
+                bool outdated = new Version(segments[1]) < new Version(settings.MinimumClientVersion ?? Server.Data.MinimumClientVersion);
                 return Reply.Text(200, "application/json", string.Format(
                     "{{\"isOutdated\":\"{0}\",\"isOnMaintenance\":\"{1}\",\"gameServerUrl\":\"{2}\",\"port\":\"{3}\"}}",
-                    settings.IsOutdated ? "true" : "false", settings.IsOnMaintenance ? "true" : "false", settings.GameServerHost, Port));
+                    outdated ? "true" : "false", settings.IsOnMaintenance ? "true" : "false", settings.GameServerHost, Port));
             }
             return Reply.Text(404, "text/plain", "Not found");
         }

@@ -8,9 +8,9 @@ namespace ToaServer
 {
     /// <summary>
     /// Settings of the server stand-in. Ports of 0 pick a free port. Read from environment variables
-    /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_OUTDATED, TOA_SERVER_MAINTENANCE,
+    /// (TOA_SERVER_HTTP_PORT, TOA_SERVER_TCP_PORT, TOA_SERVER_DATA, TOA_SERVER_MIN_CLIENT_VERSION, TOA_SERVER_MAINTENANCE,
     /// TOA_SERVER_PLAIN_HTTP, TOA_SERVER_CERT_PATH, TOA_SERVER_PLAYERS, TOA_SERVER_MATCHMAKING_DELAY_MS,
-    /// TOA_SERVER_PHOTON_PORT) and command-line arguments (--http-port N, --tcp-port N, --data PATH, --outdated,
+    /// TOA_SERVER_PHOTON_PORT) and command-line arguments (--http-port N, --tcp-port N, --data PATH, --min-client-version V,
     /// --maintenance, --http, --cert-path PATH, --players PATH, --matchmaking-delay MS, --photon-port N).
     /// </summary>
     public class ServerSettings
@@ -30,7 +30,11 @@ namespace ToaServer
         public int MatchmakingDelayMs = 1500;
         /// <summary>Host name the routing answer sends the client to.</summary>
         public string GameServerHost = "localhost";
-        public bool IsOutdated;
+        /// <summary>
+        /// The lowest client version the routing answer does not call outdated; null means settings.json's
+        /// minimumClientVersion.
+        /// </summary>
+        public string MinimumClientVersion;
         public bool IsOnMaintenance;
         /// <summary>
         /// The certificate the HTTP port serves https with (it must hold its private key). When null and not
@@ -55,7 +59,7 @@ namespace ToaServer
             settings.HttpPort = IntSetting("TOA_SERVER_HTTP_PORT", settings.HttpPort);
             settings.TcpPort = IntSetting("TOA_SERVER_TCP_PORT", settings.TcpPort);
             settings.DataPath = Environment.GetEnvironmentVariable("TOA_SERVER_DATA") ?? settings.DataPath;
-            settings.IsOutdated = Environment.GetEnvironmentVariable("TOA_SERVER_OUTDATED") == "true";
+            settings.MinimumClientVersion = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_MIN_CLIENT_VERSION"));
             settings.IsOnMaintenance = Environment.GetEnvironmentVariable("TOA_SERVER_MAINTENANCE") == "true";
             settings.PlainHttp = Environment.GetEnvironmentVariable("TOA_SERVER_PLAIN_HTTP") == "true";
             settings.CertificatePath = NullIfEmpty(Environment.GetEnvironmentVariable("TOA_SERVER_CERT_PATH"));
@@ -69,7 +73,7 @@ namespace ToaServer
                     case "--http-port": settings.HttpPort = int.Parse(args[++i]); break;
                     case "--tcp-port": settings.TcpPort = int.Parse(args[++i]); break;
                     case "--data": settings.DataPath = args[++i]; break;
-                    case "--outdated": settings.IsOutdated = true; break;
+                    case "--min-client-version": settings.MinimumClientVersion = args[++i]; break;
                     case "--maintenance": settings.IsOnMaintenance = true; break;
                     case "--http": settings.PlainHttp = true; break;
                     case "--cert-path": settings.CertificatePath = args[++i]; break;
@@ -94,11 +98,15 @@ namespace ToaServer
         }
     }
 
-    /// <summary>The data folder's settings.json: which census version the server announces.</summary>
+    /// <summary>
+    /// The data folder's settings.json: which census version the server announces, and the lowest client version
+    /// the routing answer does not call outdated.
+    /// </summary>
     public class DataSettings
     {
         public int Version { get; set; } = 1;
         public string CensusName { get; set; } = "census.json";
+        public string MinimumClientVersion { get; set; } = "1.0";
 
         public static DataSettings Load(string dataPath)
         {

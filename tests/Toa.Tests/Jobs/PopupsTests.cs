@@ -255,8 +255,9 @@ namespace Toa.Tests.Jobs
             Assert.False(player.IsShown("POPUP_TextPrompt"));
             Assert.False(player.IsShown("POPUP_Update"));
 
-            // Outdated: the update popup in update mode; its button opens the store page, closing does nothing.
-            run.Settings.IsOutdated = true;
+            // Outdated (the client's 1.0 below the minimum): the update popup in update mode; its button opens the
+            // store page, closing does nothing.
+            run.Settings.MinimumClientVersion = "1.0.1";
             HostLoop.Pause(true);
             HostLoop.Pause(false);
             Assert.True(player.RunUntil(() => player.IsShown("POPUP_Update"), 10), player.Show());
