@@ -422,15 +422,23 @@ public class DataManager : MonoSingleton<DataManager>
     /// </summary>
     public List<ShopItem> GetShopItemFromShop(Shop aShop)
     {
-        List<ShopItem> lItems = new List<ShopItem>();
-        if (aShop == null || aShop.shopItemIdList == null)
+        return LookUpIds(aShop != null ? aShop.shopItemIdList : null, GetShopItemByTemplateId);
+    }
+
+    /// <summary>
+    /// What each id of the list finds, in the list's order; ids that find nothing are skipped.
+    /// </summary>
+    private static List<T> LookUpIds<TId, T>(List<TId> aIds, Func<TId, T> aLookUp) where T : class
+    {
+        List<T> lItems = new List<T>();
+        if (aIds == null)
         {
             return lItems;
         }
 
-        for (int i = 0; i < aShop.shopItemIdList.Count; i++)
+        for (int i = 0; i < aIds.Count; i++)
         {
-            ShopItem lItem = GetShopItemByTemplateId(aShop.shopItemIdList[i]);
+            T lItem = aLookUp(aIds[i]);
             if (lItem != null)
             {
                 lItems.Add(lItem);
@@ -760,21 +768,11 @@ public class DataManager : MonoSingleton<DataManager>
     /// </summary>
     public List<IEntity> GetCardListFromDeck(CDeck aDeck)
     {
-        List<IEntity> lCards = new List<IEntity>();
-        if (aDeck == null || aDeck.CardList == null)
+        return LookUpIds(aDeck != null ? aDeck.CardList : null, aId =>
         {
-            return lCards;
-        }
-
-        for (int i = 0; i < aDeck.CardList.Count; i++)
-        {
-            IEntity lEntity = GetLiveEntity(aDeck.CardList[i]);
-            if (lEntity != null && lEntity.GetComponentByType<CCard>() != null)
-            {
-                lCards.Add(lEntity);
-            }
-        }
-        return lCards;
+            IEntity lEntity = GetLiveEntity(aId);
+            return lEntity != null && lEntity.GetComponentByType<CCard>() != null ? lEntity : null;
+        });
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using allalor.common.typeregistry;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -144,16 +145,7 @@ namespace FrimaEngine
             assemblies.AddRange(AppDomain.CurrentDomain.GetAssemblies());
             foreach (Assembly assembly in assemblies)
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = Array.FindAll(e.Types, t => t != null);
-                }
-                foreach (Type type in types)
+                foreach (Type type in TypeRegistry.GetLoadableTypes(assembly))
                 {
                     if (Array.IndexOf(names, type.Name) < 0)
                     {
@@ -250,16 +242,7 @@ namespace FrimaEngine
             var result = new List<Type>();
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = Array.FindAll(e.Types, t => t != null);
-                }
-                foreach (Type type in types)
+                foreach (Type type in TypeRegistry.GetLoadableTypes(assembly))
                 {
                     if (type.IsAbstract || type.ContainsGenericParameters || !typeof(Component).IsAssignableFrom(type))
                     {

@@ -20,20 +20,24 @@ namespace allalor.common.typeregistry
             {
                 if (!Assemblies.Add(assembly))
                     return;
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = Array.FindAll(e.Types, t => t != null);
-                }
-                foreach (var type in types)
+                foreach (var type in GetLoadableTypes(assembly))
                 {
                     if (type.FullName != null && !type.IsGenericTypeDefinition)
                         TypesByName[type.FullName] = type;
                 }
+            }
+        }
+
+        /// <summary>The assembly's types; when some fail to load, those that did.</summary>
+        public static Type[] GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return Array.FindAll(e.Types, t => t != null);
             }
         }
 
