@@ -2,14 +2,6 @@
 using System;
 using System.Diagnostics;
 using System.Net.Http;
-using System.Threading;
-using com.garrarel.snowstorm.communication.application;
-using com.garrarel.snowstorm.communication.channel.tcp;
-using com.garrarel.snowstorm.communication.channel.tcp.config;
-using com.garrarel.snowstorm.communication.codec;
-using com.garrarel.snowstorm.communication.driver;
-using com.garrarel.snowstorm.communication.driver.configuration;
-using com.garrarel.snowstorm.communication.session;
 using com.garrarel.snowstorm.core.module;
 using com.garrarel.snowstorm.core.module.versioning;
 using com.garrarel.snowstorm.template.loaders;
@@ -46,61 +38,30 @@ namespace Toa.Tests.Server
             }
         }
 
-        /// <summary>Runs the driver's update loop until the condition holds or 10 s have passed.</summary>
-        private static bool Pump(CommunicationDriverBase driver, Func<bool> until)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!until() && clock.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                driver.Update();
-                Thread.Sleep(5);
-            }
-            return until();
-        }
-
         [Fact]
         public void ClientHandshakesConnectsKeepsHeartbeatAndLoadsCensusThroughGetVersion()
         {
             using var server = new ToaServer.Server(new ServerSettings { HttpPort = 0, TcpPort = 0, PlainHttp = true });
             server.Start();
-            var driver = new UpdateLoopCommunicationDriver(new UpdateLoopDriverConfiguration.Builder { MaximumUpdateLoopTime = TimeSpan.FromMilliseconds(50) }.Build());
-            var channel = new TcpChannel(driver, new Application("toa", "0.1"), new AMFCodec(),
-                new TcpChannelConfiguration.Builder { ConnectionPollRate = 15, WriteTimeout = 500, HeartbeatDelay = 100, HeartbeatTimeout = 1000 }.Build(), false);
-            com.garrarel.snowstorm.communication.Communication.MainDriver = driver;
-            com.garrarel.snowstorm.communication.Communication.MainChannel = channel;
+            var connection = new ClientChannel(100);
+            var channel = connection.Channel;
             try
             {
-                Exception authError = null;
-                bool authDone = false, connectDone = false;
-                Exception connectError = null;
                 bool? loaded = null;
 
-                channel.Authenticate(new SessionAuthenticator("127.0.0.1", server.HttpPort), (status, e, response) =>
-                {
-                    authError = e;
-                    authDone = true;
-                }, true);
-                Assert.True(Pump(driver, () => authDone), "no handshake answer");
-                Assert.Null(authError);
-
-                channel.Connect(e =>
-                {
-                    connectError = e;
-                    connectDone = true;
-                });
-                Assert.True(Pump(driver, () => connectDone), "no TCP greeting answer");
-                Assert.Null(connectError);
+                Assert.Null(connection.Authenticate(server.HttpPort));
+                Assert.Null(connection.Connect());
                 Assert.True(Assert.Single(server.Sessions).Connected);
 
                 // Several heartbeat periods pass; the server's answers keep the connection.
                 var idle = Stopwatch.StartNew();
-                Pump(driver, () => idle.ElapsedMilliseconds > 1500);
+                connection.Pump(() => idle.ElapsedMilliseconds > 1500);
                 Assert.True(channel.Connected, "heartbeat not answered");
 
                 var versioning = ModuleManager.Instance.GetModule<VersioningModule>();
                 versioning.SetLoaders(new TemplateLoader(5, false), new HttpJsonLoader());
                 versioning.RequestVersionAndLoadCensusAndTemplates(ok => loaded = ok);
-                Assert.True(Pump(driver, () => loaded != null), "GetVersion and census not done");
+                Assert.True(connection.Pump(() => loaded != null), "GetVersion and census not done");
                 Assert.True(loaded);
                 Assert.Equal(1, versioning.CurrentLoadedVersion);
                 Assert.Equal(server.CdnPath, versioning.CdnPath);
