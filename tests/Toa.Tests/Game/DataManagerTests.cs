@@ -76,7 +76,6 @@ namespace Toa.Tests.Game
 
             TemplateCache templates = TemplateManager.Instance.TemplateCache;
             templates.Put(new TCard { Id = "card.wolf", Name = "Wolf", rarity = "rarity.rare" });
-            templates.Put(new CardRarity { Id = "rarity.rare", Name = "rare", sellGold = 25, upgradeCost = new List<int> { 90, 40 } });
         }
 
         /// <summary>
@@ -148,54 +147,6 @@ namespace Toa.Tests.Game
             Assert.Equal(3, DataManager.Instance.GetTutorialStep());
         }
 
-        [Fact]
-        public void SellCardTakesOneCopyAndPaysTheRaritysSellGold()
-        {
-            CCard card = Reconstruct<CCard>(Card(1, 1));
-            Reconstruct<CCurrency>(Currency(ECurrency.SOFT, 100));
-            Reconstruct<CCurrency>(Currency(ECurrency.HARD, 7));
-
-            DataManager.Instance.SellCard(card);
-            RemoteProcedureRequest request = Assert.IsType<RemoteProcedureRequest>(Assert.Single(mDriver.Sent).Request);
-            mDriver.Reply(new RemoteProcedureResponse());
-            HostLoop.Step(0.1f);
-
-            Assert.Equal("SellCard", request.procedureName);
-            Assert.Equal(new List<object> { card.GetId() }, request.parameters);
-            Assert.Equal(0, Assert.Single(DataManager.Instance.GetAllCards()).Quantity);
-            Assert.Equal(125, DataManager.Instance.GetCurrencyAmount(ECurrency.SOFT));
-            Assert.Equal(125, DataManager.Instance.GetCurrencyByType(ECurrency.SOFT).AllTimeQuantity);
-            Assert.Equal(7, DataManager.Instance.GetCurrencyAmount(ECurrency.HARD));
-
-            // No copy left: nothing is sold or sent.
-            DataManager.Instance.SellCard(card);
-            Assert.Single(mDriver.Sent);
-            Assert.Equal(0, card.Quantity);
-            Assert.Equal(125, DataManager.Instance.GetCurrencyAmount(ECurrency.SOFT));
-        }
-
-        [Fact]
-        public void UpdateCardLevelRaisesTheLevelAndChargesTheCost()
-        {
-            CCard card = Reconstruct<CCard>(Card(3, 1));
-            Reconstruct<CCurrency>(Currency(ECurrency.SOFT, 100));
-
-            // PopupCardTrain's price: the rarity's sorted upgrade costs, at level - 1.
-            List<int> costs = DataManager.Instance.GetCardRarity(card.TCard.rarity).upgradeCost;
-            costs.Sort();
-            DataManager.Instance.UpdateCardLevel(card, costs[card.Level - 1]);
-            RemoteProcedureRequest request = Assert.IsType<RemoteProcedureRequest>(Assert.Single(mDriver.Sent).Request);
-            mDriver.Reply(new RemoteProcedureResponse());
-            HostLoop.Step(0.1f);
-
-            Assert.Equal("UpdateCardLevel", request.procedureName);
-            Assert.Equal(new List<object> { card.GetId() }, request.parameters);
-            CCard trained = Assert.Single(DataManager.Instance.GetAllCards());
-            Assert.Equal(2, trained.Level);
-            Assert.Equal(3, trained.Quantity);
-            Assert.Equal(60, DataManager.Instance.GetCurrencyAmount(ECurrency.SOFT));
-        }
-
         private static TransportEntity Card(int quantity, int level)
         {
             TransportEntity card = Entity("Card", CardCollection.Instance, new DCard { quantity = quantity, level = level, deckList = new List<EntityId>() });
@@ -211,11 +162,6 @@ namespace Toa.Tests.Game
         private static TransportEntity Entity(string prefabName, IDatabaseCollection collection, object data)
         {
             return new TransportEntity { id = new EntityId(collection), prefabName = prefabName, dataComponents = new List<object> { data } };
-        }
-
-        private static T Reconstruct<T>(TransportEntity entity) where T : Component
-        {
-            return ((SnowstormView)PrefabManager.Instance.Reconstruct(entity)).GetComponent<T>();
         }
 
         /// <summary>

@@ -5,6 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using allalor.common.patterns;
+using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.toa.module.authentication;
 using TMPro;
 using ToaPlayer;
 using ToaServer;
@@ -118,6 +121,13 @@ namespace Toa.Tests.Jobs
         public PlayerState Account
         {
             get { return OnServer(p => p); }
+        }
+
+        /// <summary>The id of the account the client is logged into, or null.</summary>
+        public static string LoggedAccountId()
+        {
+            var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
+            return authentication != null && authentication.IsLoggedIn ? authentication.LoggedAccount.Id.ToString() : null;
         }
 
         /// <summary>The text shown at that path, or null when nothing is shown there.</summary>

@@ -4,9 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using allalor.common.patterns;
-using com.garrarel.snowstorm.core.module;
-using com.garrarel.snowstorm.toa.module.authentication;
 using GooglePlayGames;
 using TMPro;
 using ToaPlayer;
@@ -82,12 +79,6 @@ namespace Toa.Tests.Jobs
             }
         }
 
-        private static string LoggedAccountId()
-        {
-            var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
-            return authentication != null && authentication.IsLoggedIn ? authentication.LoggedAccount.Id.ToString() : null;
-        }
-
         [Fact]
         public void APlayerTurnsMusicOffAndRenamesThemselfBothHoldAfterARestartAndTheCreditsShowTheirGroups()
         {
@@ -154,7 +145,7 @@ namespace Toa.Tests.Jobs
             // Device A links the Google account to its save.
             run.StartToMainMenu("device-a");
             string userA = UserSavedInfo.mCurrent.UserId;
-            string accountA = LoggedAccountId();
+            string accountA = JobRun.LoggedAccountId();
             PlayGamesPlatform.SignInForTests("g-2002", "Bob");
             run.OpenSettings();
             run.Click("SignInButton");
@@ -182,14 +173,14 @@ namespace Toa.Tests.Jobs
             run.Click("SignInButton");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_TextPromptLoading") && run.Text("Caption") == "UI/POPUP/POPUP_SavegameGoogle_Title", 10), "no question:\n" + run.Player.Show());
             run.Click("ConfirmButton");
-            Assert.True(run.Player.RunUntil(() => LoggedAccountId() == accountA && run.MainMenuReady(), 20), "no switch: " + LoggedAccountId() + " vs " + accountA + " errors: " + string.Join(" / ", run.Errors) + "\n" + run.Player.Show());
+            Assert.True(run.Player.RunUntil(() => JobRun.LoggedAccountId() == accountA && run.MainMenuReady(), 20), "no switch: " + JobRun.LoggedAccountId() + " vs " + accountA + " errors: " + string.Join(" / ", run.Errors) + "\n" + run.Player.Show());
             Assert.Equal(userA, UserSavedInfo.mCurrent.UserId);
             Assert.Equal("g-2002", UserSavedInfo.mCurrent.SocialId);
             Assert.Equal("Bob", run.Text("Player/Name"));
 
             // The next start on device B opens A's save.
             run.StartToMainMenu("device-b");
-            Assert.Equal(accountA, LoggedAccountId());
+            Assert.Equal(accountA, JobRun.LoggedAccountId());
             Assert.Empty(run.Errors);
         }
 

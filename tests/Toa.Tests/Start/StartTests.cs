@@ -2,9 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using allalor.common.patterns;
-using com.garrarel.snowstorm.core.module;
-using com.garrarel.snowstorm.toa.module.authentication;
 using ToaPlayer;
 using Toa.Tests.Jobs;
 using UnityEngine;
@@ -15,12 +12,6 @@ namespace Toa.Tests.Start
     [Collection("MainDriver")]
     public class StartTests
     {
-        private static string LoggedAccountId()
-        {
-            var authentication = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
-            return authentication != null && authentication.IsLoggedIn ? authentication.LoggedAccount.Id.ToString() : null;
-        }
-
         [Fact]
         public void NewPlayerReachesTheFactionSelectionAndARestartLogsIntoTheSameAccount()
         {
@@ -34,7 +25,7 @@ namespace Toa.Tests.Start
             Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + player.Show());
             Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
             Assert.Empty(errors);
-            string account = LoggedAccountId();
+            string account = JobRun.LoggedAccountId();
             Assert.False(string.IsNullOrEmpty(account));
             string userId = UserSavedInfo.mCurrent.UserId;
             Assert.False(string.IsNullOrEmpty(userId));
@@ -42,10 +33,10 @@ namespace Toa.Tests.Start
 
             // A second start with the same saved files logs into the same account (Login, not CreateAccountAndLogin).
             player.Shutdown();
-            Assert.Null(LoggedAccountId());
+            Assert.Null(JobRun.LoggedAccountId());
             player.Boot();
             Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection after the restart:\n" + player.Show());
-            Assert.Equal(account, LoggedAccountId());
+            Assert.Equal(account, JobRun.LoggedAccountId());
             Assert.Equal(userId, UserSavedInfo.mCurrent.UserId);
             Assert.Empty(errors);
         }
