@@ -68,7 +68,6 @@ namespace Toa.Tests.Server
             }
             finally
             {
-                channel.Disconnect(() => { });
                 channel.Dispose();
             }
         }
