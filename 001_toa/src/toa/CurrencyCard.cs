@@ -18,11 +18,8 @@ namespace toa
         [SerializeField]
         private GameObject m_Shadow;
 
-        public bool IsHardCurrency { get; private set; }
-
         public void Initialize(string aAmount, bool aIsHardCurrency)
         {
-            IsHardCurrency = aIsHardCurrency;
             if (m_Amount)
             {
                 m_Amount.text = aAmount;

@@ -82,7 +82,6 @@ namespace toa
 			}
 
             MonoSingleton<EventManager>.Instance.AddListener<ToaStore.SPackageInfo>(EGlobalEvent.OnPurchaseCompleted, OnPurchaseCompleted);
-            MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseError += OnStorePurchaseError;
 
             yield return null;
             m_SoftCurrencyDoobers.PlaySoundOnDestination(ESfx.SFX_SingleCoin);
@@ -150,10 +149,6 @@ namespace toa
 
             MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnCurrencyPopupClosed);
             MonoSingleton<EventManager>.Instance.RemoveListener<ToaStore.SPackageInfo>(EGlobalEvent.OnPurchaseCompleted, OnPurchaseCompleted);
-            if (MonoSingleton<InAppPurchase.InAppStore>.IsInstantiated)
-            {
-                MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseError -= OnStorePurchaseError;
-            }
 
 			// Puts back the drag threshold that InitCurrencyPopup raised to 50.
 			if(EventSystem.current!=null)
@@ -255,22 +250,8 @@ namespace toa
             else
             {
                 //HC
-                if (!MonoSingleton<InAppPurchase.InAppStore>.Instance.BuyProduct(aPackage.mInfo.mUnifiedProductID))
-                {
-                    OnStorePurchaseError(aPackage.mInfo.mUnifiedProductID, UnityEngine.Purchasing.PurchaseFailureReason.PurchasingUnavailable);
-                }
+                MonoSingleton<InAppPurchase.InAppStore>.Instance.BuyProduct(aPackage.mInfo.mUnifiedProductID);                
             }
-        }
-
-        /// <summary>
-        /// The store could not start the purchase, declined it or refused its receipt: nothing was given, and the
-        /// player is told so.
-        /// </summary>
-        private void OnStorePurchaseError(string aUnifiedProductID, UnityEngine.Purchasing.PurchaseFailureReason aReason)
-        {
-            MonoSingleton<SceneManager>.Instance.ShowPopupText(EPopupStyle.Ok,
-                I2.Loc.ScriptLocalization.Get("UI/POPUP/POPUP_PurchaseFailed_Title"),
-                I2.Loc.ScriptLocalization.Get("UI/POPUP/POPUP_PurchaseFailed_Desc"), null);
         }
 
         private void OnOnAllDooberDoneSoft()

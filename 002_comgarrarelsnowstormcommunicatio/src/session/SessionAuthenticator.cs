@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using com.garrarel.snowstorm.communication.channel;
+using com.garrarel.snowstorm.communication.channel.http.exception;
 using com.garrarel.snowstorm.communication.contenttype;
 using com.garrarel.snowstorm.communication.session.exception;
 using com.garrarel.snowstorm.communication.utils;
@@ -147,9 +148,9 @@ namespace com.garrarel.snowstorm.communication.session
                     {
                         handleWebException(exception);
                     }
-                    catch (Exception exception)
+                    catch (HttpHandshakeException exception)
                     {
-                        resultHandler(HttpStatusCode.NotFound, exception, null);
+                        resultHandler(exception.Status, exception, null);
                     }
                 }, null);
             }

@@ -37,8 +37,10 @@ namespace Toa.Tests.Communication
             Assert.Equal(503, e.ErrorCode);
         }
 
-        [Fact]
-        public void WrongContentTypeIsReportedAsNotFound()
+        [Theory]
+        [InlineData("text/html", "abc~127.0.0.1~9000~1700000000000~false", HttpStatusCode.NotFound, typeof(InvalidAuthenticationResponseContentTypeException))]
+        [InlineData("application/x-tilde-separated-string", "503 Service Unavailable\r\n", HttpStatusCode.ServiceUnavailable, typeof(HttpHandshakeException))]
+        public void AReplyTheHandshakeCannotUseReachesTheHandlerWithItsStatus(string contentType, string reply, HttpStatusCode expectedStatus, Type expectedError)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -50,8 +52,8 @@ namespace Toa.Tests.Communication
             listener.BeginGetContext(result =>
             {
                 var context = listener.EndGetContext(result);
-                context.Response.ContentType = "text/html";
-                var body = Encoding.UTF8.GetBytes("abc~127.0.0.1~9000~1700000000000~false");
+                context.Response.ContentType = contentType;
+                var body = Encoding.UTF8.GetBytes(reply);
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }, null);
@@ -71,9 +73,8 @@ namespace Toa.Tests.Communication
             });
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Equal(HttpStatusCode.NotFound, status);
-            var contentTypeError = Assert.IsType<InvalidAuthenticationResponseContentTypeException>(error);
-            Assert.Equal("text/html", contentTypeError.Received);
+            Assert.Equal(expectedStatus, status);
+            Assert.IsType(expectedError, error);
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Toa.Tests.Jobs
                     }
                     else if (currency != null)
                     {
-                        currencies.Add((currency.IsHardCurrency ? "HC " : "SC ") + currency.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+                        currencies.Add((currency.transform.Find("HardCurrencyIcon").gameObject.activeSelf ? "HC " : "SC ") + currency.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
                     }
                     Player.Press("PopupGachaReward.OnPressRewardBox");
                 }

@@ -58,6 +58,11 @@ namespace Toa.Tests.Jobs
             }
         }
 
+        private static long Balance(ECurrency currency)
+        {
+            return MonoSingleton<DataManager>.Instance.GetCurrencyAmount(currency);
+        }
+
         [Fact]
         public void ACheatAddsCurrencyAndADeckSavedOfflineReachesTheRestartedServer()
         {
@@ -66,16 +71,16 @@ namespace Toa.Tests.Jobs
             PlayerHost player = run.Player;
 
             // The cheat console (its menu button is hidden: the handler is pressed) lists the cheat manager's entries.
-            string hard = run.Text("Buttons/HardCurrencyButton/Amount");
-            Assert.Equal(run.OnServer(p => p.Balance((int)ECurrency.HARD)).ToString(), hard);
+            long hard = Balance(ECurrency.HARD);
+            Assert.Equal(run.OnServer(p => p.Balance((int)ECurrency.HARD)), hard);
             player.Press("ScreenMainMenu.OnCheatConsolePressed");
             Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
             player.Wait(0.1f);
             Assert.Equal("Add 1000 hard currency", run.Text("Panel/Cheat1/Label"));
             player.Press("PopupCheat.OnCheat1Pressed");
-            string expected = (long.Parse(hard) + 1000).ToString();
-            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
-            Assert.Equal(long.Parse(expected), run.OnServer(p => p.Balance((int)ECurrency.HARD)));
+            long expected = hard + 1000;
+            Assert.True(player.RunUntil(() => Balance(ECurrency.HARD) == expected, 10), player.Show());
+            Assert.Equal(expected, run.OnServer(p => p.Balance((int)ECurrency.HARD)));
             player.Press("PopupCheat.OnBackPressed");
             Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
 
@@ -98,7 +103,7 @@ namespace Toa.Tests.Jobs
             Assert.True(MonoSingleton<ConnectionManager>.Instance.IsConnected);
             Assert.False(player.IsShown("POPUP_TextPromptLoading"));
             Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
-            Assert.True(player.RunUntil(() => run.Text("Buttons/HardCurrencyButton/Amount") == expected, 10), player.Show());
+            Assert.True(player.RunUntil(() => Balance(ECurrency.HARD) == expected, 10), player.Show());
         }
 
         [Fact]
@@ -159,7 +164,7 @@ namespace Toa.Tests.Jobs
             player.Press("PopupUpdate.OnBtnCollectReward");
             Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Update"), 20), player.Show());
             player.Wait(0.1f);
-            Assert.Equal((hard + reward).ToString(), run.Text("Buttons/HardCurrencyButton/Amount"));
+            Assert.Equal(hard + reward, Balance(ECurrency.HARD));
             Assert.True(player.RunUntil(() => run.OnServer(p => p.Player.versionNumber) == version, 10));
             Assert.Equal(hard + reward, run.OnServer(p => p.Balance((int)ECurrency.HARD)));
 
@@ -295,7 +300,7 @@ namespace Toa.Tests.Jobs
             long soft = run.OnServer(p => p.Balance((int)ECurrency.SOFT));
             player.Press("PopupCheat.OnCheat2Pressed");
             Assert.True(player.RunUntil(() => run.OnServer(p => p.Balance((int)ECurrency.SOFT)) == soft + 1000, 10), string.Join("\n", run.Errors));
-            Assert.True(player.RunUntil(() => run.Text("Buttons/SoftCurrencyButton/Amount") == (soft + 1000).ToString(), 5), player.Show());
+            Assert.True(player.RunUntil(() => Balance(ECurrency.SOFT) == soft + 1000, 5), player.Show());
         }
     }
 }

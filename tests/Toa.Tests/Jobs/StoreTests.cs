@@ -55,12 +55,6 @@ namespace Toa.Tests.Jobs
             return player.FindObject(path).GetComponent<ButtonIgloo>().interactable;
         }
 
-        private static Func<bool> TellsThePurchaseFailed(PlayerHost player)
-        {
-            return () => player.IsShown("POPUP_TextPrompt") && Text(player, "Panel/Caption") == "UI/POPUP/POPUP_PurchaseFailed_Title"
-                && Text(player, "Panel/Message") == "UI/POPUP/POPUP_PurchaseFailed_Desc";
-        }
-
         [Fact]
         public void SoftCurrencyPackBoughtWithHardCurrencyFromTheStart()
         {
@@ -101,18 +95,21 @@ namespace Toa.Tests.Jobs
             using var run = new Run();
             run.ToMenu();
             long hard = Local(ECurrency.HARD);
-            Func<bool> unpaid = () => Local(ECurrency.HARD) == hard && run.OnServer(p => Stored(p, ECurrency.HARD) == hard && p.Currency((int)ECurrency.HARD).PremiumQuantity == 0);
+            var failures = new List<PurchaseFailureReason>();
+            // Buys a package on the open store: once the store has given its answers, nothing was given.
+            Action<string, int> buyUnpaid = (package, answers) =>
+            {
+                run.Player.Press("PopupCurrencyStore.OnBuyHardPackage", package);
+                Assert.True(run.Player.RunUntil(() => failures.Count == answers, 5), run.Player.Show());
+                run.Player.Wait(1f);
+                Assert.True(Local(ECurrency.HARD) == hard && run.OnServer(p => Stored(p, ECurrency.HARD) == hard && p.Currency((int)ECurrency.HARD).PremiumQuantity == 0));
+            };
 
-            // The store stand-in never initializes: the purchase cannot start, and the player is told.
+            // The store stand-in never initializes: the purchase cannot start.
             Assert.False(MonoSingleton<InAppPurchase.InAppStore>.Instance.IsReady);
             run.Player.Press("ScreenMainMenu.OnStoreHardCurrencyPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
-            run.Player.Press("PopupCurrencyStore.OnBuyHardPackage", "0");
-            Assert.True(run.Player.RunUntil(TellsThePurchaseFailed(run.Player), 5), run.Player.Show());
-            run.Player.Press("PopupTextPrompt.OnClickConfirm");
-            Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TextPrompt"), 5), run.Player.Show());
-            run.Player.Wait(1f);
-            Assert.True(unpaid());
+            buyUnpaid("0", 0);
 
             // A store that answers (this test's own call): a declined payment, then a purchase reported made whose
             // receipt the validator refuses. Neither gives anything.
@@ -121,7 +118,6 @@ namespace Toa.Tests.Jobs
             run.Player.Press("ScreenMainMenu.OnStoreHardCurrencyPressed");
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_CurrencyStore") && !Interactable(run.Player, "Tabs/HardTab"), 10), run.Player.Show());
             var completed = new List<string>();
-            var failures = new List<PurchaseFailureReason>();
             MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseCompleted += (id, result) => completed.Add(id);
             MonoSingleton<InAppPurchase.InAppStore>.Instance.OnPurchaseError += (id, reason) => failures.Add(reason);
             foreach (string receipt in new[] { null, "{\"Store\":\"GooglePlay\",\"TransactionID\":\"t1\",\"Payload\":\"unsigned\"}" })
@@ -130,12 +126,7 @@ namespace Toa.Tests.Jobs
                 {
                     UnityPurchasing.ReportNextPurchaseForTests(receipt);
                 }
-                run.Player.Press("PopupCurrencyStore.OnBuyHardPackage", "4");
-                Assert.True(run.Player.RunUntil(TellsThePurchaseFailed(run.Player), 5), run.Player.Show());
-                run.Player.Press("PopupTextPrompt.OnClickConfirm");
-                Assert.True(run.Player.RunUntil(() => !run.Player.IsShown("POPUP_TextPrompt"), 5), run.Player.Show());
-                run.Player.Wait(1f);
-                Assert.True(unpaid());
+                buyUnpaid("4", failures.Count + 1);
             }
             Assert.Equal(new[] { PurchaseFailureReason.PaymentDeclined, PurchaseFailureReason.SignatureInvalid }, failures);
             Assert.Empty(completed);
