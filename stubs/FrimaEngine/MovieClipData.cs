@@ -25,7 +25,6 @@ namespace FrimaEngine
     /// <summary>A skeleton bone: its pose relative to the origin and to the whole skeleton.</summary>
     public class Bone
     {
-        public string name;
         public BoneTransform originTransformBone;
         public BoneTransform globalTransformBone;
     }
@@ -139,15 +138,13 @@ namespace FrimaEngine
     /// </summary>
     public class MovieClipArmature
     {
-        public string name;
         public AnimationLookup animLookup;
         public List<string> boneNames = new List<string>();
 
         private readonly Dictionary<byte, MovieClipAnimation> mAnimations = new Dictionary<byte, MovieClipAnimation>();
 
-        public MovieClipArmature(string aName, bool aIsOpen)
+        public MovieClipArmature(bool aIsOpen)
         {
-            name = aName;
             animLookup = new AnimationLookup(aIsOpen);
         }
 
@@ -193,7 +190,7 @@ namespace FrimaEngine
         public static MovieClipLibrary CreateDefault()
         {
             var library = new MovieClipLibrary { skeletons = new MovieClipSkeletons() };
-            library.skeletons.armatures = new[] { new MovieClipArmature("default", true) };
+            library.skeletons.armatures = new[] { new MovieClipArmature(true) };
             library.skeletons.lookup["default"] = 0;
             return library;
         }
@@ -217,12 +214,11 @@ namespace FrimaEngine
         public List<MovieClipFrameEventData> m_FrameEvents = new List<MovieClipFrameEventData>();
     }
 
-    /// <summary>Serialized armature; without animations (or with m_AcceptAnyAnimation) any name plays.</summary>
+    /// <summary>Serialized armature; without animations any name plays.</summary>
     [Serializable]
     public class MovieClipArmatureData
     {
         public string m_Name;
-        public bool m_AcceptAnyAnimation;
         public List<MovieClipAnimationData> m_Animations = new List<MovieClipAnimationData>();
         public List<string> m_Bones = new List<string>();
     }
@@ -251,7 +247,7 @@ namespace FrimaEngine
 
         private static MovieClipLibrary Build(List<MovieClipArmatureData> aArmatures)
         {
-            if (aArmatures == null || aArmatures.Count == 0)
+            if (aArmatures.Count == 0)
             {
                 return MovieClipLibrary.CreateDefault();
             }
@@ -259,35 +255,20 @@ namespace FrimaEngine
             var armatures = new List<MovieClipArmature>();
             foreach (MovieClipArmatureData data in aArmatures)
             {
-                bool open = data.m_AcceptAnyAnimation || data.m_Animations == null || data.m_Animations.Count == 0;
-                string armatureName = string.IsNullOrEmpty(data.m_Name) ? "armature" + armatures.Count : data.m_Name;
-                var armature = new MovieClipArmature(armatureName, open);
-                if (data.m_Bones != null)
+                var armature = new MovieClipArmature(data.m_Animations.Count == 0);
+                armature.boneNames.AddRange(data.m_Bones);
+                foreach (MovieClipAnimationData anim in data.m_Animations)
                 {
-                    armature.boneNames.AddRange(data.m_Bones);
-                }
-                if (data.m_Animations != null)
-                {
-                    foreach (MovieClipAnimationData anim in data.m_Animations)
+                    var animation = new MovieClipAnimation
                     {
-                        if (string.IsNullOrEmpty(anim.m_Name))
-                        {
-                            continue;
-                        }
-                        var animation = new MovieClipAnimation
-                        {
-                            name = anim.m_Name,
-                            durationMilSec = anim.m_DurationMilSec > 0f ? anim.m_DurationMilSec : MovieClipSystem.instance.defaultDurationMilSec,
-                            loop = anim.m_Loop
-                        };
-                        if (anim.m_FrameEvents != null)
-                        {
-                            animation.frameEvents.AddRange(anim.m_FrameEvents);
-                        }
-                        armature.AddAnimation(animation);
-                    }
+                        name = anim.m_Name,
+                        durationMilSec = anim.m_DurationMilSec > 0f ? anim.m_DurationMilSec : MovieClipSystem.instance.defaultDurationMilSec,
+                        loop = anim.m_Loop
+                    };
+                    animation.frameEvents.AddRange(anim.m_FrameEvents);
+                    armature.AddAnimation(animation);
                 }
-                library.skeletons.lookup[armatureName] = (byte)armatures.Count;
+                library.skeletons.lookup[data.m_Name] = (byte)armatures.Count;
                 armatures.Add(armature);
             }
             library.skeletons.armatures = armatures.ToArray();

@@ -8,70 +8,15 @@ using UnityEngine;
 
 namespace FrimaEngine
 {
-    /// <summary>Events of a skeletal movie clip.</summary>
+    /// <summary>The handlers of a skeletal movie clip's events, and its playing animation.</summary>
     public class MovieClipSkeleton : UnityBehaviour
     {
         public delegate void EventHandler(MovieClipSkeleton aSender);
 
         public delegate void FrameEventHandler(MovieClipSkeleton aSender, string aEventName);
 
-        /// <summary>The clip reached the end of its last play.</summary>
-        public event EventHandler Completed;
-
-        /// <summary>The clip reached the end of a play and starts over.</summary>
-        public event EventHandler LoopCompleted;
-
-        /// <summary>An animation started (GotoAndPlay).</summary>
-        public event EventHandler Started;
-
-        /// <summary>The clip was built (Init).</summary>
-        public event EventHandler Created;
-
-        /// <summary>A frame event of the playing animation was passed.</summary>
-        public event FrameEventHandler FrameEvent;
-
         /// <summary>Id of the playing animation in its armature's lookup.</summary>
         public byte animDataId { get; protected set; }
-
-        protected void RaiseCompleted()
-        {
-            if (Completed != null)
-            {
-                Completed(this);
-            }
-        }
-
-        protected void RaiseLoopCompleted()
-        {
-            if (LoopCompleted != null)
-            {
-                LoopCompleted(this);
-            }
-        }
-
-        protected void RaiseStarted()
-        {
-            if (Started != null)
-            {
-                Started(this);
-            }
-        }
-
-        protected void RaiseCreated()
-        {
-            if (Created != null)
-            {
-                Created(this);
-            }
-        }
-
-        protected void RaiseFrameEvent(string aEventName)
-        {
-            if (FrameEvent != null)
-            {
-                FrameEvent(this, aEventName);
-            }
-        }
     }
 
     /// <summary>
@@ -91,7 +36,21 @@ namespace FrimaEngine
         private bool mIsAtStart;
         private EventHandler mOnPlayCompleted;
         private Bone[] mBones = new Bone[0];
-        private string[] mFeatures = new string[0];
+
+        /// <summary>The clip reached the end of its last play.</summary>
+        public event EventHandler Completed;
+
+        /// <summary>The clip reached the end of a play and starts over.</summary>
+        public event EventHandler LoopCompleted;
+
+        /// <summary>An animation started (GotoAndPlay).</summary>
+        public event EventHandler Started;
+
+        /// <summary>The clip was built (Init).</summary>
+        public event EventHandler Created;
+
+        /// <summary>A frame event of the playing animation was passed.</summary>
+        public event FrameEventHandler FrameEvent;
 
         public MovieClipLibrary library { get; private set; }
 
@@ -144,7 +103,7 @@ namespace FrimaEngine
         {
             Build(aLibrary, aSkeletonDataId);
             flipY = aFlipY;
-            RaiseCreated();
+            Created?.Invoke(this);
         }
 
         /// <summary>
@@ -169,7 +128,7 @@ namespace FrimaEngine
             mPlayGeneration++;
             mIsAtStart = true;
             isPlaying = true;
-            RaiseStarted();
+            Started?.Invoke(this);
         }
 
         /// <summary>Resumes the current animation.</summary>
@@ -193,7 +152,6 @@ namespace FrimaEngine
 
         public void SetFeatures(string[] aFeatures)
         {
-            mFeatures = aFeatures ?? new string[0];
         }
 
         /// <summary>Index of the named bone in the armature; false (and byte.MaxValue) when none.</summary>
@@ -210,17 +168,10 @@ namespace FrimaEngine
             return false;
         }
 
-        /// <summary>World position and scale of the bone (the clip's own when the bone is unknown).</summary>
+        /// <summary>World position and scale of the bone: the clip's own (the bones stay at their origin).</summary>
         public BoneTransform3D GetBoneTransformInfo(string aBoneName)
         {
-            Vector3 position = transform.position;
-            byte id;
-            if (TryGetBoneId(aBoneName, out id) && id < mBones.Length)
-            {
-                BoneTransform bone = mBones[id].globalTransformBone;
-                position += new Vector3((flipY ? -bone.x : bone.x) / 100f, -bone.y / 100f, 0f);
-            }
-            return new BoneTransform3D { m_Position = position, m_Scale = transform.lossyScale };
+            return new BoneTransform3D { m_Position = transform.position, m_Scale = transform.lossyScale };
         }
 
         /// <summary>Moves the target onto the bone.</summary>
@@ -261,16 +212,11 @@ namespace FrimaEngine
             mAnimation = null;
             totalTimeMilSec = 0f;
             currentTimeMilSec = 0f;
-            MovieClipArmature armature = Armature;
-            var bones = new List<Bone>();
-            if (armature != null)
+            mBones = new Bone[Armature.boneNames.Count];
+            for (int i = 0; i < mBones.Length; i++)
             {
-                foreach (string boneName in armature.boneNames)
-                {
-                    bones.Add(new Bone { name = boneName });
-                }
+                mBones[i] = new Bone();
             }
-            mBones = bones.ToArray();
             if (skeletonId == ushort.MaxValue)
             {
                 skeletonId = MovieClipSystem.instance.Register(this);
@@ -314,14 +260,14 @@ namespace FrimaEngine
                 {
                     currentTimeMilSec -= totalTimeMilSec;
                     from = -1f;
-                    RaiseLoopCompleted();
+                    LoopCompleted?.Invoke(this);
                     continue;
                 }
                 currentTimeMilSec = totalTimeMilSec;
                 isPlaying = false;
                 EventHandler onCompleted = mOnPlayCompleted;
                 mOnPlayCompleted = null;
-                RaiseCompleted();
+                Completed?.Invoke(this);
                 if (onCompleted != null)
                 {
                     onCompleted(this);
@@ -341,7 +287,7 @@ namespace FrimaEngine
             {
                 if (frameEvent.m_TimeMilSec > aFrom && frameEvent.m_TimeMilSec <= aTo)
                 {
-                    RaiseFrameEvent(frameEvent.m_Name);
+                    FrameEvent?.Invoke(this, frameEvent.m_Name);
                     if (aGeneration != mPlayGeneration || !isPlaying)
                     {
                         return false;
@@ -356,7 +302,6 @@ namespace FrimaEngine
     public class MovieClipSystem : SmartSingleton<MovieClipSystem>
     {
         private readonly Dictionary<ushort, RuntimeMovieClip> mClips = new Dictionary<ushort, RuntimeMovieClip>();
-        private readonly Dictionary<string, int> mShaders = new Dictionary<string, int>(StringComparer.Ordinal);
         private ushort mNextId;
 
         /// <summary>Multiplies every clip's time (0 pauses them all).</summary>
@@ -365,17 +310,10 @@ namespace FrimaEngine
         /// <summary>Length of an animation no asset describes, in ms.</summary>
         public float defaultDurationMilSec = 1000f;
 
-        /// <summary>Id of the shader (same name, same id; 1 and up).</summary>
+        /// <summary>Id of the shader: one for all, as nothing is drawn.</summary>
         public int InitShaders(string aShaderName, bool aIsDefault)
         {
-            int id;
-            string key = aShaderName ?? string.Empty;
-            if (!mShaders.TryGetValue(key, out id))
-            {
-                id = mShaders.Count + 1;
-                mShaders[key] = id;
-            }
-            return id;
+            return 1;
         }
 
         /// <summary>Drops the skeletons of destroyed clips.</summary>

@@ -1,5 +1,5 @@
 // Stands in for the sound device (not the maker's audio engine): nothing is heard; sounds and music are
-// named placeholders, and the sound banks load and complete.
+// silent placeholders, and the sound banks load and complete.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,55 +9,44 @@ namespace FrimaEngine
     /// <summary>A playing sound or music.</summary>
     public interface IAudioObject
     {
-        string Name { get; }
-
         float Volume { get; set; }
     }
 
-    /// <summary>A silent sound: its name and volume.</summary>
+    /// <summary>A silent sound: its volume.</summary>
     internal class AudioObject : IAudioObject
     {
-        public string Name { get; set; }
-
         public float Volume { get; set; }
     }
 
     /// <summary>
-    /// Audio is inert headless: nothing is heard. The manager keeps the current music and the
-    /// category volumes; LoadSoundBanks loads the bank assets and completes.
+    /// Audio is inert headless: nothing is heard. The manager keeps the current music;
+    /// LoadSoundBanks loads the bank assets and completes.
     /// </summary>
     public class AudioManager : MonoSingleton<AudioManager>
     {
-        private readonly Dictionary<string, float> mCategoryVolumes = new Dictionary<string, float>();
-
         /// <summary>The music asked last (null when none).</summary>
-        public IAudioObject CurrentMusic { get; private set; }
+        internal IAudioObject CurrentMusic { get; private set; }
 
         public IAudioObject PlaySound(string aName, float aVolume = 1f, float aDelay = 0f, float aPitchOffset = 0f)
         {
-            return new AudioObject { Name = aName, Volume = aVolume };
+            return new AudioObject { Volume = aVolume };
         }
 
         public IAudioObject PlayMusic(string aName, float aVolume = 1f, float aDelay = 0f, float aFadeTime = 0f)
         {
-            CurrentMusic = new AudioObject { Name = aName, Volume = aVolume };
+            CurrentMusic = new AudioObject { Volume = aVolume };
             return CurrentMusic;
         }
 
         public void StopSound(string aName)
         {
-            if (CurrentMusic != null && CurrentMusic.Name == aName)
-            {
-                CurrentMusic = null;
-            }
         }
 
         public void SetCategoryVolume(string aCategory, float aVolume)
         {
-            mCategoryVolumes[aCategory ?? string.Empty] = aVolume;
         }
 
-        /// <summary>Loads each bank's asset (a missing one is skipped); yield on the result to wait.</summary>
+        /// <summary>Loads each bank's asset; yield on the result to wait.</summary>
         public Coroutine LoadSoundBanks<TEnum>(List<RDataAndEnum<TEnum>> aBanks)
         {
             return StartCoroutine(LoadBanks(aBanks));
@@ -65,16 +54,9 @@ namespace FrimaEngine
 
         private IEnumerator LoadBanks<TEnum>(List<RDataAndEnum<TEnum>> aBanks)
         {
-            if (aBanks != null)
+            foreach (RDataAndEnum<TEnum> bank in aBanks)
             {
-                foreach (RDataAndEnum<TEnum> bank in aBanks)
-                {
-                    if (bank == null)
-                    {
-                        continue;
-                    }
-                    bank.Load<Object>();
-                }
+                bank.Load<Object>();
             }
             yield return null;
         }
@@ -88,7 +70,7 @@ public static class AudioController
     public static FrimaEngine.IAudioObject GetCurrentMusic()
     {
         FrimaEngine.IAudioObject music = FrimaEngine.AudioManager.IsInstantiated ? FrimaEngine.AudioManager.Instance.CurrentMusic : null;
-        return music ?? new FrimaEngine.AudioObject { Name = string.Empty, Volume = 1f };
+        return music ?? new FrimaEngine.AudioObject { Volume = 1f };
     }
 }
 
