@@ -108,11 +108,17 @@ namespace Toa.Tests.Jobs
             run.ToMainMenu();
             PlayerHost player = run.Player;
 
-            player.Press("ScreenMainMenu.OnCheatConsolePressed");
-            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Cheat"), 5), player.Show());
+            // The credits over the settings: the back key closes the credits, then the settings.
+            player.Click(player.FindObject("SettingsButton"), 0, 0);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Settings"), 5), player.Show());
+            player.Click(player.FindObject("CreditsButton"), 0, 0);
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Credits"), 5), player.Show());
             player.Wait(0.1f);
             player.Back();
-            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Cheat"), 5), player.Show());
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Credits"), 5), player.Show());
+            Assert.True(player.IsShown("POPUP_Settings"));
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Settings"), 5), player.Show());
             player.Wait(0.5f);
             Assert.False(player.IsShown("POPUP_TextPrompt"));
 
