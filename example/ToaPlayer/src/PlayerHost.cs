@@ -28,6 +28,7 @@ namespace ToaPlayer
     {
         private readonly Stopwatch mClock = new Stopwatch();
         private double mGameSeconds;
+        private GameObject mMouseOver;
 
         public PlayerHost(PlayerSettings settings)
         {
@@ -180,39 +181,40 @@ namespace ToaPlayer
             return text.ToString();
         }
 
-        private static void Describe(GameObject go, string indent, StringBuilder text)
+        private void Describe(GameObject go, string indent, StringBuilder text)
         {
+            string name = Label(go);
             foreach (Component component in go.GetComponents<Component>())
             {
                 var label = component as TMP_Text;
                 if (label != null && label.enabled)
                 {
-                    text.AppendLine(indent + "text " + go.name + ": \"" + label.text + "\"");
+                    text.AppendLine(indent + "text " + name + ": \"" + label.text + "\"");
                 }
                 var uiText = component as Text;
                 if (uiText != null && uiText.enabled)
                 {
-                    text.AppendLine(indent + "text " + go.name + ": \"" + uiText.text + "\"");
+                    text.AppendLine(indent + "text " + name + ": \"" + uiText.text + "\"");
                 }
                 var field = component as InputField;
                 if (field != null)
                 {
-                    text.AppendLine(indent + "field " + go.name + ": \"" + field.text + "\"");
+                    text.AppendLine(indent + "field " + name + ": \"" + field.text + "\"");
                 }
                 var slider = component as Slider;
                 if (slider != null)
                 {
-                    text.AppendLine(indent + "slider " + go.name + ": " + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
+                    text.AppendLine(indent + "slider " + name + ": " + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
                 }
                 var toggle = component as ToggleIgloo;
                 if (toggle != null)
                 {
-                    text.AppendLine(indent + "toggle " + go.name + (toggle.isOn ? " (on)" : " (off)") + " -> " + Handlers(toggle.onValueChanged));
+                    text.AppendLine(indent + "toggle " + name + (toggle.isOn ? " (on)" : " (off)") + " -> " + Handlers(toggle.onValueChanged));
                 }
                 var button = component as Button;
                 if (button != null)
                 {
-                    text.AppendLine(indent + "button " + go.name + (button.interactable ? "" : " (disabled)") + " -> " + Handlers(button.onClick));
+                    text.AppendLine(indent + "button " + name + (button.interactable ? "" : " (disabled)") + " -> " + Handlers(button.onClick));
                 }
             }
             foreach (Transform child in go.transform)
@@ -222,6 +224,13 @@ namespace ToaPlayer
                     Describe(child.gameObject, indent, text);
                 }
             }
+        }
+
+        /// <summary>The object's name, with "#n" when it shares it: the n-th active object of that name that FindObject finds.</summary>
+        private string Label(GameObject go)
+        {
+            List<GameObject> named = FindObjects(go.name).ToList();
+            return named.Count > 1 ? go.name + "#" + (named.IndexOf(go) + 1) : go.name;
         }
 
         /// <summary>The button's wiring: Component.Method of each persistent call.</summary>
@@ -334,43 +343,58 @@ namespace ToaPlayer
             return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>An active object by name or path, on the shown screens first, then in the scene.</summary>
+        /// <summary>
+        /// An active object by name or path, on the shown screens first, then in the scene; "name#n" is the n-th of
+        /// them (objects sharing a name, e.g. "DeckButton(Clone)#2"; show numbers them so).
+        /// </summary>
         public GameObject FindObject(string nameOrPath)
+        {
+            Match numbered = Regex.Match(nameOrPath, @"^(.+)#(\d+)$");
+            int skip = numbered.Success ? int.Parse(numbered.Groups[2].Value) - 1 : 0;
+            return FindObjects(numbered.Success ? numbered.Groups[1].Value : nameOrPath).Skip(skip).FirstOrDefault();
+        }
+
+        /// <summary>The active objects of that name or path, in the order FindObject takes them.</summary>
+        private IEnumerable<GameObject> FindObjects(string nameOrPath)
+        {
+            return FindAll(nameOrPath).Where(go => go != null).Distinct();
+        }
+
+        private IEnumerable<GameObject> FindAll(string nameOrPath)
         {
             foreach (UIScreen screen in Enumerable.Reverse(Screens))
             {
-                Transform found = screen.isActiveAndEnabled ? FindChild(screen.transform, nameOrPath) : null;
-                if (found != null)
+                if (screen.isActiveAndEnabled)
                 {
-                    return found.gameObject;
+                    foreach (Transform found in FindChildren(screen.transform, nameOrPath))
+                    {
+                        yield return found.gameObject;
+                    }
                 }
             }
-            GameObject go = GameObject.Find(nameOrPath);
-            if (go != null)
-            {
-                return go;
-            }
+            yield return GameObject.Find(nameOrPath);
             foreach (GameObject root in HostLoop.GetRootGameObjects())
             {
-                Transform found = root.activeInHierarchy ? FindChild(root.transform, nameOrPath) : null;
-                if (found != null)
+                if (root.activeInHierarchy)
                 {
-                    return found.gameObject;
+                    foreach (Transform found in FindChildren(root.transform, nameOrPath))
+                    {
+                        yield return found.gameObject;
+                    }
                 }
             }
-            return null;
         }
 
-        private static Transform FindChild(Transform parent, string nameOrPath)
+        private static IEnumerable<Transform> FindChildren(Transform parent, string nameOrPath)
         {
             if (parent.name == nameOrPath)
             {
-                return parent;
+                yield return parent;
             }
             Transform direct = nameOrPath.Contains("/") ? parent.Find(nameOrPath) : null;
             if (direct != null && direct.gameObject.activeInHierarchy)
             {
-                return direct;
+                yield return direct;
             }
             foreach (Transform child in parent)
             {
@@ -378,23 +402,22 @@ namespace ToaPlayer
                 {
                     continue;
                 }
-                Transform found = FindChild(child, nameOrPath);
-                if (found != null)
+                foreach (Transform found in FindChildren(child, nameOrPath))
                 {
-                    return found;
+                    yield return found;
                 }
             }
-            return null;
         }
 
         /// <summary>
-        /// A click on the object: the mouse at (x, y), OnMouseDown, a frame, OnMouseUp and OnMouseUpAsButton, and the
-        /// UI's pointer click (a button, a toggle) as the event system sends it.
+        /// A click on the object: the mouse at (x, y) reaching it (OnMouseEnter), OnMouseDown, a frame, OnMouseUp and
+        /// OnMouseUpAsButton, and the UI's pointer click (a button, a toggle) as the event system sends it.
         /// </summary>
         public void Click(GameObject target, float x, float y)
         {
             Input.SetMousePosition(x, y);
             Require(target);
+            MoveMouseTo(target);
             HostLoop.SendMouseMessage(target, "OnMouseDown");
             Step();
             HostLoop.SendMouseMessage(target, "OnMouseUp");
@@ -403,11 +426,15 @@ namespace ToaPlayer
             Step();
         }
 
-        /// <summary>A drag of the object from one point to another: OnMouseDown, OnMouseDrag over that many frames, OnMouseUp.</summary>
+        /// <summary>
+        /// A drag of the object from one point to another: the mouse reaching it (OnMouseEnter), OnMouseDown, OnMouseDrag
+        /// over that many frames, OnMouseUp.
+        /// </summary>
         public void Drag(GameObject target, float fromX, float fromY, float toX, float toY, int frames = 10)
         {
             Require(target);
             Input.SetMousePosition(fromX, fromY);
+            MoveMouseTo(target);
             HostLoop.SendMouseMessage(target, "OnMouseDown");
             Step();
             for (int i = 1; i <= frames; i++)
@@ -419,6 +446,17 @@ namespace ToaPlayer
             }
             HostLoop.SendMouseMessage(target, "OnMouseUp");
             Step();
+        }
+
+        /// <summary>The mouse reaches the object: OnMouseExit on the one it leaves, OnMouseEnter on this one.</summary>
+        private void MoveMouseTo(GameObject target)
+        {
+            if (target != mMouseOver)
+            {
+                HostLoop.SendMouseMessage(mMouseOver, "OnMouseExit");
+                HostLoop.SendMouseMessage(target, "OnMouseEnter");
+                mMouseOver = target;
+            }
         }
 
         private static void Require(GameObject target)

@@ -12,13 +12,14 @@ namespace ToaPlayer
     /// Commands, one a line:
     ///   show                                   the scene, the shown screens and popups, their texts and buttons
     ///   press &lt;Component&gt;.&lt;Method&gt; [args]       calls a UI handler on the shown object, as its button would
-    ///   click &lt;object&gt; [x y]                    OnMouseDown then OnMouseUp on that object, the mouse at (x, y), and its UI click
-    ///   drag &lt;object&gt; x1 y1 x2 y2 [frames]      OnMouseDown, OnMouseDrag along the way, OnMouseUp
+    ///   click &lt;object&gt; [x y]                    OnMouseEnter, OnMouseDown then OnMouseUp on that object, the mouse at (x, y), and its UI click
+    ///   drag &lt;object&gt; x1 y1 x2 y2 [frames]      OnMouseEnter, OnMouseDown, OnMouseDrag along the way, OnMouseUp
     ///   type &lt;field&gt; &lt;text&gt;                    types into that input field
     ///   wait &lt;seconds&gt;                         runs frames (game time)
     ///   network on|off                         marks the network reachable or not
     ///   back                                   the back key (Escape)
     ///   quit
+    /// An object is a name or path; "name#n" is the n-th active object of that name, as show numbers them.
     /// Between commands the frames go on; each change of the shown screens is printed as "* screens: ...", each
     /// address the game opens (Application.OpenURL) as "* opened url: ...".
     /// </summary>

@@ -348,9 +348,7 @@ namespace Toa.Tests.Jobs
             // A card of the starting hand marked for replacement, the hand confirmed: the battle waits on the essence bubble.
             Assert.True(run.Player.RunUntil(() => run.Player.FindObject("POPUP_StartingHand/ConfirmButton") != null && UnityEngine.Object.FindObjectsOfType<Card>().Count(c => c.isActiveAndEnabled) == 4, 10), "no starting hand");
             run.Player.Wait(1.5f);
-            Card replaced = UnityEngine.Object.FindObjectsOfType<Card>().First(c => c.isActiveAndEnabled);
-            HostLoop.SendMouseMessage(replaced.gameObject, "OnMouseEnter");
-            run.Player.Click(replaced.gameObject, 640, 360);
+            run.Player.Click(run.Player.FindObject("Card(Clone)#2"), 640, 360);
             AssertStep(run, Step.STEP_STAGE_02_CONFIRM, (int)Step.STEP_PVE);
             run.Player.Press("PopupStartingHand.OnConfirmPressed");
             AssertStep(run, Step.STEP_STAGE_02_ESSENCE, (int)Step.STEP_PVE);
