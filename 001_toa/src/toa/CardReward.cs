@@ -117,7 +117,9 @@ namespace toa
 
         /// <summary>
         /// Reveals the tile. A new card not yet flipped stays face down, waiting for FlipCard;
-        /// anything else ends face up. aOnCompleted (may be null) runs once the reveal is over.
+        /// anything else ends face up. aOnCompleted (may be null) runs once the reveal is over
+        /// face up; a new card left face down never runs it (the caller moves on from the
+        /// new-card popup's close).
         /// </summary>
         public void DisplayReward(Action aOnCompleted)
         {
@@ -235,7 +237,7 @@ namespace toa
             }
             mIsDisplayCompleted = true;
 
-            if (aOnCompleted != null)
+            if (aOnCompleted != null && mIsFaceUp)
             {
                 aOnCompleted();
             }

@@ -119,8 +119,8 @@ namespace Toa.Tests.Jobs
                         Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_Pause"), 5));
                         run.Player.Press("PopupPause.OnConcedePressed");
                     }
-                    // The result (a level won first, or lost) tapped away, back on the PvE screen.
-                    string[] results = { "POPUP_PveDefeat", "POPUP_PveVictory", "POPUP_LevelUp" };
+                    // The result (a level won first, its new cards' popups over it, or lost) tapped away, back on the PvE screen.
+                    string[] results = { "POPUP_CardPveReward", "POPUP_PveDefeat", "POPUP_PveVictory", "POPUP_LevelUp" };
                     Assert.True(run.Player.RunUntil(() => results.Any(run.Player.IsShown), 30), "no result:\n" + run.Player.Show());
                     for (int tap = 0; tap < 60 && results.Any(run.Player.IsShown); tap++)
                     {

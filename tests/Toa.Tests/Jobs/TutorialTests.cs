@@ -134,10 +134,11 @@ namespace Toa.Tests.Jobs
             Assert.Equal(3, JobRun.HandCards().Count);
             Assert.Equal(1, run.LoggedAccount().TutorialStep);
 
-            // The battle to its win (a draw where the finger shows once the hand is empty), its reward tapped through:
-            // the checkpoint after the first battle is saved, with its xp; the main menu guides to the deck edit.
+            // The battle to its win (a draw where the finger shows once the hand is empty), its reward tapped through (the
+            // card won, new to the player, turned over in its own popup): the checkpoint after the first battle is saved,
+            // with its xp; the main menu guides to the deck edit.
             Assert.True(PlayBattle(run) > 0, "no card drawn");
-            Assert.False(TapThroughVictory(run));
+            Assert.Equal((false, 1), TapThroughVictory(run));
             AssertStep(run, Step.STEP_INVENTORY, (int)Step.STEP_INVENTORY);
             Assert.Equal(GameData.Get<PveCombat>("PveCombat_Tutorial_Nature_1").experience, run.LoggedAccount().Level.xp);
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_MainMenu") && Finger("TutorialTap") != null, 30), "no main menu with its finger:\n" + run.Player.Show());
@@ -167,10 +168,14 @@ namespace Toa.Tests.Jobs
             return draws;
         }
 
-        /// <summary>The victory popup (the battle won) tapped through to its end; true when a level-up popup over it was closed.</summary>
-        private static bool TapThroughVictory(Run run)
+        /// <summary>
+        /// The victory popup (the battle won) tapped through to its end, each new card's popup over it tapped away; whether a
+        /// level-up popup over it was closed, and the new cards' popups.
+        /// </summary>
+        private static (bool LevelUp, int NewCards) TapThroughVictory(Run run)
         {
             bool levelUp = false;
+            int newCards = 0;
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("POPUP_PveVictory"), 10), "not won:\n" + run.Player.Show());
             for (int taps = 0; taps < 40 && run.Player.IsShown("POPUP_PveVictory"); taps++)
             {
@@ -180,13 +185,18 @@ namespace Toa.Tests.Jobs
                     run.Player.Press("PopupLevelUp.OnPopupClosed");
                     levelUp = true;
                 }
+                else if (run.Player.IsShown("POPUP_CardPveReward"))
+                {
+                    run.Player.Click(run.Player.FindScreen("POPUP_CardPveReward").gameObject, 640, 360);
+                    newCards++;
+                }
                 else
                 {
                     run.Player.Click(run.Player.FindScreen("POPUP_PveVictory").gameObject, 640, 360);
                 }
             }
             Assert.False(run.Player.IsShown("POPUP_PveVictory"), "the victory popup stays:\n" + run.Player.Show());
-            return levelUp;
+            return (levelUp, newCards);
         }
 
         /// <summary>The cards of the player's hand.</summary>
@@ -376,7 +386,7 @@ namespace Toa.Tests.Jobs
                 run.PlayCards();
                 return GameController.IsGameOver;
             }, 600), "the battle did not end"));
-            Assert.True(TapThroughVictory(run), "no level-up popup");
+            Assert.True(TapThroughVictory(run).LevelUp, "no level-up popup");
             AwaitScreen(run, "SCREEN_Pve", Step.STEP_STAGE_02_BACK);
             Assert.Equal((int)Step.STEP_UPGRADE_INVENTORY, run.LoggedAccount().TutorialStep);
             Assert.Equal(2, run.LoggedAccount().Level.level);
