@@ -355,14 +355,15 @@ namespace Toa.Tests.Jobs
             Assert.Equal("Tutorial", HostLoop.CurrentSceneName);
             Assert.Empty(run.Errors);
 
-            // A card of the starting hand marked for replacement, the hand confirmed: the battle waits on the essence bubble.
+            // A card of the starting hand marked for replacement, the hand confirmed through its button lifted above the
+            // popup's blocker: the battle waits on the essence bubble.
             Assert.True(run.Player.RunUntil(() => run.Player.FindObject("POPUP_StartingHand/ConfirmButton") != null && UnityEngine.Object.FindObjectsOfType<Card>().Count(c => c.isActiveAndEnabled) == 4, 10), "no starting hand");
             run.Player.Wait(1.5f);
             Card replaced = UnityEngine.Object.FindObjectsOfType<Card>().First(c => c.isActiveAndEnabled);
             HostLoop.SendMouseMessage(replaced.gameObject, "OnMouseEnter");
             run.Player.Click(replaced.gameObject, 640, 360);
             AssertStep(run, Step.STEP_STAGE_02_CONFIRM, (int)Step.STEP_PVE);
-            run.Player.Press("PopupStartingHand.OnConfirmPressed");
+            run.Player.Click(run.Player.FindObject("POPUP_StartingHand/TutorialBlocker/DisplayParent/ConfirmButton"), 640, 40);
             AssertStep(run, Step.STEP_STAGE_02_ESSENCE, (int)Step.STEP_PVE);
             Assert.True(run.Player.RunUntil(() => run.Player.IsShown("SCREEN_BattleHud") && run.Player.FindObject("POPUP_TutorialBattle/Bubbles/USE_YOUR_ESSENCE") != null, 10), "no essence bubble:\n" + run.Player.Show());
             Assert.Empty(run.Errors);
