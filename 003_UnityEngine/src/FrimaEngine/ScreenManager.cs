@@ -169,7 +169,8 @@ namespace FrimaEngine
         private IEnumerator ShowRoutine(RData aScreen, bool aHasInfo, object aInitInfo, Layer aLayer, CoroutineResult<UIScreen> aResult)
         {
             Entry entry = Find(aScreen);
-            if (entry != null)
+            bool shown = entry != null;
+            if (shown)
             {
                 mEntries.Remove(entry);
                 entry.Layer = aLayer;
@@ -208,6 +209,13 @@ namespace FrimaEngine
             aResult.Value = entry.Screen;
             // One frame so the new screen has run Start before the caller goes on.
             yield return null;
+            // A shown screen handed here and hidden in the same frame (a prompt whose button asks for
+            // the prompt again, then hides itself) is shown anew.
+            if (shown && !mEntries.Contains(entry))
+            {
+                yield return ShowRoutine(aScreen, aHasInfo, aInitInfo, aLayer, aResult);
+                yield break;
+            }
             aResult.Complete(entry.Screen);
         }
 

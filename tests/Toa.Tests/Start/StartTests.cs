@@ -1,4 +1,4 @@
-// Tests of the start: the player program boots the game against the server stand-in, as a new and a returning player.
+// Tests of the start: the player program boots the game against the server stand-in, as a new and a returning player, and one starting offline.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +48,25 @@ namespace Toa.Tests.Start
             Assert.Equal(account, LoggedAccountId());
             Assert.Equal(userId, UserSavedInfo.mCurrent.UserId);
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void OfflineTheNoConnectionPromptComesBackAtEachTryAgainAndOnlineTryAgainGetsIn()
+        {
+            using var run = new JobRun();
+            PlayerHost player = run.Player;
+            player.Settings.Offline = true;
+            player.Boot();
+            // Try again twice while offline, then once the network is back.
+            for (int attempt = 0; attempt < 3; attempt++)
+            {
+                Assert.True(player.RunUntil(() => run.Text("Panel/Caption") == "UI/POPUP/POPUP_NoConnection_Title", 10), "no prompt:\n" + player.Show() + string.Join("\n", run.Errors));
+                player.SetOffline(attempt < 2);
+                player.Click(player.FindObject("ConfirmButton"), 0, 0);
+                player.Wait(0.5f);
+            }
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + player.Show());
+            Assert.Empty(run.Errors);
         }
     }
 }
