@@ -145,8 +145,8 @@ namespace toa
         public void OnClearFilter()
         {
             MonoSingleton<FrimaEngine.AudioManager>.Instance.PlaySound(ESfx.SFX_ButtonPressed.ToString(), 1f, 0f, 0f);
-            // No OnUpdateFilter is sent here; only the toggles are brought back in line with the
-            // reset filter.
+            // No OnUpdateFilter is sent here; each toggle brought back in line with the reset
+            // filter runs its handler, which sends it.
             DefaultScreenController.Filter.Reset();
             RefreshFilterBtnState();
         }

@@ -28,7 +28,7 @@ public class ButtonIgloo : Button
 {
 }
 
-/// <summary>Toggle of the Igloo UI kit: an on/off state that a click flips, then its handlers run.</summary>
+/// <summary>Toggle of the Igloo UI kit: an on/off state that a click flips; each change, from a click or from code, runs its handlers (as a Unity toggle).</summary>
 public class ToggleIgloo : Selectable, UnityEngine.EventSystems.IPointerClickHandler
 {
     [SerializeField]
@@ -46,15 +46,21 @@ public class ToggleIgloo : Selectable, UnityEngine.EventSystems.IPointerClickHan
     {
         if (IsInteractable())
         {
-            m_IsOn = !m_IsOn;
-            m_OnValueChanged.Invoke();
+            isOn = !m_IsOn;
         }
     }
 
     public bool isOn
     {
         get { return m_IsOn; }
-        set { m_IsOn = value; }
+        set
+        {
+            if (m_IsOn != value)
+            {
+                m_IsOn = value;
+                m_OnValueChanged.Invoke();
+            }
+        }
     }
 }
 

@@ -202,14 +202,14 @@ namespace Toa.Tests.Jobs
             OpenInventory();
             Until(() => DeckButtons().Count == 1, "no starter deck");
 
-            // The spell filter keeps 2 of the 6 starter cards; switched off, all are shown again.
+            // The spell filter keeps 2 of the 6 starter cards; cleared, all are shown again.
             Func<List<string>> shown = () => UnityEngine.Object.FindObjectsOfType<CardStack>().Where(st => st.Card != null).Select(st => st.Card.TCard.Id).OrderBy(id => id).ToList();
             Assert.Equal(6, shown().Count);
             Player.Press("ScreenInventory.OnFilterPressed");
             Until(() => Player.IsShown("POPUP_Filters"), "no filters");
             Player.Click(Player.FindObject("Type/Spell"), 0, 0);
             Assert.Equal(new[] { "TCard_Undead_Spell_Curse", "TCard_Undead_Spell_SoulCrush" }, shown());
-            Player.Click(Player.FindObject("Type/Spell"), 0, 0);
+            Player.Click(Player.FindObject("ClearButton"), 0, 0);
             Player.Press("PopupHandler.Close");
             Until(() => !Player.IsShown("POPUP_Filters"), "the filters stay");
             Assert.Equal(6, shown().Count);
