@@ -1,9 +1,10 @@
 /// <summary>
-/// PvP result sent to the server as an int by CompletePvpFight.
+/// PvP result sent to the server as an int by CompletePvpFight. LOOSER is 0, the default, so a
+/// game that never ended is no win.
 /// </summary>
 public enum EMatchResult
 {
-    WINNER = 0,
-    LOOSER = 1,
+    LOOSER = 0,
+    WINNER = 1,
     DISCONNECTED = 2
 }

@@ -151,6 +151,8 @@ namespace Toa.Tests.Jobs
             Assert.Equal(0, Account.PvpStats.numberOfGamesPlayed);
             Assert.Equal(1000.0, Account.PvpStats.eloRating);
             Assert.Equal("1000", Text("SCREEN_Pvp", "VictoryPoints"));
+            // A game that never ended is no win: the PvP screen offers no rate prompt.
+            Assert.False(FrimaEngine.MonoSingleton<AppRating>.Instance.PlayerHasWonLastMatch);
         }
 
         [Fact]
