@@ -168,6 +168,7 @@ namespace ToaPlayer
         public string Show()
         {
             var text = new StringBuilder();
+            var named = new Dictionary<string, List<GameObject>>();
             text.AppendLine("scene: " + HostLoop.CurrentSceneName);
             foreach (UIScreen screen in Screens)
             {
@@ -176,14 +177,15 @@ namespace ToaPlayer
                     continue;
                 }
                 text.AppendLine("  " + screen.gameObject.name + " (" + screen.GetType().Name + ")");
-                Describe(screen.gameObject, "    ", text);
+                Describe(screen.gameObject, "    ", text, named);
             }
             return text.ToString();
         }
 
-        private void Describe(GameObject go, string indent, StringBuilder text)
+        /// <param name="named">The active objects of each name met so far in this show (one search a name).</param>
+        private void Describe(GameObject go, string indent, StringBuilder text, Dictionary<string, List<GameObject>> named)
         {
-            string name = Label(go);
+            string name = Label(go, named);
             foreach (Component component in go.GetComponents<Component>())
             {
                 var label = component as TMP_Text;
@@ -221,16 +223,21 @@ namespace ToaPlayer
             {
                 if (child.gameObject.activeSelf)
                 {
-                    Describe(child.gameObject, indent, text);
+                    Describe(child.gameObject, indent, text, named);
                 }
             }
         }
 
         /// <summary>The object's name, with "#n" when it shares it: the n-th active object of that name that FindObject finds.</summary>
-        private string Label(GameObject go)
+        private string Label(GameObject go, Dictionary<string, List<GameObject>> named)
         {
-            List<GameObject> named = FindObjects(go.name).ToList();
-            return named.Count > 1 ? go.name + "#" + (named.IndexOf(go) + 1) : go.name;
+            List<GameObject> same;
+            if (!named.TryGetValue(go.name, out same))
+            {
+                same = FindObjects(go.name).ToList();
+                named[go.name] = same;
+            }
+            return same.Count > 1 ? go.name + "#" + (same.IndexOf(go) + 1) : go.name;
         }
 
         /// <summary>The button's wiring: Component.Method of each persistent call.</summary>

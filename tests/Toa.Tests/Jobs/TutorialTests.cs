@@ -199,7 +199,6 @@ namespace Toa.Tests.Jobs
             return (levelUp, newCards);
         }
 
-        /// <summary>The cards of the player's hand.</summary>
         [Fact]
         public void NewPlayerWhoSkipsGetsTheUndeadDeckAndLandsOnTheMainMenuAlsoAfterARestart()
         {

@@ -48,13 +48,14 @@ namespace Toa.Tests.Start
             PlayerHost player = run.Player;
             player.Settings.Offline = true;
             player.Boot();
-            // Try again twice while offline, then once the network is back.
+            // Try again twice while offline, each time on the prompt shown anew, then once the network is back.
+            GameObject tried = null;
             for (int attempt = 0; attempt < 3; attempt++)
             {
-                Assert.True(player.RunUntil(() => run.Text("Panel/Caption") == "UI/POPUP/POPUP_NoConnection_Title", 10), "no prompt:\n" + player.Show() + string.Join("\n", run.Errors));
+                Assert.True(player.RunUntil(() => player.FindObject("ConfirmButton") != tried && run.Text("Panel/Caption") == "UI/POPUP/POPUP_NoConnection_Title", 10), "no prompt:\n" + player.Show() + string.Join("\n", run.Errors));
                 player.SetOffline(attempt < 2);
-                player.Click(player.FindObject("ConfirmButton"), 0, 0);
-                player.Wait(0.5f);
+                tried = player.FindObject("ConfirmButton");
+                player.Click(tried, 0, 0);
             }
             Assert.True(player.RunUntil(() => player.IsShown("POPUP_FactionSelection"), 60), "no faction selection:\n" + player.Show());
             Assert.Empty(run.Errors);
