@@ -129,7 +129,10 @@ namespace FrimaEngine
             StartCoroutine(ChangeLevelAfter(aLevel, aTransition));
         }
 
-        /// <summary>True when the screen is the active one shown last on the highest layer.</summary>
+        /// <summary>
+        /// True when the screen is the active one shown last on the highest layer, or, while no
+        /// shown screen is active, an active screen its scene holds.
+        /// </summary>
         public bool IsTopScreen(UIScreen aScreen)
         {
             Prune();
@@ -141,7 +144,7 @@ namespace FrimaEngine
                     top = entry;
                 }
             }
-            return top != null && ReferenceEquals(top.Screen, aScreen);
+            return top != null ? ReferenceEquals(top.Screen, aScreen) : aScreen != null && aScreen.isActiveAndEnabled;
         }
 
         /// <summary>Drops a destroyed screen (called by UIScreen.OnDestroy).</summary>

@@ -107,11 +107,22 @@ namespace Toa.Tests.Jobs
         }
 
         [Fact]
-        public void TheBackKeyClosesTheNewestPopupThenAsksToQuitAndOnlyYesQuits()
+        public void TheBackKeyClosesTheNewestPopupLeavesTheInventoryThenAsksToQuitAndOnlyYesQuits()
         {
             using var run = new Run();
             run.ToMainMenu();
             PlayerHost player = run.Player;
+
+            // The inventory, a screen its scene holds: the back key closes the filters over it, then goes to the menu.
+            player.Press("ScreenMainMenu.OnInventoryPressed");
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_Inventory") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
+            player.Press("ScreenInventory.OnFilterPressed");
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_Filters"), 5), player.Show());
+            player.Back();
+            Assert.True(player.RunUntil(() => !player.IsShown("POPUP_Filters"), 5), player.Show());
+            Assert.False(UnityEngine.Object.FindObjectOfType<ScreenInventory>().BackPressed);
+            player.Back();
+            Assert.True(player.RunUntil(() => player.IsShown("SCREEN_MainMenu") && !player.IsShown("SCREEN_Loading"), 30), player.Show());
 
             // The credits over the settings: the back key closes the credits, then the settings.
             player.Click(player.FindObject("SettingsButton"), 0, 0);
