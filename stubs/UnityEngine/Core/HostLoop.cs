@@ -11,7 +11,7 @@ namespace UnityEngine
     /// What the Unity player does around the game code, driven by the host program:
     /// <list type="bullet">
     /// <item><see cref="Step"/> runs one frame: Start (components not yet started), FixedUpdate,
-    /// Update, coroutines (yield null / WaitForSeconds / nested / custom), LateUpdate,
+    /// trigger messages, Update, coroutines (yield null / WaitForSeconds / nested / custom), LateUpdate,
     /// pending Destroys, WaitForEndOfFrame coroutines, then the Destroys they asked for.</item>
     /// <item>Awake/OnEnable run when a component is added to (or instantiated on) an object active
     /// in the hierarchy; Awake is deferred until first activation otherwise.</item>
@@ -27,6 +27,7 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<Object, float>> s_PendingDestroys = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> s_Messages = new Dictionary<(Type, string, int), MethodInfo>();
         private static readonly List<Action> s_NextFrame = new List<Action>();
+        private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
         private static bool s_InStep;
         private static float s_FixedAccumulator;
 
@@ -99,6 +100,7 @@ namespace UnityEngine
                 {
                     s_FixedAccumulator = 0f;
                 }
+                SendTriggerMessages();
 
                 CallOnStarted("Update");
                 Coroutines.ResumeAfterUpdate();
@@ -247,6 +249,59 @@ namespace UnityEngine
                 }
             }
             return received;
+        }
+
+        /// <summary>
+        /// The physics step's trigger messages: OnTriggerEnter/OnTriggerExit(Collider other) go to the behaviours of
+        /// both objects of each pair of enabled colliders on active objects, one of them a trigger and one of the two
+        /// objects with a Rigidbody, when their bounds begin or stop to overlap. A pair whose collider left (disabled,
+        /// deactivated, destroyed) is dropped with no message.
+        /// </summary>
+        private static void SendTriggerMessages()
+        {
+            List<Collider> colliders = s_SceneObjects.SelectMany(g => g.m_Components).OfType<Collider>()
+                .Where(c => !c.m_Destroyed && c.enabled && c.gameObject.activeInHierarchy).ToList();
+            var touching = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject
+                        && (a.GetComponent<Rigidbody>() != null || b.GetComponent<Rigidbody>() != null) && a.bounds.Intersects(b.bounds))
+                    {
+                        touching.Add((a, b));
+                        if (!s_Touching.Contains((a, b)))
+                        {
+                            SendTrigger("OnTriggerEnter", a, b);
+                        }
+                    }
+                }
+            }
+            var present = new HashSet<Collider>(colliders);
+            foreach ((Collider a, Collider b) in s_Touching)
+            {
+                if (!touching.Contains((a, b)) && present.Contains(a) && present.Contains(b))
+                {
+                    SendTrigger("OnTriggerExit", a, b);
+                }
+            }
+            s_Touching = touching;
+        }
+
+        /// <summary>Sends the message to the behaviours of each object with the other collider (disabled ones too, as Unity does).</summary>
+        private static void SendTrigger(string message, Collider a, Collider b)
+        {
+            foreach ((Collider self, Collider other) in new[] { (a, b), (b, a) })
+            {
+                foreach (MonoBehaviour mb in self.gameObject.m_Components.OfType<MonoBehaviour>().ToArray())
+                {
+                    if (Object.IsAlive(mb) && mb.m_Awoken)
+                    {
+                        Call(mb, message, other);
+                    }
+                }
+            }
         }
 
         // ---- scenes ------------------------------------------------------------------------

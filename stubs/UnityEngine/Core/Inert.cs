@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine API (not Unity's code): rendering, physics, particles, cameras, animator, GUI (inert).
+// Stand-in for Unity's UnityEngine API (not Unity's code): rendering, physics (collider bounds; HostLoop sends the trigger messages), particles, cameras, animator, GUI (inert).
 using System;
 using System.Collections.Generic;
 
@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.one);
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.one);
 
         /// <summary>No physics: nothing is hit.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -97,6 +97,17 @@ namespace UnityEngine
 
         public Vector3 size { get => m_Size; set => m_Size = value; }
         public Vector3 center { get => m_Center; set => m_Center = value; }
+
+        /// <summary>The box in world space from its transform's position and scale (rotation is not applied).</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 scale = transform.lossyScale;
+                Vector3 size = Vector3.Scale(m_Size, scale);
+                return new Bounds(transform.position + Vector3.Scale(m_Center, scale), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
+            }
+        }
     }
 
     public class CapsuleCollider : Collider

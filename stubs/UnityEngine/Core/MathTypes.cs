@@ -421,6 +421,14 @@ namespace UnityEngine
             get { return extents * 2f; }
             set { extents = value * 0.5f; }
         }
+
+        /// <summary>Whether the two boxes overlap (touching counts).</summary>
+        public bool Intersects(Bounds other)
+        {
+            return Math.Abs(center.x - other.center.x) <= extents.x + other.extents.x
+                && Math.Abs(center.y - other.center.y) <= extents.y + other.extents.y
+                && Math.Abs(center.z - other.center.z) <= extents.z + other.extents.z;
+        }
     }
 
     public struct Ray

@@ -88,6 +88,59 @@ namespace Toa.Tests.Jobs
         }
 
         [Fact]
+        public void AnAreaSpellReachesOnlyTheTargetSideActorsInsideItsArea()
+        {
+            using (var run = new Run())
+            {
+                run.OpenBattle();
+                run.Player.Press("PopupStartingHand.OnConfirmPressed");
+                Assert.True(run.Player.RunUntil(() => JobRun.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
+                // The Tornado's pools (not in the starter deck), loaded as the battle's start loads its deck's.
+                Deck.CreatePoolFromCardType(ECardType.Spell, "TSpell_Tornado");
+                GameController.Spell.Load();
+                Assert.True(run.Player.RunUntil(GameController.Spell.IsPoolLoaded, 5));
+                GameController.MGRFx.Load();
+                Assert.True(run.Player.RunUntil(GameController.MGRFx.IsPoolLoaded, 5));
+                // Each pooled effect hides itself once its clip is made (at its Start).
+                Assert.True(run.Player.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<FxAnim>().Any(f => f.FxAnimType == EFxAnim.TornadoTop), 5));
+                // The AI held, three tanks stunned so that none fights or walks: an enemy where the spells land, one of
+                // the player's own beside it, an enemy far off.
+                UnityEngine.Object.FindObjectOfType<SelrofenPlayer>().enabled = false;
+                EPlayer own = global::Player.CurrentPlayer.PlayerSide, enemy = EPlayerUtils.GetOpponent(own);
+                Battleground ground = MonoSingleton<Battleground>.Instance;
+                Vector3 at = (ground.GetSpawnPosition(own) + ground.GetSpawnPosition(enemy)) * 0.5f;
+                Func<EPlayer, float, Minion> spawn = (side, dx) => MonoSingleton<PoolManager>.Instance.SpawnMinion(side, at + new Vector3(dx, 0, 0), null, "TCreature_Undead_Tank_01", 1);
+                Minion inside = spawn(enemy, 0), ownInside = spawn(own, 1), outside = spawn(enemy, 8);
+                Minion[] tanks = { inside, ownInside, outside };
+                Assert.True(run.Player.RunUntil(() => tanks.All(m => m.Health.Value > 0), 5));
+                foreach (Minion tank in tanks)
+                {
+                    tank.Buffs.Add(FactoryBuff.CreateStun(tank, 60));
+                }
+                Func<float[]> health = () => tanks.Select(m => m.Health.Value).ToArray();
+                // A spell has ended when its effects play their way out (OnDone).
+                Func<Spell, bool> ended = spell => spell.GetComponentInChildren<FxAnim>().CurrentAnimName == "out";
+                float[] before = health();
+
+                MonoSingleton<CommandFacade>.Instance.PlaySpellAtLocation("TSpell_Tornado", inside.transform.position, 1, (int)own);
+                Spell tornado = GameController.Spell.ActiveSpells.Last();
+                Assert.True(run.Player.RunUntil(() => ended(tornado), 10), "the tornado does not end");
+                float[] after = health();
+                Assert.True(after[0] < before[0], "the enemy inside kept " + after[0]);
+                Assert.Equal(before.Skip(1), after.Skip(1));
+
+                MonoSingleton<CommandFacade>.Instance.PlaySpellAtLocation("TSpell_Curse", inside.transform.position, 1, (int)own);
+                Spell curse = GameController.Spell.ActiveSpells.Last();
+                Func<Minion, bool> cursed = m => m.Buffs.BuffList.Any(b => b is BuffCurse);
+                Assert.True(run.Player.RunUntil(() => cursed(inside), 5), "the enemy inside is not cursed");
+                Assert.False(cursed(ownInside) || cursed(outside));
+                Assert.True(run.Player.RunUntil(() => ended(curse), 15), "the curse does not end");
+                Assert.False(cursed(inside));
+                Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
+            }
+        }
+
+        [Fact]
         public void ConcedingEndsTheLevelAsADefeatWithItsPaidLootSpin()
         {
             using (var run = new Run())
