@@ -52,6 +52,37 @@ namespace Toa.Tests.Jobs
                 Player.Click(Player.FindObject("DeckButton(Clone)"), 640, 360);
                 Assert.True(Player.RunUntil(() => Player.IsShown("POPUP_StartingHand") && !Player.IsShown("SCREEN_Loading") && HandCards().Count > 0, 60), "no starting hand:\n" + Player.Show());
             }
+
+            /// <summary>
+            /// A battle started from the main menu, the AI held, the spell's pools loaded as the battle's start loads its deck's, and three
+            /// stunned tanks, so that none fights or walks: an enemy where the spells land, one of the player's own beside
+            /// it, an enemy far off.
+            /// </summary>
+            public Minion[] StunnedTanks(string spellTemplateId, EFxAnim effect)
+            {
+                OpenBattle();
+                Player.Press("PopupStartingHand.OnConfirmPressed");
+                Assert.True(Player.RunUntil(() => JobRun.IsPlaying, 30), "the battle does not start:\n" + Player.Show());
+                Deck.CreatePoolFromCardType(ECardType.Spell, spellTemplateId);
+                GameController.Spell.Load();
+                Assert.True(Player.RunUntil(GameController.Spell.IsPoolLoaded, 5));
+                GameController.MGRFx.Load();
+                Assert.True(Player.RunUntil(GameController.MGRFx.IsPoolLoaded, 5));
+                // Each pooled effect hides itself once its clip is made (at its Start).
+                Assert.True(Player.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<FxAnim>().Any(f => f.FxAnimType == effect), 5));
+                UnityEngine.Object.FindObjectOfType<SelrofenPlayer>().enabled = false;
+                EPlayer own = global::Player.CurrentPlayer.PlayerSide, enemy = EPlayerUtils.GetOpponent(own);
+                Battleground ground = MonoSingleton<Battleground>.Instance;
+                Vector3 at = (ground.GetSpawnPosition(own) + ground.GetSpawnPosition(enemy)) * 0.5f;
+                Func<EPlayer, float, Minion> spawn = (side, dx) => MonoSingleton<PoolManager>.Instance.SpawnMinion(side, at + new Vector3(dx, 0, 0), null, "TCreature_Undead_Tank_01", 1);
+                Minion[] tanks = { spawn(enemy, 0), spawn(own, 1), spawn(enemy, 8) };
+                Assert.True(Player.RunUntil(() => tanks.All(m => m.Health.Value > 0), 5));
+                foreach (Minion tank in tanks)
+                {
+                    tank.Buffs.Add(FactoryBuff.CreateStun(tank, 60));
+                }
+                return tanks;
+            }
         }
 
         [Fact]
@@ -92,34 +123,11 @@ namespace Toa.Tests.Jobs
         {
             using (var run = new Run())
             {
-                run.OpenBattle();
-                run.Player.Press("PopupStartingHand.OnConfirmPressed");
-                Assert.True(run.Player.RunUntil(() => JobRun.IsPlaying, 30), "the battle does not start:\n" + run.Player.Show());
-                // The Tornado's pools (not in the starter deck), loaded as the battle's start loads its deck's.
-                Deck.CreatePoolFromCardType(ECardType.Spell, "TSpell_Tornado");
-                GameController.Spell.Load();
-                Assert.True(run.Player.RunUntil(GameController.Spell.IsPoolLoaded, 5));
-                GameController.MGRFx.Load();
-                Assert.True(run.Player.RunUntil(GameController.MGRFx.IsPoolLoaded, 5));
-                // Each pooled effect hides itself once its clip is made (at its Start).
-                Assert.True(run.Player.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<FxAnim>().Any(f => f.FxAnimType == EFxAnim.TornadoTop), 5));
-                // The AI held, three tanks stunned so that none fights or walks: an enemy where the spells land, one of
-                // the player's own beside it, an enemy far off.
-                UnityEngine.Object.FindObjectOfType<SelrofenPlayer>().enabled = false;
-                EPlayer own = global::Player.CurrentPlayer.PlayerSide, enemy = EPlayerUtils.GetOpponent(own);
-                Battleground ground = MonoSingleton<Battleground>.Instance;
-                Vector3 at = (ground.GetSpawnPosition(own) + ground.GetSpawnPosition(enemy)) * 0.5f;
-                Func<EPlayer, float, Minion> spawn = (side, dx) => MonoSingleton<PoolManager>.Instance.SpawnMinion(side, at + new Vector3(dx, 0, 0), null, "TCreature_Undead_Tank_01", 1);
-                Minion inside = spawn(enemy, 0), ownInside = spawn(own, 1), outside = spawn(enemy, 8);
-                Minion[] tanks = { inside, ownInside, outside };
-                Assert.True(run.Player.RunUntil(() => tanks.All(m => m.Health.Value > 0), 5));
-                foreach (Minion tank in tanks)
-                {
-                    tank.Buffs.Add(FactoryBuff.CreateStun(tank, 60));
-                }
+                Minion[] tanks = run.StunnedTanks("TSpell_Tornado", EFxAnim.TornadoTop);
+                Minion inside = tanks[0], ownInside = tanks[1], outside = tanks[2];
+                EPlayer own = global::Player.CurrentPlayer.PlayerSide;
                 Func<float[]> health = () => tanks.Select(m => m.Health.Value).ToArray();
-                // A spell has ended when its effects play their way out (OnDone).
-                Func<Spell, bool> ended = spell => spell.GetComponentInChildren<FxAnim>().CurrentAnimName == "out";
+                Func<Spell, bool> ended = spell => !GameController.Spell.ActiveSpells.Contains(spell);
                 float[] before = health();
 
                 MonoSingleton<CommandFacade>.Instance.PlaySpellAtLocation("TSpell_Tornado", inside.transform.position, 1, (int)own);
@@ -136,6 +144,27 @@ namespace Toa.Tests.Jobs
                 Assert.False(cursed(ownInside) || cursed(outside));
                 Assert.True(run.Player.RunUntil(() => ended(curse), 15), "the curse does not end");
                 Assert.False(cursed(inside));
+                Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
+            }
+        }
+
+        [Fact]
+        public void ALightningBoltStrikesOnItsEffectsFrameEventThenEndsAndItsEffectGoesBackToItsPool()
+        {
+            using (var run = new Run())
+            {
+                Minion target = run.StunnedTanks("TSpell_LightningBolt", EFxAnim.LightningBolt)[0];
+                var template = allalor.common.patterns.Singleton<com.garrarel.snowstorm.template.TemplateManager>.Instance.GetTemplate<com.garrarel.snowstorm.toa.module.card.component.data.SpellTemplate>("TSpell_LightningBolt");
+                // The level-1 damage (statA·1² + statB·1 + statC), less the target's spell reduction.
+                float damage = Mathf.Round(template.statA + template.statB + template.statC);
+                float expected = target.Health.Value - (damage - damage * target.Info.spellReduction);
+
+                MonoSingleton<CommandFacade>.Instance.PlaySpellAtLocation("TSpell_LightningBolt", target.transform.position, 1, (int)global::Player.CurrentPlayer.PlayerSide);
+                Spell bolt = GameController.Spell.ActiveSpells.Last();
+                FxAnim effect = bolt.GetComponentInChildren<FxAnim>();
+                Assert.True(run.Player.RunUntil(() => !GameController.Spell.ActiveSpells.Contains(bolt), 10), "the bolt does not end; its effect plays '" + effect.CurrentAnimName + "'");
+                Assert.Equal(expected, target.Health.Value, 2);
+                Assert.False(effect.gameObject.activeSelf, "the effect is not back in its pool");
                 Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
             }
         }
