@@ -69,10 +69,12 @@ public class ApplicationStarter : UnityBehaviour {
 			bool isStartFromPushNotifications = false;
 			// Android-only calls. A launch from a push notification is known by the
 			// "fromNotification" extra on the starting intent.
+#if UNITY_ANDROID && !UNITY_EDITOR
 			var actUnityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"); 
 			var currActivity = actUnityClass.GetStatic<AndroidJavaObject>("currentActivity"); 
 			var intent = currActivity.Call<AndroidJavaObject>("getIntent");
 			isStartFromPushNotifications = intent.Call<bool>("hasExtra", "fromNotification");
+#endif
 
 			MonoSingleton<DeltaDNAManager>.Instance.SendGameStart(isStartFromPushNotifications);
 		}
