@@ -132,9 +132,8 @@ public class BufferedPool : FrimaEngine.PoolSkeleton
     {
         if (mAvailableInstances.Count == 0)
         {
-            // Requires more than one spare, so the last buffered instance is never handed out and
-            // a buffer of size 1 always throws.
-            if (mBufferInstance.Count > 1)
+            // Hands out any buffered spare, including the last one.
+            if (mBufferInstance.Count > 0)
             {
                 GameObject lInstance = mBufferInstance[mBufferInstance.Count - 1];
                 UnStoreBuffer(lInstance);
@@ -208,7 +207,10 @@ public class BufferedPool : FrimaEngine.PoolSkeleton
 
     protected override void UnStore(GameObject aInstance)
     {
-        mUsedInstances.Add(aInstance);
+        if (!mUsedInstances.Contains(aInstance))
+        {
+            mUsedInstances.Add(aInstance);
+        }
         if (mAvailableInstances.Contains(aInstance))
         {
             mAvailableInstances.Remove(aInstance);
