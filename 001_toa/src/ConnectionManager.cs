@@ -497,9 +497,10 @@ public class ConnectionManager : MonoSingleton<ConnectionManager>
                 {
                     Log.Error("Tcp handshake with game server failed, received exception '{0}'.", handshakeException);
 
-                    // A 401 from the handshake means the stored session was refused, so the
-                    // session is cleared and authentication restarts instead of counting a retry.
-                    if(handshakeException.ErrorCode == 401)
+                    // A first 401 in a connection cycle means the stored session was refused, so the
+                    // session is cleared and authentication restarts; a repeated 401 counts as a
+                    // failed attempt.
+                    if(handshakeException.ErrorCode == 401 && !_sessionClearedDuringReconnection)
                     {
                         Log.Debug("Clearing local session information and re-authenticating");
                         Communication.MainDriver.ClearSessionInformation();
@@ -621,6 +622,7 @@ public class ConnectionManager : MonoSingleton<ConnectionManager>
             SetState(ConnectionStates.ConnectionFailed);
             // The counter is reset so a later manual Connect gets a full set of retries.
             _reconnectionAttempt = 0;
+            _sessionClearedDuringReconnection = false;
         }
     }
     #endregion
