@@ -45,6 +45,7 @@ public class EssenceTank : MonoBehaviour
 		mEssenceCap = aCapValue;
 		if(mEssence > mEssenceCap)
 			mEssence = mEssenceCap;
+		RefreshFillRatio();
 	}
 	
 	public void CapEssenceRegen(float aCapValue)
