@@ -63,7 +63,7 @@ public class FxParticle : UnityBehaviour
                     ForceDestroy();
             }
         }
-        else if (!m_ParticleSystem.loop && mElapsedTime > 0)
+        else if (!m_ParticleSystem.loop && mElapsedTime > 0 && !m_ParticleSystem.isPaused)
         {
             ForceDestroy();
         }
