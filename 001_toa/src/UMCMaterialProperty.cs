@@ -26,8 +26,8 @@ public class UMCMaterialProperty : FrimaEngine.UnityBehaviour
     }
     public void SetColorIntensity(Color aColor)
     {
-        // The comparison is against the last pushed intensity, not the pending one.
-        if(m_CurrentIntensity != aColor)
+        // The comparison is against the pending intensity, so a revert is kept.
+        if(m_Intensity != aColor)
         {
             m_Intensity = aColor;
         }
