@@ -57,6 +57,11 @@ public class UserSavedInfo
     /// </summary>
     private bool mIsOpened;
 
+    /// <summary>
+    /// Set once InternalLoad has filled the fields, from the file or from defaults.
+    /// </summary>
+    private bool mLoaded;
+
     public int LastCombatPoolPlayed
     {
         get { return mVersion1.m_LastCombatPoolPlayed; }
@@ -137,9 +142,9 @@ public class UserSavedInfo
             BinaryWriter lWriter = null;
             try
             {
-                // A first save with no file resets the fields to defaults, discarding any values
-                // set before it.
-                if (!File.Exists(mSavePath))
+                // A first save with no file on an instance that was never loaded resets the fields
+                // to defaults, discarding any values set before it.
+                if (!mLoaded && !File.Exists(mSavePath))
                 {
                     SetDefaults();
                 }
@@ -218,6 +223,7 @@ public class UserSavedInfo
             {
                 SetDefaults();
             }
+            mLoaded = true;
             mIsOpened = false;
         }
     }

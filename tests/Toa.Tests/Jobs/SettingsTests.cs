@@ -189,6 +189,8 @@ namespace Toa.Tests.Jobs
         {
             using var run = new Run();
             run.StartToMainMenu();
+            // The sign-in the new device was refused is remembered by its first save.
+            Assert.True(UserSavedInfo.mCurrent.UserDeniedSocialSignIn);
             string userId = UserSavedInfo.mCurrent.UserId;
             run.OpenSettings();
             run.Click("SignInButton");
