@@ -172,10 +172,10 @@ namespace com.garrarel.snowstorm.toa.module.authentication
             this.mLoggedInAccount = null;
             Singleton<EntityCache>.Instance.Cache.Clear();
 
-            // Login is subscribed here and removed only in OnLogoutResponse; each Relogin adds
-            // another subscription.
+            // Login is subscribed here for this one logout and removed again once it has run.
             this.OnLogoutComplete += this.Login;
             this.LogoutRequest();
+            this.OnLogoutComplete -= this.Login;
         }
 
         /// <summary>
@@ -389,8 +389,7 @@ namespace com.garrarel.snowstorm.toa.module.authentication
             if (this.OnLogoutComplete != null)
             {
                 this.OnLogoutComplete();
-                // Removes the handler added by Relogin once it has run; it is not removed on the
-                // LogoutRequest path that raises the event without a server call.
+                // Removes the handler added by Relogin once it has run.
                 this.OnLogoutComplete -= this.Login;
             }
         }
