@@ -273,7 +273,6 @@ namespace toa {
 							// Restarts the interrupted swing only if the target is still valid, in
 							// range and off cooldown; otherwise the unit walks on.
 							if ( lWasAttacking && IsValidTarget(mCurrentTarget) && CanAttack(mCurrentTarget) && !mCooldown.IsInCooldown) {
-								mAttackBuffer.Add(0f);
 								ChangeState(EBrainState.AttackAnim);
 							}
 							else {
