@@ -161,12 +161,14 @@ namespace toa
         }
 
         /// <summary>
-        /// Refresh the stack display if it is in the "Disabled" visual state.
+        /// Return a stack in the "Disabled" visual state to Normal and refresh its display.
         /// </summary>
         public void Enabled()
         {
             if (mDisplay.VisualState == ECardDisplay.Disabled)
             {
+                mDisplay.Normal();
+                mDirty = true;
                 UpdateDisplay();
             }
         }
