@@ -196,6 +196,9 @@ namespace toa
             mAuthenticationModule = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
             if (mAuthenticationModule != null && (!mAuthenticationModule.IsLoggedIn))
             {
+                mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
+                mAuthenticationModule.OnLoginError -= OnLoginError;
+                mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
                 mAuthenticationModule.OnLoginComplete += OnLoginComplete;
                 mAuthenticationModule.OnLoginError += OnLoginError;
                 mAuthenticationModule.OnLogoutComplete += OnLogoutComplete;
@@ -216,6 +219,9 @@ namespace toa
 
             if (mAuthenticationModule != null)
             {
+                mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
+                mAuthenticationModule.OnLoginError -= OnLoginError;
+                mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
                 mAuthenticationModule.OnLoginComplete += OnLoginComplete;
                 mAuthenticationModule.OnLoginError += OnLoginError;
                 mAuthenticationModule.OnLogoutComplete += OnLogoutComplete;
