@@ -103,7 +103,7 @@ namespace toa
           {
               if( aCardA.TCard.Id.CompareTo( "570e62ce002e1f0e000005b7" ) == 0 )
               {
-                  return -1;
+                  return aCardB.TCard.Id.CompareTo( "570e62ce002e1f0e000005b7" ) == 0 ? 0 : -1;
               }
               else if( aCardB.TCard.Id.CompareTo( "570e62ce002e1f0e000005b7" ) == 0 )
               {
@@ -364,7 +364,10 @@ namespace toa
 
         public void OnMouseExit()
         {
-            SetNormal();
+            if( !mIsLocked && !mIsEmpty )
+            {
+                SetNormal();
+            }
         }
 
         public void OnMouseUpAsButton()
