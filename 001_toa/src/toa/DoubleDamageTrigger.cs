@@ -9,6 +9,7 @@ namespace toa {
         public override void Clean() {
             RemoveDoubleDamage();
             mOwner.OnReady -= OnActorReady;
+            mOwner.OnUpdateTriggers -= TriggerUpdate;
             mOwner.Health.OnAfterDeath -= OnActorDeath;
             MonoSingleton<EventManager>.Instance.RemoveListener<Actor, Actor>(EGlobalEvent.OnDoubleDamageTrigger, OnRemoveDoubleDamage);
         }
