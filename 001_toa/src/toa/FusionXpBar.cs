@@ -100,11 +100,18 @@ namespace toa
 		{
 			mXpWon = 0;
 
-			// Resets the bar to the starting XP over the current requirement. Current level and XP
-			// are left as they are.
+			// Resets the bar to the starting XP over the starting level's requirement. Current level
+			// and XP return to their starting values.
+			if (mCurrentLevel != mInitialLevel)
+			{
+				mCurrentLevel = mInitialLevel;
+				mXpRequiredForNextLevel = mCardRarity.expA * (mCurrentLevel * mCurrentLevel) + (mCardRarity.expB * mCurrentLevel) + mCardRarity.expC;
+			}
+			mCurrentXp = mInitialXp;
 			mPercent = (float)mInitialXp / (float)mXpRequiredForNextLevel;
 
-			m_ProgressFusionXp.fillAmount = mPercent;
+			if (m_ProgressFusionXp != null)
+				m_ProgressFusionXp.fillAmount = mPercent;
 			m_ProgressPercentText.text = (mPercent * 100).ToString("0") + "%";
 		}
 
