@@ -84,9 +84,9 @@ namespace toa
         public void AddOverlay(EOverlayType aOverlayType)
         {
             mOverlayList.Add(aOverlayType);
-            // A lower enum value has priority; the first overlay only shows because
-            // mCurrentOverlay starts at None, assuming None compares above every real overlay.
-            if (aOverlayType < mCurrentOverlay)
+            // A lower enum value has priority; the first overlay always shows while
+            // mCurrentOverlay is None, since None is the lowest enum value.
+            if (mCurrentOverlay == EOverlayType.None || aOverlayType < mCurrentOverlay)
             {
                 ShowNextOverlay();
             }
