@@ -71,9 +71,9 @@ namespace toa
         public void DisplayLastPage()
         {
             // The last page index is total divided by page size, less one when the division is
-            // exact. Example: 25 at 10 per page gives page 2; 20 gives page 1.
+            // exact and nonzero. Example: 25 at 10 per page gives page 2; 20 gives page 1.
             mCurrentPage = mTotalNumberOfElement / m_NumberElementsPerPage;
-            if(mTotalNumberOfElement % m_NumberElementsPerPage == 0)
+            if(mCurrentPage > 0 && mTotalNumberOfElement % m_NumberElementsPerPage == 0)
             {
                 mCurrentPage--;
             }
