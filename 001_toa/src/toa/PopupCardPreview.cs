@@ -64,10 +64,10 @@ namespace toa
                 this.m_SellPNL.SetActive(true);
                 this.mCurrentIndex = 0;
                 this.UpdateCardAt(this.mCurrentIndex);
-                // The index starts at 0 and both arrows start disabled; only OnUpPressed and
-                // OnDownPressed re-enable them.
-                this.m_UpBtn.interactable = false;
-                this.m_DownBtn.interactable = false;
+                // The index starts at 0, so Down starts disabled and Up is enabled when there is
+                // more than one copy.
+                this.m_UpBtn.interactable = (this.mCurrentIndex < this.mCard.Quantity - 1);
+                this.m_DownBtn.interactable = (this.mCurrentIndex > 0);
                 return;
             }
             this.m_XpBar.gameObject.SetActive(false);
