@@ -55,6 +55,12 @@ namespace toa
     		MonoSingleton<SceneManager>.Instance.HideScreen(EScreen.POPUP_Interruption);
     	}
     
+    	protected override void OnDestroy()
+    	{
+    		base.OnDestroy();
+    		MonoSingleton<EventManager>.Instance.RemoveListener<bool>(EGlobalEvent.OnGameOver, new System.Action<bool>(this.OnGameOver));
+    	}
+    
     	public void Update()
     	{
     		if (PopupInterruption.mTimeUntilKick > 0)
