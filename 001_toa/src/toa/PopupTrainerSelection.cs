@@ -120,6 +120,8 @@ namespace toa
         {
             base.OnDestroy();
 
+            EventManager.Instance.RemoveListener<TrainerButton>(EGlobalEvent.OnTrainerSelected, OnTrainerSelected);
+
             m_ImageTrainer.sprite = null;
         }
 
