@@ -84,16 +84,16 @@ namespace toa
 					lMaxX = lTrainerA.GetPosition(ECoordSpace.Global).x - lMinionTemplate.attackRange;
 				}
 
+				var lOrigin = transform.position;
 				for (var i = 0; i < mSpawnList.Count; i++)
 				{
 					var lInfo = mSpawnList[i];
-					var lPosition = lInfo.mPos + transform.position;
+					var lPosition = lInfo.mPos + lOrigin;
 					// Only x is clamped, so the z offsets stay as they are.
 					lPosition.x = Mathf.Clamp(lPosition.x, lMinX, lMaxX);
 
-					// The spell's own position moves with each spawn, and the next offset is added
-					// to that new position; with offsets -1.5 and 1.5 the second minion ends up at
-					// the original z.
+					// The spell's own position moves with each spawn, but every offset is added
+					// to the original cast point, which the spell returns to after the loop.
 					transform.position = lPosition;
 
 					CommandFacade.Instance.SpawnMinion(mOwner,
@@ -102,6 +102,7 @@ namespace toa
 						MonoSingleton<DataManager>.Instance.GetActorTemplate(mSpawnList[i].mTemplateID),
 						mLevel);
 				}
+				transform.position = lOrigin;
 			}
 		}
 

@@ -170,6 +170,24 @@ namespace Toa.Tests.Jobs
         }
 
         [Fact]
+        public void AReinforcementSummonsItsTwoMinionsInFrontOfAndBehindItsCastPoint()
+        {
+            using (var run = new Run())
+            {
+                Minion target = run.StunnedTanks("TSpell_Reinforcement", EFxAnim.Stun)[1];
+                Vector3 at = target.transform.position;
+                MonoSingleton<CommandFacade>.Instance.PlaySpellAtLocation("TSpell_Reinforcement", at, 1, (int)global::Player.CurrentPlayer.PlayerSide);
+                Spell reinforcement = GameController.Spell.ActiveSpells.Last();
+                float[] summoned = UnityEngine.Object.FindObjectsOfType<Minion>().Where(m => m.ActorTemplateId == "570e6099002e1f0e00000064").Select(m => m.transform.position.z - at.z).OrderBy(z => z).ToArray();
+                Assert.Equal(2, summoned.Length);
+                Assert.Equal(-1.5f, summoned[0], 3);
+                Assert.Equal(1.5f, summoned[1], 3);
+                Assert.Equal(at, reinforcement.transform.position);
+                Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors.Distinct().Take(8)));
+            }
+        }
+
+        [Fact]
         public void ConcedingEndsTheLevelAsADefeatWithItsPaidLootSpin()
         {
             using (var run = new Run())
