@@ -72,8 +72,8 @@ namespace toa {
 
     void OnApplicationPause(bool aPaused) {
       if (!aPaused) {
-        // Passing null means a check made on resume shows popups but calls back nothing.
-        ConnectToRoutingService(null);
+        // A check made on resume keeps the stored callback, so only a still pending caller is notified.
+        StartCoroutine(ConnectToRoutingService());
       }
     }
 

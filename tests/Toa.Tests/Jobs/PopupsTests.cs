@@ -295,6 +295,20 @@ namespace Toa.Tests.Jobs
         }
     
         [Fact]
+        public void AStartHeldByMaintenanceGoesOnOnceItEndsThoughTheGameWasPausedMeanwhile()
+        {
+            using var run = new Run();
+            PlayerHost player = run.Player;
+            run.Settings.IsOnMaintenance = true;
+            player.Boot();
+            Assert.True(player.RunUntil(() => player.IsShown("POPUP_TextPrompt"), 10), player.Show());
+            run.Settings.IsOnMaintenance = false;
+            HostLoop.Pause(true);
+            HostLoop.Pause(false);
+            run.Until(() => player.IsShown("POPUP_FactionSelection"), "the start does not go on");
+        }
+
+        [Fact]
         public void AnExpiredSessionDroppedByTheServerAsksToTryAgainAndLogsInAgain()
         {
             using var run = new Run();
