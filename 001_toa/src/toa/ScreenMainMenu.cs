@@ -392,6 +392,7 @@ namespace toa
 		{
 			MonoSingleton<FrimaEngine.AudioManager>.Instance.PlaySound( ESfx.SFX_ButtonPressed.ToString() );
 			MonoSingleton<SceneManager>.Instance.ChangeScene( EScene.ClashOfSelrofen );
+			MonoSingleton< EventManager >.Instance.RemoveListener( EGlobalEvent.OnPlayerLevelUpdated, UpdatePlayerLevel );
 		}
 
 		private void OnExitPopupCallback( EDialogResult aResult )
