@@ -101,7 +101,7 @@ namespace toa
 
             yield return InitializeDifficultyButtons();
             // At this point mPoolSelected is set only if the snap manager branch above selected a
-            // pool. The tutorial branch does not set it.
+            // pool.
             UpdatePlayButtonState();
             yield return null;
 
@@ -128,11 +128,12 @@ namespace toa
         {
             base.OnDestroy();
             StopAllCoroutines();
+            MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnTransitionOutCompleted, OnTransitionOutCompleted);
         }
 
         void UpdatePlayButtonState()
         {
-            m_PlayButton.interactable = (MonoSingleton<DataManager>.Instance.GetPlayerLevel().Level >= mPoolSelected.levelRequirement);
+            m_PlayButton.interactable = (mPoolSelected != null && MonoSingleton<DataManager>.Instance.GetPlayerLevel().Level >= mPoolSelected.levelRequirement);
         }
 
         IEnumerator InitializeDifficultyButtons()
@@ -203,7 +204,7 @@ namespace toa
                 {
                     mCurrentIndex = 0;
                     m_SnapingManager.Initialize(mCombatPools.Count, mCurrentIndex, 0, true);
-                    UpdatePlayButtonState();
+                    UpdatePoolSelected(mCurrentIndex);
                 }
                 else
                 {
