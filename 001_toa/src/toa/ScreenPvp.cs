@@ -182,9 +182,9 @@ namespace toa
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
-			// Only the stats listener is removed here. The OnServerTimeUpdated listener added in
-			// InitializeScreenPVP stays registered.
+			// Removes the stats and OnServerTimeUpdated listeners added in InitializeScreenPVP.
 			MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnPvpStatsUpdated, new System.Action(this.UpdatePvpStatDisplay));
+			MonoSingleton<EventManager>.Instance.RemoveListener(EGlobalEvent.OnServerTimeUpdated, new System.Action(this.OnServerTimerUpdated));
 		}
 
 		protected override void Start()
@@ -261,6 +261,7 @@ namespace toa
 
 			else if (mIsLockingToDisplay && mElapsed >= 0.3f)
 			{
+				mIsLockingToDisplay = false;
 				m_TextDailyRewardTimer.gameObject.SetActive(true);
 
 				for (int i = 0; i < MonoSingleton<ParameterManager>.Instance.GetPvpVictoryRequiredForDailyReward(); i++)
