@@ -325,7 +325,7 @@ namespace toa
                 // force starter card first int row
                 if(aCardA.Template.Id.CompareTo("570e62ce002e1f0e000005b7") == 0)
                 {
-                    return -1;
+                    return aCardB.Template.Id.CompareTo("570e62ce002e1f0e000005b7") == 0 ? 0 : -1;
                 }
 
                 if (aCardB.Template.Id.CompareTo("570e62ce002e1f0e000005b7") == 0)
