@@ -90,7 +90,7 @@ namespace toa
 			// OnTabChanged is broadcast only when the index actually changes.
 			if (mCurrentIndex != aIndex)
 			{
-				if( mCurrentIndex > 0) // if star card button is selected, unselect it.
+				if( mCurrentIndex >= 0) // if a tab is selected, unselect it.
 					m_Tabs[mCurrentIndex].Reset ();
 				mCurrentIndex = aIndex;
 
