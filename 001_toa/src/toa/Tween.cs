@@ -182,13 +182,13 @@ namespace toa
             }
             else
             {
-                // The shift to -1..0 makes vTime^3 + 2 run from 1 to 2. Multiplied by -change/2
-                // and with the negations cancelling, the value goes from start + change/2 to start
+                // The shift to -1..0 makes vTime^3 + 2 run from 1 to 2. Multiplied by change/2,
+                // the value goes from start + change/2 to start
                 // + change.
                 vTime -= 2;
-                return new Vector3(-aChange.x / 2 * (vTime * vTime * vTime + 2) + aStart.x,
-                                   -aChange.y / 2 * (vTime * vTime * vTime + 2) + aStart.y,
-                                   -aChange.z / 2 * (vTime * vTime * vTime + 2) + aStart.z);
+                return new Vector3(aChange.x / 2 * (vTime * vTime * vTime + 2) + aStart.x,
+                                   aChange.y / 2 * (vTime * vTime * vTime + 2) + aStart.y,
+                                   aChange.z / 2 * (vTime * vTime * vTime + 2) + aStart.z);
             }
         }
 
@@ -200,7 +200,7 @@ namespace toa
                 return aChange / 2 * vTime * vTime * vTime + aStart;
             }
             vTime -= 2;
-            return -aChange / 2 * (vTime * vTime * vTime + 2) + aStart;
+            return aChange / 2 * (vTime * vTime * vTime + 2) + aStart;
         }
 
         /// <summary>
