@@ -123,7 +123,10 @@ namespace toa
 				var index = mNumberElementsPerPage * mCurrentPage;
 				for (var i = index; i < index + mNumberElementsPerPage; ++i)
 				{
-                    mObserver.DisplayElement(i - index, i);
+					if (i < mTotalNumberOfElement)
+						mObserver.DisplayElement(i - index, i);
+					else
+						mObserver.HideElement(i - index);
 				}
 			}
 		}
