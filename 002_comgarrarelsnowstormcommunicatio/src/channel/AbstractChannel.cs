@@ -183,12 +183,14 @@ namespace com.garrarel.snowstorm.communication.channel
             Connecting = true;
             ConnectImpl((exception) =>
             {
-                // On the abort path, completionCallback is never invoked and Connecting is left
-                // unchanged.
+                // On the abort path, completionCallback is never invoked and Connecting is
+                // cleared.
                 if (ConnectionAborted)
                 {
+                    Connecting = false;
                     if (exception == null)
                     {
+                        Connected = true;
                         Disconnect(() => { ConnectionAborted = false; });
                     }
                     else
@@ -230,7 +232,7 @@ namespace com.garrarel.snowstorm.communication.channel
 
         public void Disconnect(Action completionCallback)
         {
-            if (!Connected) throw new InvalidChannelConnectionStateException("Channel not connected.");
+            if (!Connected && !Connecting) throw new InvalidChannelConnectionStateException("Channel not connected.");
             if (completionCallback == null) throw new ArgumentNullException("completionCallback");
             if (Disconnecting) throw new InvalidChannelConnectionStateException("Channel already disconnecting");
 

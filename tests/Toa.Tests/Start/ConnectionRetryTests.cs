@@ -1,4 +1,5 @@
-// Tests of the start's connection mends: a refused TCP connect can be retried, and a dropped connection closes its socket.
+// Tests of the start's connection mends: a refused TCP connect can be retried, a dropped connection closes its socket,
+// and a connect called off by a disconnect leaves the channel free for the next one.
 using System;
 using System.IO;
 using System.Net;
@@ -51,6 +52,15 @@ namespace Toa.Tests.Start
                 var socket = (TcpClient)client.GetType().GetField("_tcpClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
                 Assert.True(connection.Pump(() => !channel.Connected), "the dropped connection is still connected");
                 Assert.Null(socket.Client);
+
+                // A disconnect while connecting calls the attempt off; the next connect goes through.
+                server.Start();
+                bool called = false;
+                channel.Connect(e => called = true);
+                channel.Disconnect(() => { });
+                Assert.True(connection.Pump(() => !channel.Connecting && !channel.Connected), "the called-off connect is still pending");
+                Assert.Null(connection.Connect());
+                Assert.False(called);
             }
             finally
             {
