@@ -135,18 +135,23 @@ namespace Snowstorm.AllalorEngine
             // on met le fichier dans memory pour décrypter
             using (MemoryStream l_MemoryDecryptStream = new MemoryStream())
             {
-                // On décrypte le tout en memory
-                EncryptData.Decrypt(m_FStream, l_MemoryDecryptStream);
-
-                // On lit le contenu et on filtre
-                using (BinaryReader l_BinReader = new BinaryReader(l_MemoryDecryptStream))
+                try
                 {
-                    // The whole decrypted file is read before the single entry is replaced.
-                    OptzSerializer<Dictionary<string, byte[]>, string, byte[]>.Read(l_BinReader, ref l_DicToSave);
-                }
+                    // On décrypte le tout en memory
+                    EncryptData.Decrypt(m_FStream, l_MemoryDecryptStream);
 
-                // On ferme le FileStream du fichier
-                m_FStream.Close();
+                    // On lit le contenu et on filtre
+                    using (BinaryReader l_BinReader = new BinaryReader(l_MemoryDecryptStream))
+                    {
+                        // The whole decrypted file is read before the single entry is replaced.
+                        OptzSerializer<Dictionary<string, byte[]>, string, byte[]>.Read(l_BinReader, ref l_DicToSave);
+                    }
+                }
+                finally
+                {
+                    // On ferme le FileStream du fichier
+                    m_FStream.Close();
+                }
             }
 
 
