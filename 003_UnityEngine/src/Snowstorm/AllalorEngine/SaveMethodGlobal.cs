@@ -159,10 +159,10 @@ namespace Snowstorm.AllalorEngine
         {
             foreach (string item in m_DicDatasGlobal.Keys)
             {
-                // The key is split back into directory and name, and GetPath restores the trailing
-                // "/". Example: "/save_Ad" gives "/" + "save_Ad". Keys must round-trip through
+                // The key is split back into directory, with its trailing separator, and name.
+                // Example: "/save_Ad" gives "/" + "save_Ad". Keys must round-trip through
                 // this split to match the dictionary again.
-                LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(item)), Path.GetFileNameWithoutExtension(item), false);
+                LoadDataFromFileInternal(KeyDirectory(item), KeyFileName(item), false);
             }
         }
 
@@ -173,7 +173,7 @@ namespace Snowstorm.AllalorEngine
         {
             foreach (string item in m_DicDatasUser.Keys)
             {
-                LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(item)), Path.GetFileNameWithoutExtension(item), true);
+                LoadDataFromFileInternal(KeyDirectory(item), KeyFileName(item), true);
             }
         }
 
@@ -241,7 +241,7 @@ namespace Snowstorm.AllalorEngine
         {
             foreach (KeyValuePair<string, List<RegisteredDataFile>> item in m_DicDatasGlobal)
             {
-                SaveDataToFileInternal(GetPath(Path.GetDirectoryName(item.Key)), Path.GetFileNameWithoutExtension(item.Key), false);
+                SaveDataToFileInternal(KeyDirectory(item.Key), KeyFileName(item.Key), false);
             }
         }
         /// <summary>
@@ -252,7 +252,7 @@ namespace Snowstorm.AllalorEngine
         {
             foreach (KeyValuePair<string, List<RegisteredDataFile>> item in m_DicDatasUser)
             {
-                SaveDataToFileInternal(GetPath(Path.GetDirectoryName(item.Key)), Path.GetFileNameWithoutExtension(item.Key), true);
+                SaveDataToFileInternal(KeyDirectory(item.Key), KeyFileName(item.Key), true);
             }
         }
         protected void SaveDataToFileInternal(string a_Path, string a_NameFile, bool a_UserFile)
@@ -414,6 +414,16 @@ namespace Snowstorm.AllalorEngine
             }
             else
                 return a_Path + "/";
+        }
+
+        private string KeyDirectory(string a_Key)
+        {
+            return a_Key.Substring(0, a_Key.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+        }
+
+        private string KeyFileName(string a_Key)
+        {
+            return a_Key.Substring(a_Key.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
         }
 
         private void DisplayErrorInterface()
