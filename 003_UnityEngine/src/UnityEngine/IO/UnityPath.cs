@@ -16,8 +16,9 @@ namespace UnityEngine.IO
 			path = ToForwardSlashes(path);
 			// The match is case-sensitive and relies on dataPath using forward slashes, so the
 			// slashes are normalised first.
-			path = path.Replace(Application.dataPath, "");
-			path = path.TrimStart("/".ToCharArray());
+			var relative = path.Replace(Application.dataPath, "");
+			if (relative != path)
+				path = relative.TrimStart("/".ToCharArray());
 
 			// Check if the path is relative to project directory
 			if (Path.IsPathRooted(path))
