@@ -88,6 +88,9 @@ namespace com.garrarel.snowstorm.unity
             IEntity entity = PrefabManager.Instance.Reconstruct(transportEntity);
             SnowstormView snowstormView = (SnowstormView)entity;
 
+            snowstormView.gameObject.transform.position = position;
+            snowstormView.gameObject.transform.rotation = rotation;
+
             return snowstormView.gameObject;
 		}
 		#endregion
