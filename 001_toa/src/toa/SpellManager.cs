@@ -93,9 +93,13 @@ namespace toa
 		{
 			var lTemplate = allalor.common.patterns.Singleton<com.garrarel.snowstorm.template.TemplateManager>.Instance.GetTemplate<com.garrarel.snowstorm.toa.module.card.component.data.SpellTemplate>(aSpellId);
 
-			// GetFromPool returns null for an unknown name or an empty pool, so the lines after it
-			// would then fail on a null spell.
+			// GetFromPool returns null for an unknown name or an empty pool, and nothing is played
+			// then.
 			var lSpell = GetFromPool(lTemplate.Name);
+			if (lSpell == null)
+			{
+				return;
+			}
 			mActiveSpells.Add(lSpell);
 
 			lSpell.transform.position = aLocation;
@@ -109,6 +113,10 @@ namespace toa
 			var lActor = MonoSingleton<Battleground>.Instance.GetActorByID(aActorId);
 
 			var lSpell = GetFromPool(lTemplate.Name);
+			if (lSpell == null)
+			{
+				return;
+			}
 			mActiveSpells.Add(lSpell);
 			// The spell is parented to the target actor so it follows the actor while it plays.
 			lSpell.transform.parent = lActor.transform;
