@@ -384,10 +384,9 @@ namespace toa
 
 				mStats.mEnemyTotalInfluence += mStats.mEnemies[i].Influence;
 
-				if (!mStats.mHasGoodCounter)
+				if (!mStats.mHasGoodCounter && !string.IsNullOrEmpty(mStats.mEnemies[i].Info.aiBadAgainst))
 				{
-					// Unlike aiGoodWith below, aiBadAgainst is split without an empty check, so a
-					// null value would throw here.
+					// Like aiGoodWith below, aiBadAgainst is only split when it is not empty.
 					var results = mStats.mEnemies[i].Info.aiBadAgainst.Split('@');
 					if (results != null)
 					{
