@@ -190,6 +190,12 @@ namespace toa
             m_AutoCameraToggle.IsOn = UserSavedInfo.mCurrent.AutoCamEnabled;
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            MonoSingleton<EventManager>.Instance.RemoveListener<bool>(EGlobalEvent.OnGameOver, OnGameOver);
+        }
+
         /// <summary>
         /// When the battle ends the popup closes by itself and stops listening for game over.
         /// </summary>
