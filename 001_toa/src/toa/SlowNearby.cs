@@ -31,6 +31,13 @@ namespace toa
             mOwner.Health.OnAfterDeath += OnActorDeath;
         }
 
+        public override void Clean()
+        {
+            mOwner.OnReady -= OnActorReady;
+            mOwner.OnUpdateTriggers -= OnUpdateTrigger;
+            mOwner.Health.OnAfterDeath -= OnActorDeath;
+        }
+
         private void OnActorReady()
         {
             mOwner.OnReady -= OnActorReady;
