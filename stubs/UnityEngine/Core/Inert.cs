@@ -592,28 +592,4 @@ namespace UnityEngine
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
     }
-
-    // ---- Android bridge: nothing to call headless --------------------------------------------
-
-    /// <summary>Every call returns default, or a blank AndroidJavaObject when one is asked for (so call chains go through).</summary>
-    public class AndroidJavaObject : IDisposable
-    {
-        public AndroidJavaObject(string className, params object[] args) { }
-
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) => Blank<T>();
-        public T Get<T>(string fieldName) => Blank<T>();
-        public T GetStatic<T>(string fieldName) => Blank<T>();
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) => Blank<T>();
-        public void Dispose() { }
-
-        private static T Blank<T>() =>
-            typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject("") : default(T);
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) : base(className) { }
-    }
 }
