@@ -223,9 +223,9 @@ public class FogOfWar
 		{
             for (int i = 0; i < actors.Count; i++)
 			{
-				// Actors with role 6 are tested with Hideout.GetPositionWithWidth rather than
+				// Hideouts are tested with Hideout.GetPositionWithWidth rather than
 				// their centre.
-				if (actors[i].Info.role == 6)
+				if (actors[i].Info.role == (int)EActorRole.HIDEOUT)
 				{
 	                    actors[i].SetInFog(this.IsPosInsideFog(this.mPlayerSide, (actors[i] as Hideout).GetPositionWithWidth()), aApplyFoW);
 				}

@@ -217,7 +217,7 @@ namespace toa
 			// and before the role tags read Info.
 			InternalInit();
 
-			if (Info.role == 3) // Flying
+			if (Info.role == (int)EActorRole.FLYING)
 			{
 				Tag.AddTag(Tags.Sky);
 			}
@@ -433,7 +433,7 @@ namespace toa
 
 					// Flying units float above the ground, so the shadow is lowered by the flying
 					// height to stay on the ground.
-					if (Info.role == 3) // Flying
+					if (Info.role == (int)EActorRole.FLYING)
 					{
 						Vector3 newPos = m_Shadow.transform.localPosition;
 						newPos.y = newPos.y - StrategyFlying.FLYING_HEIGHT;
@@ -495,7 +495,7 @@ namespace toa
 				{
 					UMCAnimation.UpdateTransform("shadow", m_Shadow.transform);
 
-					if (Info.role == 3) // Flying
+					if (Info.role == (int)EActorRole.FLYING)
 					{
 						Vector3 newPos = m_Shadow.transform.localPosition;
 						newPos.y = newPos.y - StrategyFlying.FLYING_HEIGHT;
@@ -602,7 +602,7 @@ namespace toa
 			OverlayController.Init(UMCAnimation.CustomShader);
 
 			// Role 6 gets no shadow scaling.
-			if (Info.role != 6) // if not a tower
+			if (Info.role != (int)EActorRole.HIDEOUT) // if not a tower
 				ApplyShadow();
 
 

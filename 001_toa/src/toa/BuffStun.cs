@@ -22,7 +22,7 @@ namespace toa
 				mTarget.Brain.SetIncapacitated(true);
 
 				// Units with role 6 get no stun effect. Deactivation checks the same role.
-				if (mTarget.Info.role != 6)
+				if (mTarget.Info.role != (int)EActorRole.HIDEOUT)
 				{
 					mEffect = CreateFxAnim(EFxAnim.Stun);
                     // The effect is scaled to the unit size before it is moved in front.
@@ -40,7 +40,7 @@ namespace toa
 				mTarget.Tag.RemoveTag(Tags.Stunned);
 				mTarget.Brain.SetIncapacitated(false);
 
-				if (mEffect != null && mTarget.Info.role != 6)
+				if (mEffect != null && mTarget.Info.role != (int)EActorRole.HIDEOUT)
 				{
 					// For a dead unit the effect is destroyed at once instead of playing its end
 					// animation.

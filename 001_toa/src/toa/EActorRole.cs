@@ -1,8 +1,7 @@
 namespace toa
 {
     /// <summary>
-    /// ActorTemplate.role. The code tests 3 for flying and 6 for hideouts (the towers, cast to
-    /// Hideout).
+    /// ActorTemplate.role. Hideouts are the towers, cast to Hideout.
     /// </summary>
     public enum EActorRole
     {

@@ -89,7 +89,7 @@ namespace toa
 		{
 			// A statType of 1 is passed on as the flag that picks how the factory applies the
 			// bonus.
-			var lHaste = FactoryBuff.CreateHaste(aActor, mSpeedBonus, mInfo.statType == 1);
+			var lHaste = FactoryBuff.CreateHaste(aActor, mSpeedBonus, mInfo.statType == (int)EStatType.Percent);
 			aActor.Buffs.Add(lHaste);
 		}
 

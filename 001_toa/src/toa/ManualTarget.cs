@@ -152,7 +152,7 @@ namespace toa
         }
 
         /// <summary>
-        /// Allegiance None collects nothing. Friendly skips actors with role 6; Enemy takes every
+        /// Allegiance None collects nothing. Friendly skips hideouts; Enemy takes every
         /// actor not owned by mPlayerOwner; any other value collects without an overlay. A Hideout
         /// also highlights its front part.
         /// </summary>
@@ -169,7 +169,7 @@ namespace toa
                         switch (this.mAllegiance)
                         {
                             case EAllegance.Friendly:
-                                if ((actors.PlayerSide == this.mPlayerOwner) && (actors.Info.role != 6))
+                                if ((actors.PlayerSide == this.mPlayerOwner) && (actors.Info.role != (int)EActorRole.HIDEOUT))
                                 {
                                     this.mActorsSelected.Add(actors);
                                     actors.OverlayController.AddOverlay(EOverlayType.Selection_Defensive);

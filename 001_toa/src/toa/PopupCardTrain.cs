@@ -200,7 +200,7 @@ namespace toa
                 MonoSingleton<DeltaDNAManager>.Instance.SendFTUECompletedStep(
                     EAnalyticTutorialStep.upgradeUpgradeCard, "None");
                 // Tutorial progress is saved only for the tutorial-step purchase.
-                MonoSingleton<DataManager>.Instance.SaveStep(22);
+                MonoSingleton<DataManager>.Instance.SaveStep((int)TutorialManager.ETutorialStep.STEP_GACHA);
             }
         }
 
@@ -292,13 +292,13 @@ namespace toa
                 // For statType 0 both values are rounded to the template's precision before
                 // subtracting; other types show the gain as a whole percentage, e.g. 0.15 becomes
                 // "15".
-                if (cSpellTemplate.statType == 0)
+                if (cSpellTemplate.statType == (int)EStatType.INTEGER)
                 {
                     spellValue1 = (float)Math.Round(spellValue1, cSpellTemplate.round);
                     spellValue2 = (float)Math.Round(spellValue2, cSpellTemplate.round);
                 }
                 float num = spellValue2 - spellValue1;
-                string @string = (!(cSpellTemplate.statType == 0) ? Mathf.Round(100f * num).ToString()
+                string @string = (!(cSpellTemplate.statType == (int)EStatType.INTEGER) ? Mathf.Round(100f * num).ToString()
                     : ((float)Math.Round(num, cSpellTemplate.round)).ToString());
                 m_SpellInfoText.text = string.Format(localizedText, @string);
             }

@@ -133,9 +133,7 @@ namespace toa
                     {
                         MonoSingleton<DeltaDNAManager>.Instance.SendFTUECompletedStep(EAnalyticTutorialStep.packCompleted, "None");
                         MonoSingleton<TutorialManager>.Instance.NextStep();
-                        // Saves tutorial step 24, the step at which the tutorial is treated as
-                        // completed.
-                        MonoSingleton<DataManager>.Instance.SaveStep(24);
+                        MonoSingleton<DataManager>.Instance.SaveStep((int)TutorialManager.ETutorialStep.STEP_DONE);
                         MonoSingleton<DeltaDNAManager>.Instance.SendFTUECompletedStep(EAnalyticTutorialStep.tutorialCompleted, "None");
                     }
                 }

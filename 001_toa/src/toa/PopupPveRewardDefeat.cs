@@ -735,7 +735,7 @@ namespace toa
 					if (UnityUtils.CompareFloat(mXpCurrentFill, mXpTargetFill) == 0)
 					{
 						
-						m_SkipAnimator.SetBool("isVisible", true);
+						m_SkipAnimator.SetBool(SKIP_TEXT_VISIBLE, true);
 						m_LevelUpAnimator.SetBool("Fill", false);
 						mStateMachine.ChangeState(EState.WaitInput);
 					}

@@ -69,7 +69,7 @@ namespace toa
 		{
 			// A statType of 1 is passed on as the flag that picks how the factory applies the
 			// reduction.
-			var lProtectBuff = FactoryBuff.CreateProtect(aActor, mDamageReduction, mInfo.statType == 1);
+			var lProtectBuff = FactoryBuff.CreateProtect(aActor, mDamageReduction, mInfo.statType == (int)EStatType.Percent);
 			aActor.Buffs.Add(lProtectBuff);
 		}
 

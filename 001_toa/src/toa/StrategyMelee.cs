@@ -61,7 +61,7 @@ namespace toa
         {
             // Role 3 is never a valid target; the rest of the unit's code should not depend on
             // what role 3 means.
-            if (aTarget.Info.role == 3)
+            if (aTarget.Info.role == (int)EActorRole.FLYING)
                 return false;
             else
                 return true;

@@ -97,17 +97,17 @@ namespace toa
             this.mVictoryStatus = aVictoryStatus;
             MonoSingleton<DataManager>.Instance.CompletePveFight(new Action<com.garrarel.snowstorm.toa.module.pvp.messaging.GameReward>(this.OnRewardCompleted), this.mVictoryStatus == EMatchResult.WINNER);
             this.mRewardCallback = aCallback;
-            // A step is saved only on a win: 18 when winning during the stage 2 battle, 4
-            // otherwise.
+            // A step is saved only on a win: the upgrade step when winning during the stage 2
+            // battle, the inventory step otherwise.
             if (this.mVictoryStatus == EMatchResult.WINNER)
             {
                 if (MonoSingleton<TutorialManager>.Instance.Step == TutorialManager.ETutorialStep.STEP_STAGE_02_IN_GAME)
                 {
-                    MonoSingleton<DataManager>.Instance.SaveStep(18);
+                    MonoSingleton<DataManager>.Instance.SaveStep((int)TutorialManager.ETutorialStep.STEP_UPGRADE_INVENTORY);
                 }
                 else
                 {
-                    MonoSingleton<DataManager>.Instance.SaveStep(4);
+                    MonoSingleton<DataManager>.Instance.SaveStep((int)TutorialManager.ETutorialStep.STEP_INVENTORY);
                 }
             }
         }
