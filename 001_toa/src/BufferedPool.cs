@@ -189,7 +189,7 @@ public class BufferedPool : FrimaEngine.PoolSkeleton
 
     protected GameObject CreatePooledBufferedInstance(String aName)
     {
-        GameObject lRet = Instantiate(Prefab) as GameObject;
+        GameObject lRet = Instantiate(Prefab);
         if (Application.isPlaying)
             DontDestroyOnLoad(lRet);
         lRet.name = aName;

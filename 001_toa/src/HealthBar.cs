@@ -116,7 +116,7 @@ public class HealthBar : UnityBehaviour
     {
         // The bar must exist before anything below, since every later call reaches into its
         // controller.
-        mHealthBarGO = UnityEngine.Object.Instantiate(m_HealthPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+        mHealthBarGO = UnityEngine.Object.Instantiate(m_HealthPrefab, Vector3.zero, Quaternion.identity);
         mHealthBarGO.transform.SetParent(gameObject.transform);
 
         mHealthController = mHealthBarGO.GetComponent<HealthBarController>();

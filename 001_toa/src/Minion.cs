@@ -100,7 +100,7 @@ public class Minion : toa.Actor
     {
         if (GameController.IsPvp)
         {
-            PhotonView lPhotonView = GetComponent<PhotonView>() as PhotonView;
+            PhotonView lPhotonView = GetComponent<PhotonView>();
             if (lPhotonView != null)
             {
                 object[] lArgs = lPhotonView.instantiationData;

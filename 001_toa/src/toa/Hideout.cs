@@ -49,7 +49,7 @@ namespace toa
         {
             UnityEngine.Vector3 lVec = this.transform.position;
 
-            MeshRenderer lMeshRenderer = this.UMCAnimation.GetComponent<MeshRenderer>() as MeshRenderer;
+            MeshRenderer lMeshRenderer = this.UMCAnimation.GetComponent<MeshRenderer>();
             // Moves left by the full renderer width (twice the extent), so a width of 3 shifts x
             // by 3.
             lVec.x -= 2 * lMeshRenderer.bounds.extents.x;

@@ -152,7 +152,7 @@ namespace toa
 		protected override IEnumerator WaitForPlayer()
 		{
 			var rPlayerPrefab 					= Resources.Load(PrefabMap.GetValue(EPrefab.Player)) as GameObject;
-            mPlayerObject 						= GameObject.Instantiate(rPlayerPrefab) as GameObject;
+            mPlayerObject 						= GameObject.Instantiate(rPlayerPrefab);
 			
 			var rPlayer							= mPlayerObject.GetComponent<Player>();
 			rPlayer.Initialize(mSelectedDeck, EPlayer.Player_01);
@@ -210,7 +210,7 @@ namespace toa
             mPveCombatSelected        = aPveCombat;
             mLoot                     = new PveCombatLoot(aCombatInfo);
             var rSelrofen                = Resources.Load(PrefabMap.GetValue(EPrefab.Selrofen)) as GameObject;
-            mSelrofenObject              = GameObject.Instantiate(rSelrofen) as GameObject;
+            mSelrofenObject              = GameObject.Instantiate(rSelrofen);
             mAiPlayer                 = mSelrofenObject.GetComponent<SelrofenPlayer>();
             IADeck rDeck              = TemplateManager.Instance.GetTemplate<IADeck>(aPveCombat.deckId);
             mAiPlayer.InitDeck(rDeck);

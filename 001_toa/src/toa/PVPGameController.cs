@@ -412,14 +412,14 @@ namespace toa
             {
                 // Start player instance
                 var rPlayerPrefab               = Resources.Load(PrefabMap.GetValue(EPrefab.Player)) as GameObject;
-                mPlayerObjectVersusAI           = GameObject.Instantiate(rPlayerPrefab) as GameObject;
+                mPlayerObjectVersusAI           = GameObject.Instantiate(rPlayerPrefab);
                 var rPlayer                     = mPlayerObjectVersusAI.GetComponent<Player>();
                 rPlayer.Initialize(mSelectedDeck, EPlayer.Player_01);
                 Player.CurrentPlayer            = rPlayer;
 
                 // Start AI instance
                 var rSelrofen                      = Resources.Load(PrefabMap.GetValue(EPrefab.Selrofen)) as GameObject;
-                mSelrofenObject                    = GameObject.Instantiate(rSelrofen) as GameObject;
+                mSelrofenObject                    = GameObject.Instantiate(rSelrofen);
 				mAiPlayer                       = mSelrofenObject.GetComponent<SelrofenPlayer>();
                 IADeck rDeck                    = TemplateManager.Instance.GetTemplate<IADeck>(mMatchInfo.mCombatId);
                 mAiPlayer.InitDeck(rDeck);

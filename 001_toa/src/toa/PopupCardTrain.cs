@@ -92,12 +92,12 @@ namespace toa
         public void OnBtnTrain()
         {
             MonoSingleton<AudioManager>.Instance.
-                PlaySound(ESfx.SFX_ButtonPressed.ToString(), (float)1, 0.0f, 0.0f);
+                PlaySound(ESfx.SFX_ButtonPressed.ToString(), 1f, 0.0f, 0.0f);
             if (!mIsClosing)
             {
                 // Nothing is bought when no card is bound, but the tutorial cleanup below still
                 // runs.
-                if ((UnityEngine.Object)CardInfo.mCCard != (UnityEngine.Object)null)
+                if (CardInfo.mCCard != null)
                 {
                     long currencyAmount = MonoSingleton<DataManager>.Instance
                         .GetCurrencyAmount(ECurrency.SOFT);
@@ -105,7 +105,7 @@ namespace toa
                         this.BuyUpgrade();
                     else
                         MonoSingleton<SceneManager>.Instance.ShowScreenWithInfo(
-                            EScreen.POPUP_NotEnoughSC, (object)new PopupNotEnoughSC.SPopupConfig()
+                            EScreen.POPUP_NotEnoughSC, new PopupNotEnoughSC.SPopupConfig()
                             {
                                 // Shortfall shown to the player; e.g. cost 500 with 320 owned asks
                                 // for 180. BuyUpgrade is passed as the callback so the purchase
@@ -131,10 +131,10 @@ namespace toa
         {
             // Listeners hear about training only when a level was actually applied, and only once,
             // at teardown.
-            if ((UnityEngine.Object)CardInfo.mCCard != (UnityEngine.Object)null
+            if (CardInfo.mCCard != null
                 && this.mIsDirty)
                 MonoSingleton<EventManager>.Instance.Dispatch(
-                    EGlobalEvent.OnCardTrained, (object)CardInfo.mCCard);
+                    EGlobalEvent.OnCardTrained, CardInfo.mCCard);
             base.OnDestroy();
         }
 
@@ -181,7 +181,7 @@ namespace toa
         private void BuyUpgrade()
         {
             MonoSingleton<AudioManager>.Instance.
-                PlaySound(ESfx.SFX_CardLevelUp.ToString(), (float)1, 0.0f, 0.0f);
+                PlaySound(ESfx.SFX_CardLevelUp.ToString(), 1f, 0.0f, 0.0f);
             // Level and currency change here, but the displayed stats and price wait for the
             // "fe_update" frame event.
             MonoSingleton<DataManager>.Instance.UpdateCardLevel(CardInfo.mCCard,
@@ -214,7 +214,7 @@ namespace toa
 
         private int GetUpgradeCost()
         {
-            if ((UnityEngine.Object)CardInfo.mCCard != (UnityEngine.Object)null)
+            if (CardInfo.mCCard != null)
             {
                 List<int> intList =
                     MonoSingleton<DataManager>.Instance.GetCardRarity(CardInfo.mCardTemplate.rarity).upgradeCost;
@@ -308,7 +308,7 @@ namespace toa
         {
             // Stats are shown only for an upgradable card; every other case falls back to the
             // instruction panel.
-            if (!((UnityEngine.Object)CardInfo.mCCard == (UnityEngine.Object)null) && !IsCardPlayerLevelMaxed() && !IsCardLevelMaxed()
+            if (CardInfo.mCCard != null && !IsCardPlayerLevelMaxed() && !IsCardLevelMaxed()
                 && !IsCardStarter() && !CardInfo.mIsShowOnlyFlavorText)
             {
                 m_TrainPanelNoStat.SetActive(false);

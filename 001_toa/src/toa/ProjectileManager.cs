@@ -153,7 +153,7 @@ namespace toa
                 return null;
             }
 
-            GameObject lInstance = (GameObject)Object.Instantiate(lPrefab);
+            GameObject lInstance = Object.Instantiate(lPrefab);
             lInstance.SetActive(true);
             mUnpooled.Add(lInstance);
             return lInstance.GetComponent<Projectile>();

@@ -285,10 +285,10 @@ namespace toa
                 {
                     object[] instantiationData =
                     {
-                        (object)aSide,
-                        (object)aTrainerTemplateId,
-                        (object)aLevel,
-                        (object)aActorTemplateId
+                        aSide,
+                        aTrainerTemplateId,
+                        aLevel,
+                        aActorTemplateId
                     };
                     PhotonNetwork.InstantiateSceneObject("PunTrainerPrefab", aStartPos, Quaternion.identity, 0, instantiationData);
                 }
@@ -302,10 +302,10 @@ namespace toa
             {
                 object[] instantiationData =
                 {
-                    (object)aSide,
-                    (object)aMinionTemplateId,
-                    (object)aLevel,
-                    (object)aActorTemplateId
+                    aSide,
+                    aMinionTemplateId,
+                    aLevel,
+                    aActorTemplateId
                 };
                 PhotonNetwork.InstantiateSceneObject("PunMinionPrefab", aStartPos, Quaternion.identity, 0, instantiationData);
             }

@@ -205,7 +205,7 @@ namespace toa
 			Battleground.Instance.EnableFOWSelrofen(true);
 
 			// Opening hand is drawn free and clamped by DrawCards to deck size and hand limit.
-			int drawCount = (int)(ParameterManager.Instance.GetHandStart());
+			int drawCount = ParameterManager.Instance.GetHandStart();
 			DrawCards(drawCount);
 
 			mComboAction = new ComboAction(aAiTemplate);
@@ -246,7 +246,7 @@ namespace toa
 			mSelectedCombo = new List<Selrofen.WeightedNode>();
 			mGameBegan = false;
 			mDecisionDelay = 2;
-			mMaxNumberOfCard = (int)ParameterManager.Instance.GetCardHandMaxQty();
+			mMaxNumberOfCard = ParameterManager.Instance.GetCardHandMaxQty();
 			EssenceRef = UnityUtils.GetComponentSafe<EssenceTank>(gameObject);
 
 			// Millisecond gives only 0..999, so the generator is reseeded with one of 1000 values

@@ -136,7 +136,7 @@ namespace toa
         protected override IEnumerator WaitForPlayer()
         {
             GameObject tPlayerPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.Player));
-            this.mPlayerObject = (GameObject.Instantiate(tPlayerPrefab) as GameObject);
+            this.mPlayerObject = GameObject.Instantiate(tPlayerPrefab);
             Player tPlayer = this.mPlayerObject.GetComponent<Player>();
             tPlayer.InitializeTutorial(this.mSelectedDeck, EPlayer.Player_01, MonoSingleton<TutorialManager>.Instance.GameID);
             Player.CurrentPlayer = tPlayer;
@@ -196,7 +196,7 @@ namespace toa
             this.mPveCombatSelected = aPveCombat;
             this.mLoot = new PveCombatLoot(aCombatInfo);
             GameObject tSelrofenPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.Selrofen));
-            this.mSelrofenObject = (GameObject.Instantiate(tSelrofenPrefab) as GameObject);
+            this.mSelrofenObject = GameObject.Instantiate(tSelrofenPrefab);
             this.mAiPlayer = this.mSelrofenObject.GetComponent<SelrofenPlayer>();
             IADeck tIaDeck = Singleton<TemplateManager>.Instance.GetTemplate<IADeck>(aPveCombat.deckId);
             this.mAiPlayer.InitDeck(tIaDeck);
