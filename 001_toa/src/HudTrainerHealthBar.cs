@@ -159,8 +159,7 @@ public class HudTrainerHealthBar : UnityBehaviour
             fileName += "_SD";
         }
 
-        Sprite aSprite = Resources.Load<Sprite>(fileName);
-        return aSprite;
+        return Resources.Load<Sprite>(fileName);
     }
 
     private void OnHealthChanged(EPlayer aPlayerSide, float aValue)

@@ -263,8 +263,7 @@ namespace toa
                     return 1;
                 }
 
-                int tReturnValue = tNameA.CompareTo(tNameB);
-                return tReturnValue;
+                return tNameA.CompareTo(tNameB);
             });
         }
 
@@ -295,8 +294,7 @@ namespace toa
                     return 1;
                 }
 
-                int tReturnValue = tNameA.CompareTo(tNameB);
-                return tReturnValue;
+                return tNameA.CompareTo(tNameB);
             });
         }
 

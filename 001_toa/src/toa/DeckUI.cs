@@ -119,22 +119,21 @@ namespace toa
               }
               else
               {
-                  string a = ScriptLocalization.Get( aCardA.TCard.nameLocId );
-                  string b = ScriptLocalization.Get( aCardB.TCard.nameLocId );
-                  if( a == null && b == null )
+                  string tNameA = ScriptLocalization.Get( aCardA.TCard.nameLocId );
+                  string tNameB = ScriptLocalization.Get( aCardB.TCard.nameLocId );
+                  if( tNameA == null && tNameB == null )
                   {
                       return 0;
                   }
-                  else if( a == null )
+                  else if( tNameA == null )
                   {
                       return -1;
                   }
-                  else if( b == null )
+                  else if( tNameB == null )
                   {
                       return 1;
                   }
-                  int c = a.CompareTo( b );
-                  return c;
+                  return tNameA.CompareTo( tNameB );
               }
           } );
         

@@ -173,8 +173,7 @@ namespace toa
 
         private void PlaySfx(ERarity aRarity)
         {
-            ERarity eRarity = aRarity;
-            switch (eRarity)
+            switch (aRarity)
             {
                 case ERarity.COMMON:
                     MonoSingleton<FrimaEngine.AudioManager>.Instance.PlaySound(ESfx.SFX_Gacha_CardOut_Common.ToString(), 1f, 0f, 0f);

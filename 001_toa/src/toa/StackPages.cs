@@ -103,9 +103,8 @@ namespace toa
 					CardData lCardData = mFilteredList[aElementIndex];
 					if (lCardData.Card != null)
 					{
-						CardData lCardData2 = mFilteredList[aElementIndex];
-						if (lCardData2.Card.Quantity > 0)
-                        	lStack.Add(mFilteredList[aElementIndex].Card, lExtraCount);
+						if (lCardData.Card.Quantity > 0)
+                        	lStack.Add(lCardData.Card, lExtraCount);
 					}
 				}
 				else
@@ -361,8 +360,7 @@ namespace toa
                     return 1;
                 }
 
-                int lNameCompare = lCardA_name.CompareTo(lCardB_name);
-                return lNameCompare;
+                return lCardA_name.CompareTo(lCardB_name);
             });
 
             // StackCount is the number of cards per page.

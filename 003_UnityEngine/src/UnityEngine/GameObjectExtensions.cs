@@ -335,8 +335,7 @@ namespace UnityEngine
 
 		public static TransportEntity ToTransportEntity(this GameObject gameObject)
 		{
-			var t = TransportEntity.Instantiate(gameObject.snowstormView());
-			return t;
+			return TransportEntity.Instantiate(gameObject.snowstormView());
 		}
 	}
 }

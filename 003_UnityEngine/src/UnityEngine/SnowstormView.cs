@@ -543,8 +543,7 @@ public int numChildren
 {
 	get
 	{
-		int count													= Children.Count;
-		return count;
+		return Children.Count;
 	}
 }
 

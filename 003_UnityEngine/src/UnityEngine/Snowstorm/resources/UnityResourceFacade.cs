@@ -17,8 +17,7 @@ namespace UnityEngine.Snowstorm.resources
         public Object GetPrefab (string prefabName)
         {
             string resourcePath = SnowstormViewCensus.Instance.GetResourcePath(prefabName);
-            Object resource = Resources.Load (resourcePath);
-            return resource;
+            return Resources.Load (resourcePath);
         }
 
         public T GetPrefab<T> (string prefabName) where T : class

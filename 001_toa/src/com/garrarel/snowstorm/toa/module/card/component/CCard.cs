@@ -25,9 +25,7 @@ namespace com.garrarel.snowstorm.toa.module.card.component
             {
                 SnowstormView _SnowstormView = GetComponent<SnowstormView>();
 
-                TCard _TCard = Singleton<TemplateManager>.Instance.TemplateCache.Get<TCard>(_SnowstormView.TemplateId);
-
-                return _TCard;
+                return Singleton<TemplateManager>.Instance.TemplateCache.Get<TCard>(_SnowstormView.TemplateId);
             }
         }
 

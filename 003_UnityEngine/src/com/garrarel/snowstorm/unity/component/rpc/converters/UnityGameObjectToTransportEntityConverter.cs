@@ -19,8 +19,7 @@ namespace com.garrarel.snowstorm.unity.component.rpc.converters
 
             SnowstormView snowstormView = toConvert.GetComponent<SnowstormView>();
 
-            TransportEntity transportEntity = TransportEntity.Instantiate(snowstormView);
-            return transportEntity;
+            return TransportEntity.Instantiate(snowstormView);
 		}
 
 	    /// <summary>
