@@ -163,32 +163,32 @@ namespace toa
                 GameObject gObj = aOther.gameObject;
                 if (gObj)
                 {
-                    Actor actors = gObj.GetComponent<Actor>();
-                    if (actors)
+                    Actor actor = gObj.GetComponent<Actor>();
+                    if (actor)
                     {
                         switch (this.mAllegiance)
                         {
                             case EAllegance.Friendly:
-                                if ((actors.PlayerSide == this.mPlayerOwner) && (actors.Info.role != (int)EActorRole.HIDEOUT))
+                                if ((actor.PlayerSide == this.mPlayerOwner) && (actor.Info.role != (int)EActorRole.HIDEOUT))
                                 {
-                                    this.mActorsSelected.Add(actors);
-                                    actors.OverlayController.AddOverlay(EOverlayType.Selection_Defensive);
+                                    this.mActorsSelected.Add(actor);
+                                    actor.OverlayController.AddOverlay(EOverlayType.Selection_Defensive);
                                 }
                                 break;
 
                             case EAllegance.Enemy:
-                                if (actors.PlayerSide != this.mPlayerOwner)
+                                if (actor.PlayerSide != this.mPlayerOwner)
                                 {
-                                    this.mActorsSelected.Add(actors);
-                                    actors.OverlayController.AddOverlay(EOverlayType.Selection_Offensive);
-                                    if (actors is Hideout)
+                                    this.mActorsSelected.Add(actor);
+                                    actor.OverlayController.AddOverlay(EOverlayType.Selection_Offensive);
+                                    if (actor is Hideout)
                                     {
-                                        (actors as Hideout).GetFrontPartOverlayCtrl().AddOverlay(EOverlayType.Selection_Offensive);
+                                        (actor as Hideout).GetFrontPartOverlayCtrl().AddOverlay(EOverlayType.Selection_Offensive);
                                     }
                                 }
                                 break;
                             default:
-                                this.mActorsSelected.Add(actors);
+                                this.mActorsSelected.Add(actor);
                                 break;
                         }
                     }
@@ -201,23 +201,23 @@ namespace toa
             GameObject gObj = aOther.gameObject;
             if (gObj)
             {
-                Actor actors = gObj.GetComponent<Actor>();
-                if (actors)
+                Actor actor = gObj.GetComponent<Actor>();
+                if (actor)
                 {
                     if (this.mAllegiance == EAllegance.Friendly)
                     {
-                        actors.OverlayController.RemoveOverlay(EOverlayType.Selection_Defensive);
+                        actor.OverlayController.RemoveOverlay(EOverlayType.Selection_Defensive);
                     }
                     else if (this.mAllegiance == EAllegance.Enemy)
                     {
-                        actors.OverlayController.RemoveOverlay(EOverlayType.Selection_Offensive);
-                        if (actors is Hideout)
+                        actor.OverlayController.RemoveOverlay(EOverlayType.Selection_Offensive);
+                        if (actor is Hideout)
                         {
-                            (actors as Hideout).GetFrontPartOverlayCtrl().RemoveOverlay(EOverlayType.Selection_Offensive);
+                            (actor as Hideout).GetFrontPartOverlayCtrl().RemoveOverlay(EOverlayType.Selection_Offensive);
                         }
                     }
                     // List.Remove does nothing for an actor that was never added.
-                    this.mActorsSelected.Remove(actors);
+                    this.mActorsSelected.Remove(actor);
                 }
             }
         }

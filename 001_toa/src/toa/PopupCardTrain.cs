@@ -297,10 +297,10 @@ namespace toa
                     spellValue1 = (float)Math.Round(spellValue1, cSpellTemplate.round);
                     spellValue2 = (float)Math.Round(spellValue2, cSpellTemplate.round);
                 }
-                float num = spellValue2 - spellValue1;
-                string @string = (!(cSpellTemplate.statType == (int)EStatType.INTEGER) ? Mathf.Round(100f * num).ToString()
-                    : ((float)Math.Round(num, cSpellTemplate.round)).ToString());
-                m_SpellInfoText.text = string.Format(localizedText, @string);
+                float gain = spellValue2 - spellValue1;
+                string gainText = (!(cSpellTemplate.statType == (int)EStatType.INTEGER) ? Mathf.Round(100f * gain).ToString()
+                    : ((float)Math.Round(gain, cSpellTemplate.round)).ToString());
+                m_SpellInfoText.text = string.Format(localizedText, gainText);
             }
         }
 
@@ -337,8 +337,8 @@ namespace toa
             m_StatPanelSpell.SetActive(false);
             ActorTemplate cActorTemplate = MonoSingleton<DataManager>
                 .Instance.GetActorTemplate(CardInfo.mCardTemplate.targetTemplateId);
-            float num1 = 0.0f;
-            float num2 = 0.0f;
+            float attackGain = 0.0f;
+            float healthGain = 0.0f;
             float outAttack;
             float outHealth;
             Actor.GetBasedStats(this.CardInfo.mCCard.Level, cActorTemplate,
@@ -350,12 +350,12 @@ namespace toa
                 float cHealth = 0.0f;
                 Actor.GetBasedStats(this.CardInfo.mCCard.Level + 1,
                     cActorTemplate, out cAttack, out cHealth);
-                num1 = cAttack - outAttack;
-                num2 = cHealth - outHealth;
+                attackGain = cAttack - outAttack;
+                healthGain = cHealth - outHealth;
             }
             // The cast truncates toward zero, so a gain of 2.9 is shown as "+2".
-            m_CreatureAttackText.text = "+" + ((int)num1).ToString();
-            m_CreatureHealthText.text = "+" + ((int)num2).ToString();
+            m_CreatureAttackText.text = "+" + ((int)attackGain).ToString();
+            m_CreatureHealthText.text = "+" + ((int)healthGain).ToString();
         }
 
         private void ShowInstructionPanel()

@@ -243,39 +243,39 @@ namespace toa
                 mGachaReward = new GachaReward(aReward);
                 mGachaReward.Randomize();
 
-                GameObject aPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.Card));
-                GameObject ins = Object.Instantiate(aPrefab);
+                GameObject lCardPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.Card));
+                GameObject lCardObject = Object.Instantiate(lCardPrefab);
 
-                mCardData = ins.GetComponent<CardDisplayData>();
+                mCardData = lCardObject.GetComponent<CardDisplayData>();
                 mCardData.transform.SetParent(base.gameObject.transform);
                 // The card and currency prefabs use different scales (0.37 and 0.0135), each set
                 // so it shows at the reveal size.
                 mCardData.transform.localScale = new Vector3(0.37f, 0.37f, 0.37f);
                 mCardData.gameObject.SetActive(false);
-                GameObject aPref = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.CurrencyCard));
-                GameObject gameObject = Object.Instantiate(aPref);
+                GameObject lCurrencyCardPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.CurrencyCard));
+                GameObject lCurrencyCardObject = Object.Instantiate(lCurrencyCardPrefab);
 
-                mCurrencyCard = gameObject.GetComponent<CurrencyCard>();
+                mCurrencyCard = lCurrencyCardObject.GetComponent<CurrencyCard>();
                 mCurrencyCard.transform.SetParent(base.gameObject.transform);
                 mCurrencyCard.gameObject.transform.localScale = new Vector3(0.0135f, 0.0135f, 0.0135f);
                 mCurrencyCard.gameObject.SetActive(false);
-                GameObject aPrefa = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.GachaFx));
-                GameObject gameObjec = Object.Instantiate(aPrefa);
+                GameObject lGachaFxPrefab = Resources.Load<GameObject>(PrefabMap.GetValue(EPrefab.GachaFx));
+                GameObject lGachaFxObject = Object.Instantiate(lGachaFxPrefab);
 
-                mGachaFx = gameObjec.GetComponent<GachaFx>();
+                mGachaFx = lGachaFxObject.GetComponent<GachaFx>();
                 this.mGachaFx.gameObject.transform.SetParent(m_AnchorCenter.transform);
                 this.mGachaConfig.mRewardBox.ReadyToOpen();
-                List<string> list = new List<string>();
-                List<string> list2 = new List<string>();
+                List<string> lCardNames = new List<string>();
+                List<string> lCardTemplateIds = new List<string>();
                 for (int i = 0; i < mGachaReward.CardList.Count; i++)
                 {
-                    list.Add(mGachaReward.CardList[i].Name);
-                    list2.Add(mGachaReward.CardList[i].Id);
+                    lCardNames.Add(mGachaReward.CardList[i].Name);
+                    lCardTemplateIds.Add(mGachaReward.CardList[i].Id);
                 }
                 // Owned cards are looked up by template id, so OnShowCard can show each card's
                 // level.
-                mCardsOwned = MonoSingleton<DataManager>.Instance.GetCardsByTemplateId(list2);
-                MonoSingleton<DeltaDNAManager>.Instance.SendGachaTransaction(this.mGachaConfig.mGachaPack, this.mGachaConfig.mGachaTemplate.hardCurrencyCost, list);
+                mCardsOwned = MonoSingleton<DataManager>.Instance.GetCardsByTemplateId(lCardTemplateIds);
+                MonoSingleton<DeltaDNAManager>.Instance.SendGachaTransaction(this.mGachaConfig.mGachaPack, this.mGachaConfig.mGachaTemplate.hardCurrencyCost, lCardNames);
             }
         }
 

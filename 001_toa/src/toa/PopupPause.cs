@@ -118,11 +118,11 @@ namespace toa
 
             // Finds the instantiated prefab by the name Unity gives a clone. Nothing happens if it
             // or its SelrofenPlayer is absent.
-            GameObject gameObject = GameObject.Find("SelrofenPrefab(Clone)");
+            GameObject lSelrofenObject = GameObject.Find("SelrofenPrefab(Clone)");
 
-            if(gameObject != null)
+            if(lSelrofenObject != null)
             {
-                SelrofenPlayer player = gameObject.GetComponent<SelrofenPlayer>();
+                SelrofenPlayer player = lSelrofenObject.GetComponent<SelrofenPlayer>();
 
                 if(player != null)
                     player.ToggleStats(aValue);                

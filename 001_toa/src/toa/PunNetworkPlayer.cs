@@ -280,8 +280,8 @@ namespace toa
         {
             if (PhotonNetwork.isMasterClient)
             {
-                List<Actor> trainerz = FrimaEngine.MonoSingleton<Battleground>.Instance.GetActors(ETagFilter.ANY, Tags.Trainer);
-                if (trainerz.Count < 2)
+                List<Actor> lTrainers = FrimaEngine.MonoSingleton<Battleground>.Instance.GetActors(ETagFilter.ANY, Tags.Trainer);
+                if (lTrainers.Count < 2)
                 {
                     object[] instantiationData =
                     {

@@ -605,7 +605,7 @@ namespace toa
 			mComboStarted = false;
 			mInteruptInterval = 0.0f;
 
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> tagCounts = new Dictionary<string, int>();
 			//Count Combo Counters in Friendly
 			for (int i = 0; i < mStats.mFriendly.Count; ++i)
 			{
@@ -617,13 +617,13 @@ namespace toa
 					{
 						for (int j = 0; j < tags.Length; ++j)
 						{
-							if (dictionary.ContainsKey(tags[j]))
+							if (tagCounts.ContainsKey(tags[j]))
 							{
-								dictionary[tags[j]]++;
+								tagCounts[tags[j]]++;
 							}
 							else
 							{
-								dictionary.Add(tags[j], 1);
+								tagCounts.Add(tags[j], 1);
 							}
 						}
 					}
@@ -650,9 +650,9 @@ namespace toa
 								{
 									for (int j = 0; j < tags.Length; ++j)
 									{
-										if (dictionary.ContainsKey(tags[j]))
+										if (tagCounts.ContainsKey(tags[j]))
 										{
-											mHandNodes[i].Score += dictionary[tags[j]];
+											mHandNodes[i].Score += tagCounts[tags[j]];
 										}
 									}
 								}
@@ -739,7 +739,7 @@ namespace toa
 		{
 			mInteruptInterval = 0.0f;
 
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> tagCounts = new Dictionary<string, int>();
 			for (int i = 0; i < mStats.mEnemies.Count; ++i)
 			{
 				string result = mStats.mEnemies[i].Info.aiBadAgainst;
@@ -750,13 +750,13 @@ namespace toa
 					{
 						for (int j = 0; j < tags.Length; ++j)
 						{
-							if (dictionary.ContainsKey(tags[j]))
+							if (tagCounts.ContainsKey(tags[j]))
 							{
-								dictionary[tags[j]]++;
+								tagCounts[tags[j]]++;
 							}
 							else
 							{
-								dictionary.Add(tags[j], 1);
+								tagCounts.Add(tags[j], 1);
 							}
 						}
 					}
@@ -783,9 +783,9 @@ namespace toa
 								{
 									for (int j = 0; j < tags.Length; ++j)
 									{
-										if (dictionary.ContainsKey(tags[j]))
+										if (tagCounts.ContainsKey(tags[j]))
 										{
-											mHandNodes[i].Score += dictionary[tags[j]];
+											mHandNodes[i].Score += tagCounts[tags[j]];
 										}
 									}
 								}

@@ -13,10 +13,10 @@ namespace toa
             GameObject gObj = aOther.gameObject;
             if (gObj)
             {
-                Actor actors = gObj.GetComponent<Actor>();
-                if (actors)
+                Actor actor = gObj.GetComponent<Actor>();
+                if (actor)
                 {
-                    actors.BrutalKill();
+                    actor.BrutalKill();
                 }
             }
         }

@@ -184,13 +184,13 @@ namespace UnityEngine
 			{
 				result = AmfUtils.Deserialize<List<RemoteProcedureRequest>>(bytebuff);
 			}
-			catch (Exception serializEx)
+			catch (Exception deserializeEx)
 			{
-				Log.Error("Failed to deserialize offline request queue -> {0}", serializEx);
-				var ex = OnDeserializationError;
-				if (ex != null)
+				Log.Error("Failed to deserialize offline request queue -> {0}", deserializeEx);
+				var handler = OnDeserializationError;
+				if (handler != null)
 				{
-					ex(serializEx);
+					handler(deserializeEx);
 				}				
 				bytebuff = null;
 				rpcRequestQueue.Clear();

@@ -68,34 +68,34 @@ namespace com.garrarel.snowstorm.toa.module.matchmaking
 			if (aResult.matchFound && this.OnMatchResult != null)
 			{
 				MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_OpponentFound.ToString(), 1f, 0f, 0f);
-				MatchmakingModule.MatchInfo obj = default(MatchmakingModule.MatchInfo);
-				obj.mRoomName = aResult.roomName;
+				MatchmakingModule.MatchInfo lMatchInfo = default(MatchmakingModule.MatchInfo);
+				lMatchInfo.mRoomName = aResult.roomName;
 				// A match against the AI counts as no opponent found, and its combat id becomes
 				// the AI deck id.
-				obj.mOpponentFound = !aResult.isVersusAi;
-				obj.mUniqueMatchId = aResult.matchId;
-				obj.mOpponentName = aResult.opponentName;
+				lMatchInfo.mOpponentFound = !aResult.isVersusAi;
+				lMatchInfo.mUniqueMatchId = aResult.matchId;
+				lMatchInfo.mOpponentName = aResult.opponentName;
 				if (aResult.isVersusAi)
 				{
-					obj.mCombatId = aResult.opponentDeckId;
-					obj.mAiBehaviorId = aResult.opponentBehavior;
+					lMatchInfo.mCombatId = aResult.opponentDeckId;
+					lMatchInfo.mAiBehaviorId = aResult.opponentBehavior;
 					DPvpStats dPvpStats = MonoSingleton<DataManager>.Instance.GetPVPStats();
 					// The AI opponent gets the player's own rank.
-					obj.mOpponentRank = dPvpStats.rank;
-					IADeck template = Singleton<TemplateManager>.Instance.GetTemplate<IADeck>(aResult.opponentDeckId);
+					lMatchInfo.mOpponentRank = dPvpStats.rank;
+					IADeck lAiDeck = Singleton<TemplateManager>.Instance.GetTemplate<IADeck>(aResult.opponentDeckId);
 					// Both templates must exist; a missing deck or trainer template leaves
-					// template or template2 null.
-					TTrainer template2 = Singleton<TemplateManager>.Instance.GetTemplate<TTrainer>(template.trainerId);
-					obj.mOpponentTrainerImage = template2.matchImg;
+					// lAiDeck or lTrainerTemplate null.
+					TTrainer lTrainerTemplate = Singleton<TemplateManager>.Instance.GetTemplate<TTrainer>(lAiDeck.trainerId);
+					lMatchInfo.mOpponentTrainerImage = lTrainerTemplate.matchImg;
 				}
 				else
 				{
-					obj.mCombatId = string.Empty;
-					obj.mOpponentRank = aResult.opponentRank;
-					obj.mOpponentTrainerImage = aResult.opponentTrainerImage;
-					obj.mOpponentDeckId = aResult.opponentDeckId;
+					lMatchInfo.mCombatId = string.Empty;
+					lMatchInfo.mOpponentRank = aResult.opponentRank;
+					lMatchInfo.mOpponentTrainerImage = aResult.opponentTrainerImage;
+					lMatchInfo.mOpponentDeckId = aResult.opponentDeckId;
 				}
-				this.OnMatchResult(obj);
+				this.OnMatchResult(lMatchInfo);
 				// Cleared so that any later notification for the same search is ignored.
 				this.OnMatchResult = null;
 			}
@@ -136,19 +136,19 @@ namespace com.garrarel.snowstorm.toa.module.matchmaking
 			MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_OpponentFound.ToString(), 1f, 0f, 0f);
 			if (this.OnMatchResult != null)
 			{
-				MatchmakingModule.MatchInfo obj = default(MatchmakingModule.MatchInfo);
-				obj.mRoomName = string.Empty;
-				obj.mOpponentFound = false;
-				obj.mCombatId = aCombatId;
-				obj.mUniqueMatchId = aMatchId;
-				obj.mOpponentName = aName;
-				obj.mAiBehaviorId = aBehavior;
+				MatchmakingModule.MatchInfo lMatchInfo = default(MatchmakingModule.MatchInfo);
+				lMatchInfo.mRoomName = string.Empty;
+				lMatchInfo.mOpponentFound = false;
+				lMatchInfo.mCombatId = aCombatId;
+				lMatchInfo.mUniqueMatchId = aMatchId;
+				lMatchInfo.mOpponentName = aName;
+				lMatchInfo.mAiBehaviorId = aBehavior;
 				DPvpStats dPvpStats = MonoSingleton<DataManager>.Instance.GetPVPStats();
-				obj.mOpponentRank = dPvpStats.rank;
-				IADeck template = Singleton<TemplateManager>.Instance.GetTemplate<IADeck>(aCombatId);
-				TTrainer template2 = Singleton<TemplateManager>.Instance.GetTemplate<TTrainer>(template.trainerId);
-				obj.mOpponentTrainerImage = template2.matchImg;
-				this.OnMatchResult(obj);
+				lMatchInfo.mOpponentRank = dPvpStats.rank;
+				IADeck lAiDeck = Singleton<TemplateManager>.Instance.GetTemplate<IADeck>(aCombatId);
+				TTrainer lTrainerTemplate = Singleton<TemplateManager>.Instance.GetTemplate<TTrainer>(lAiDeck.trainerId);
+				lMatchInfo.mOpponentTrainerImage = lTrainerTemplate.matchImg;
+				this.OnMatchResult(lMatchInfo);
 				this.OnMatchResult = null;
 			}
 		}
@@ -159,16 +159,16 @@ namespace com.garrarel.snowstorm.toa.module.matchmaking
 			MonoSingleton<AudioManager>.Instance.PlaySound(ESfx.SFX_OpponentFound.ToString(), 1f, 0f, 0f);
 			if (this.OnMatchResult != null)
 			{
-				MatchmakingModule.MatchInfo obj = default(MatchmakingModule.MatchInfo);
-				obj.mRoomName = aRoomName;
-				obj.mOpponentFound = true;
-				obj.mCombatId = string.Empty;
-				obj.mUniqueMatchId = aMatchId;
-				obj.mOpponentName = aOpponentName;
-				obj.mOpponentRank = aOpponentRank;
-				obj.mOpponentTrainerImage = aOpponentTrainerImage;
-				obj.mOpponentDeckId = aOpponentDeckId;
-				this.OnMatchResult(obj);
+				MatchmakingModule.MatchInfo lMatchInfo = default(MatchmakingModule.MatchInfo);
+				lMatchInfo.mRoomName = aRoomName;
+				lMatchInfo.mOpponentFound = true;
+				lMatchInfo.mCombatId = string.Empty;
+				lMatchInfo.mUniqueMatchId = aMatchId;
+				lMatchInfo.mOpponentName = aOpponentName;
+				lMatchInfo.mOpponentRank = aOpponentRank;
+				lMatchInfo.mOpponentTrainerImage = aOpponentTrainerImage;
+				lMatchInfo.mOpponentDeckId = aOpponentDeckId;
+				this.OnMatchResult(lMatchInfo);
 				this.OnMatchResult = null;
 			}
 		}
