@@ -22,7 +22,6 @@ namespace com.garrarel.snowstorm.toa.module.analytics { }
 namespace com.garrarel.snowstorm.toa.module.analytics.component { }
 namespace com.garrarel.snowstorm.toa.module.actor.component.prefab { }
 namespace com.garrarel.snowstorm.toa.gameplay.data { }
-namespace toa.module.screen { }
 namespace toa.entity.factory { }
 namespace toa.Scripts.Game.TutorialK { }
 namespace toa.Scripts.Game.IAPAnalytics.Data { }

@@ -1,4 +1,4 @@
-// Tests of the start's connection mends: a refused TCP connect can be retried, a dropped connection closes its socket,
+// Tests of connection recovery at start: a refused TCP connect can be retried, a dropped connection closes its socket,
 // and a connect called off by a disconnect leaves the channel free for the next one.
 using System;
 using System.IO;
