@@ -402,20 +402,6 @@ namespace Snowstorm.AllalorEngine
                 return ProfileManager.Instance.Persistent + "/" + a_Path + a_NameFile + ProfileManager.Instance.m_ExtensionFile;
         }
 
-        /// <summary>
-        /// The root path "/" is kept as it is. Any other directory gets a trailing "/", so that
-        /// directory + name rebuilds the key.
-        /// </summary>
-        protected string GetPath(string a_Path)
-        {
-            if (a_Path == "/")
-            {
-                return a_Path;
-            }
-            else
-                return a_Path + "/";
-        }
-
         private string KeyDirectory(string a_Key)
         {
             return a_Key.Substring(0, a_Key.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
