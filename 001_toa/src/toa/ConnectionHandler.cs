@@ -196,12 +196,7 @@ namespace toa
             mAuthenticationModule = Singleton<ModuleManager>.Instance.GetModule<AuthenticationModule>();
             if (mAuthenticationModule != null && (!mAuthenticationModule.IsLoggedIn))
             {
-                mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
-                mAuthenticationModule.OnLoginError -= OnLoginError;
-                mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
-                mAuthenticationModule.OnLoginComplete += OnLoginComplete;
-                mAuthenticationModule.OnLoginError += OnLoginError;
-                mAuthenticationModule.OnLogoutComplete += OnLogoutComplete;
+                SubscribeToAuthentication();
                 mAuthenticationModule.Login();
             }
 
@@ -219,14 +214,23 @@ namespace toa
 
             if (mAuthenticationModule != null)
             {
-                mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
-                mAuthenticationModule.OnLoginError -= OnLoginError;
-                mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
-                mAuthenticationModule.OnLoginComplete += OnLoginComplete;
-                mAuthenticationModule.OnLoginError += OnLoginError;
-                mAuthenticationModule.OnLogoutComplete += OnLogoutComplete;
+                SubscribeToAuthentication();
                 mAuthenticationModule.Relogin();
             }
+        }
+
+        /// <summary>
+        /// Subscribes the login and logout handlers once, whatever an earlier attempt left
+        /// subscribed; OnLoginComplete removes them.
+        /// </summary>
+        private void SubscribeToAuthentication()
+        {
+            mAuthenticationModule.OnLoginComplete -= OnLoginComplete;
+            mAuthenticationModule.OnLoginError -= OnLoginError;
+            mAuthenticationModule.OnLogoutComplete -= OnLogoutComplete;
+            mAuthenticationModule.OnLoginComplete += OnLoginComplete;
+            mAuthenticationModule.OnLoginError += OnLoginError;
+            mAuthenticationModule.OnLogoutComplete += OnLogoutComplete;
         }
 
         #region Hotreload EventHandling
