@@ -1,13 +1,17 @@
+using System;
 using System.Collections.Generic;
 using allalor.common.typeregistry;
 using com.garrarel.snowstorm.communication.messaging.exceptions;
 using com.garrarel.snowstorm.communication;
 using com.garrarel.snowstorm.core;
 using com.garrarel.snowstorm.core.module;
+using com.garrarel.snowstorm.core.module.versioning;
 using com.garrarel.snowstorm.rpc.attributes;
 using com.garrarel.snowstorm.rpc.messaging;
 using com.garrarel.snowstorm.rpc.messaging.rpc;
 using com.garrarel.snowstorm.rpc.request;
+using com.garrarel.snowstorm.template.loaders;
+using Toa.Tests.Server;
 using Xunit;
 
 namespace Toa.Tests.Core
@@ -69,6 +73,14 @@ namespace Toa.Tests.Core
         }
     }
 
+    /// <summary>A versioning module of its own, fed the server's answers directly.</summary>
+    public class FreshVersioningModule : VersioningModule
+    {
+        public void HotReloadIncoming() { OnHotReloadIncomingNotification(); }
+        public void NewVersionPushed(int version) { OnNewVersionPushedNotification(version); }
+        public void GetVersionFails() { OnGetTemplateException(new ServerException { message = "down" }); }
+    }
+
     [Collection("MainDriver")]
     public class RpcTests
     {
@@ -113,6 +125,28 @@ namespace Toa.Tests.Core
             module.Rename("Bob");
             driver.Reply(new ServerException { message = "down" });
             Assert.Equal("down", module.General.message);
+        }
+
+        [Fact]
+        public void AGetVersionThatFailsDuringAReloadFreesTheRpcsAndItsCallerMayAskAgainAtOnce()
+        {
+            var versioning = new FreshVersioningModule();
+            versioning.SetLoaders(new TemplateLoader(5, false), new ServerProtocolTests.HttpJsonLoader());
+            var results = new List<bool>();
+
+            versioning.HotReloadIncoming();
+            versioning.RequestVersionAndLoadCensusAndTemplates(ok =>
+            {
+                results.Add(ok);
+                if (results.Count == 1) versioning.RequestVersionAndLoadCensusAndTemplates(results.Add);
+            });
+            versioning.NewVersionPushed(7);
+            versioning.GetVersionFails();
+
+            Assert.False(BaseModule.IsRPCLocked);
+            Assert.Equal(2, driver.Sent.Count);
+            versioning.GetVersionFails();
+            Assert.Equal(new List<bool> { false, false }, results);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Toa.Tests.Server
     public class ServerProtocolTests
     {
         /// <summary>Fetches CDN files over HTTP, calling back at once.</summary>
-        private class HttpJsonLoader : JSONLoader
+        internal class HttpJsonLoader : JSONLoader
         {
             private static readonly HttpClient Client = new HttpClient();
 

@@ -233,10 +233,17 @@ namespace com.garrarel.snowstorm.core.module.versioning
 		protected virtual void OnGetTemplateException(AppException exception)
 		{
 			Log.Fatal("Failed to request template version # from server :: {0}", exception);
-			// Every waiting caller is told of the failure. Clearing the queue lets the next
-			// request start a new GetVersion.
-			NotifyLoadComplete(QueuedLoadingStates, false);
+			// Every waiting caller is told of the failure. The queue is emptied first, so a caller
+			// may ask again from its callback and start a new GetVersion.
+			var toNotify = QueuedLoadingStates.ToList();
 			QueuedLoadingStates.Clear();
+			NotifyLoadComplete(toNotify, false);
+			// The lock is held here only if GetTemplateVersion locked it again, so it is released
+			// only in that case.
+			if (IsRPCLocked)
+			{
+				RPCLock.Unlock(_rpcLockToken);
+			}
 		}
 
 		[Notification("HotReloadIncoming")]
@@ -251,6 +258,13 @@ namespace com.garrarel.snowstorm.core.module.versioning
 		[Notification("NewVersionPushed")]
 		protected virtual void OnNewVersionPushedNotification(int newCensusVersion)
 		{
+			// Before any GetVersion response there is no census name to load from; the pending or
+			// the next GetVersion brings the version in use.
+			if (LastReceivedVersionData == null)
+			{
+				return;
+			}
+
 			// Keeps CurrentVersion in step with the pushed version, while CdnPath and the census
 			// name stay from the last response.
 			LastReceivedVersionData.version = newCensusVersion;
@@ -338,8 +352,9 @@ namespace com.garrarel.snowstorm.core.module.versioning
 
 		protected virtual void OnTemplateLoadComplete(bool success)
 		{
-			NotifyLoadComplete(QueuedLoadingStates, success);
+			var toNotify = QueuedLoadingStates.ToList();
 			QueuedLoadingStates.Clear();
+			NotifyLoadComplete(toNotify, success);
 			// The lock is held here only if GetTemplateVersion locked it again, so it is released
 			// only in that case.
 			if (IsRPCLocked)
