@@ -454,13 +454,12 @@ namespace com.garrarel.snowstorm.communication.driver
             lock(updateLoopQueue)
             {
                 // Queued calls run while the lock is held; a queued call that itself queues on
-                // another thread will wait, and one that queues on this thread changes the queue
-                // during enumeration and throws.
-                foreach(var queuedCall in updateLoopQueue)
+                // another thread will wait, and one that queues on this thread runs in this pass.
+                // Each call leaves the queue before it runs, so none runs twice.
+                while(updateLoopQueue.Count > 0)
                 {
-                    queuedCall();
+                    updateLoopQueue.Dequeue()();
                 }
-                updateLoopQueue.Clear();
             }
 
             // Subclass work runs after every queued call has been drained.

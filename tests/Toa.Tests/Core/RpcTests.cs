@@ -148,5 +148,17 @@ namespace Toa.Tests.Core
             versioning.GetVersionFails();
             Assert.Equal(new List<bool> { false, false }, results);
         }
+
+        [Fact]
+        public void TheUpdateLoopRunsACallQueuedByAQueuedCallAndNeverRunsACallTwice()
+        {
+            var ran = new List<string>();
+            driver.QueueToUpdateLoop(() => { ran.Add("first"); driver.QueueToUpdateLoop(() => ran.Add("queued by first")); });
+            driver.QueueToUpdateLoop(() => throw new TimeoutException());
+
+            Assert.Throws<TimeoutException>(() => driver.Update());
+            driver.Update();
+            Assert.Equal(new List<string> { "first", "queued by first" }, ran);
+        }
     }
 }
