@@ -423,7 +423,8 @@ public Component GetComponent( Type type )
  */
 public T[] GetComponents< T >() where T : class
 {
-	// GetComponents returns null for non-Component types, so this throws in that case.
+	// GetComponents returns null for types that are neither Components nor interfaces, so this
+	// throws in that case.
 	Component[] components											= GetComponents( typeof( T ) );
 	var tComponents													= new List< T >( components.Length );
 
@@ -462,8 +463,9 @@ private bool ValidateComponentType( Type type )
 {
 	bool isTypeValid												= false;
 
-	// Only Component subtypes reach Unity's lookup; any other type yields null or a null array.
-	if( typeof( Component ).IsAssignableFrom( type ) == true )
+	// Component subtypes and interfaces reach Unity's lookup; any other type yields null or a
+	// null array.
+	if( typeof( Component ).IsAssignableFrom( type ) == true || type.IsInterface == true )
 	{
 		isTypeValid													= true;
 	}

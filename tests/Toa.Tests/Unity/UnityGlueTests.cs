@@ -24,7 +24,11 @@ namespace Toa.Tests.Unity
         public int gold;
     }
 
-    public class CPurse : MonoBehaviour
+    public interface IPurse
+    {
+    }
+
+    public class CPurse : MonoBehaviour, IPurse
     {
         [DataComponentPart]
         public DPurse dPurse;
@@ -68,6 +72,7 @@ namespace Toa.Tests.Unity
             Assert.Equal(sent.id, view.Id);
             Assert.Equal("purse", view.TemplateId);
             Assert.Equal(7, view.GetComponent<CPurse>().dPurse.gold);
+            Assert.Same(view.GetComponent<CPurse>(), Assert.Single(view.GetComponents<IPurse>()));
             Assert.Same(view, EntityCache.Instance.Get(sent.id));
             Assert.Equal("SnowstormData", view.transform.parent.parent.name);
         }
