@@ -152,6 +152,11 @@ namespace com.garrarel.snowstorm.communication.session
                     {
                         resultHandler(exception.Status, exception, null);
                     }
+                    catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is InvalidAuthenticationResponseDataException)
+                    {
+                        // A body the builder cannot read is reported like a wrong content type.
+                        resultHandler(HttpStatusCode.NotFound, exception, null);
+                    }
                 }, null);
             }
             catch (WebException exception)

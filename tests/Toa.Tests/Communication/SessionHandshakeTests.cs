@@ -40,6 +40,7 @@ namespace Toa.Tests.Communication
         [Theory]
         [InlineData("text/html", "abc~127.0.0.1~9000~1700000000000~false", HttpStatusCode.NotFound, typeof(InvalidAuthenticationResponseContentTypeException))]
         [InlineData("application/x-tilde-separated-string", "503 Service Unavailable\r\n", HttpStatusCode.ServiceUnavailable, typeof(HttpHandshakeException))]
+        [InlineData("application/x-tilde-separated-string", "maintenance", HttpStatusCode.NotFound, typeof(InvalidAuthenticationResponseFormatException))]
         public void AReplyTheHandshakeCannotUseReachesTheHandlerWithItsStatus(string contentType, string reply, HttpStatusCode expectedStatus, Type expectedError)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
