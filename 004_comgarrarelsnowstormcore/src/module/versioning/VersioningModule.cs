@@ -233,17 +233,9 @@ namespace com.garrarel.snowstorm.core.module.versioning
 		protected virtual void OnGetTemplateException(AppException exception)
 		{
 			Log.Fatal("Failed to request template version # from server :: {0}", exception);
-			// Every waiting caller is told of the failure. The queue is emptied first, so a caller
-			// may ask again from its callback and start a new GetVersion.
-			var toNotify = QueuedLoadingStates.ToList();
-			QueuedLoadingStates.Clear();
-			NotifyLoadComplete(toNotify, false);
-			// The lock is held here only if GetTemplateVersion locked it again, so it is released
-			// only in that case.
-			if (IsRPCLocked)
-			{
-				RPCLock.Unlock(_rpcLockToken);
-			}
+			// Ends like a failed load: every waiting caller is told, and the lock GetTemplateVersion
+			// took again is released.
+			OnTemplateLoadComplete(false);
 		}
 
 		[Notification("HotReloadIncoming")]
@@ -352,6 +344,8 @@ namespace com.garrarel.snowstorm.core.module.versioning
 
 		protected virtual void OnTemplateLoadComplete(bool success)
 		{
+			// The queue is emptied before the callers are told, so one may ask again from its
+			// callback and start a new GetVersion.
 			var toNotify = QueuedLoadingStates.ToList();
 			QueuedLoadingStates.Clear();
 			NotifyLoadComplete(toNotify, success);
